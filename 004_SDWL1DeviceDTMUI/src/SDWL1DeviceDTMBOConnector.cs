@@ -1,0 +1,65 @@
+using uDTM.Core;
+using uDTM.DataTypes;
+
+namespace SDWL1DeviceDTM.UI
+{
+    public class SDWL1DeviceDTMBOConnector : IUDtmBOConnector
+    {
+        private UIDeviceModel _UIDeviceModel;
+
+        public SDWL1DeviceDTMBOConnector(UIDeviceModel uIDeviceModel)
+        {
+            _UIDeviceModel = uIDeviceModel;
+        }
+
+        /// <summary>
+        /// The return value is true only when the model reports so for a language change or a
+        /// disconnect; every other case returns false.
+        /// </summary>
+        public bool NotifyDtmEvent(EventTypes eventType, string eventArg)
+        {
+            bool languageChanged = false;
+            switch (eventType)
+            {
+                // An argument that does not parse as a bool is ignored and the model is not
+                // notified.
+                case EventTypes.OnlineStateChange:
+                    bool _OnlineState = false;
+                    if (bool.TryParse(eventArg, out _OnlineState))
+                    {
+                        _UIDeviceModel.OnlineStateChanged(_OnlineState);
+                    }
+                    break;
+                case EventTypes.LanguageChanged:
+                    // The initial 1033 never reaches the model, because TryParse overwrites it and
+                    // the call happens only when parsing succeeds.
+                    int culture = 1033;
+                    if (int.TryParse(eventArg, out culture))
+                    {
+                        languageChanged = _UIDeviceModel.LanguageChanged(culture);
+                    }
+                    break;
+                case EventTypes.DeviceDisconnected:
+                    bool isOnlyConnection = false;
+                    if (bool.TryParse(eventArg, out isOnlyConnection))
+                    {
+                        // A disconnect result is reported through the same flag as a language
+                        // change.
+                        languageChanged = _UIDeviceModel.OnDeviceDisconnect(isOnlyConnection); 
+                    }
+                    break;
+                case EventTypes.UploadFinished:
+                    bool onlyActiveParameters = false;
+                    if (bool.TryParse(eventArg, out onlyActiveParameters))
+                    {
+                        _UIDeviceModel.OnUploadFinished(onlyActiveParameters);
+                    }
+                    break;
+                default:                    
+                    break;
+            }
+
+            return languageChanged;
+        }
+    }
+}

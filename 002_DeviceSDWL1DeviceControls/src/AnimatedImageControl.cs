@@ -25,7 +25,7 @@ namespace DeviceSDWL1Device.Controls
         /// use the registered name, and the change callback runs only when the value really
         /// changes.
         /// </summary>
-        public static readonly DependencyProperty GifSourceProperty = DependencyProperty.Register("GifImageControl", typeof(string), typeof(AnimatedImageControl), new UIPropertyMetadata(string.Empty, GifSourceChanged));
+        public static readonly DependencyProperty GifSourceProperty = DependencyProperty.Register("GifSource", typeof(string), typeof(AnimatedImageControl), new UIPropertyMetadata(string.Empty, GifSourceChanged));
         #endregion
 
         #region Frame Index DependencyProperty

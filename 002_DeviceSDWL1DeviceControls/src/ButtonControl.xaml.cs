@@ -84,9 +84,8 @@ namespace DeviceSDWL1Device.Controls
         /// <param name="culture"> culture.</param>
         private void OnLanguageChanged(string culture)
         {
-            // This calls SetToolTip, which is not the SetTooltip method that Initialize uses.
             ApplyLabels();
-            SetToolTip();
+            SetTooltip();
         }
 
         /// <summary>

@@ -195,7 +195,7 @@ namespace DeviceSDWL1Device.Controls
             DataContext = DataItem;
 
             DataItem.Status = IOStatus.Detected;
-            Source = DataItem.Source;
+            Source = DataItem.Source as ImageSource;
 
             StatusImage.ToolTip = DataItem.StatusToolTip;
             if (!string.IsNullOrEmpty(Definition.Label))

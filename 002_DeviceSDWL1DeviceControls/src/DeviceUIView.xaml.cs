@@ -112,7 +112,7 @@ namespace DeviceSDWL1Device.Controls
                 {
                     _ViewModel = value;
                     DataContext = value;
-                    // The navigator bar gets the same view model explicitly so its MenuItems
+                    // The navigator bar gets the same view model explicitly so its MenuList
                     // binding resolves even if its inherited DataContext differs.
                     navigatorBar.DataContext = value;
                 }

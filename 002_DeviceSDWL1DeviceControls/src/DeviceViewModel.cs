@@ -122,9 +122,7 @@ namespace DeviceSDWL1Device.Controls
             set
             {
                 _MenuList = value;
-                // The notification is raised for "Layout", not "MenuList". Bindings to MenuList
-                // are not refreshed by this setter.
-                base.OnPropertyChanged("Layout");
+                base.OnPropertyChanged("MenuList");
             }
         }
 
@@ -220,6 +218,7 @@ namespace DeviceSDWL1Device.Controls
             widgetLauncher.Device = _Device;
             widgetLauncher.Launch(dtmName + dtmVersion, _Mode);
             HeaderContent = widgetLauncher;
+            base.OnPropertyChanged("HeaderContent");
 
         }
 

@@ -21,7 +21,7 @@ namespace SDWL1DeviceDTM.BO {
           uDTMBase.DeviceDtm.DeviceModel.IUDeviceDtmBOModel deviceModel,
           Jigfdt.Fdt100.IFdtContainer fdtContainer,
           uDTMBase.Common.IFdtDtmPackage package,
-          uDTM.Common.ILogger log,
+          uDPI.Log.ILogger log,
           uDTM.Core.IUDtmChannel channel)
             : base(dtmInfo, frameInfo, parentDtmInfo, deviceModel, fdtContainer, package, log, channel) {
         }

@@ -40,7 +40,7 @@ namespace SDWL1DeviceDTM.UI
         public AboutView(IClientDevice device,
                          ILogger log,
                          DtmInfo dtmInfo,
-                         OperationMode operationMode)
+                         uDPI.Common.OperationMode operationMode)
         {
             InitializeComponent();
             
@@ -78,7 +78,7 @@ namespace SDWL1DeviceDTM.UI
             return retVal;
         }
 
-        public OperationMode OperationMode
+        public uDPI.Common.OperationMode OperationMode
         {
             get;
             set;

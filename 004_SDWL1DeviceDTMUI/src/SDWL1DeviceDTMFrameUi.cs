@@ -10,6 +10,7 @@ using uDPI.Delegates;
 using uDPI.Interfaces;
 using uDTMBase.Common;
 using uDTM.Common;
+using uDPI.Util;
 
 namespace SDWL1DeviceDTM.UI
 {
@@ -371,7 +372,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (fdtUserMessageRoot != null && fdtUserMessageRoot.FDTUserMessage != null)
             {
-                messageResult = fdtUserMessageRoot.FDTUserMessage.ResultMessage;
+                messageResult = (ResultMessage)fdtUserMessageRoot.FDTUserMessage.ResultMessage;
             }
 
             // This cast keeps the underlying numeric value, so it is correct only while

@@ -32,7 +32,7 @@ namespace SDWL1DeviceDTM.UI
         /// <summary>
         /// Operation Mode
         /// </summary>
-        public OperationMode OperationMode { get; set; }
+        public uDPI.Common.OperationMode OperationMode { get; set; }
 
         /// <summary>
         /// ProgressBar
@@ -163,16 +163,16 @@ namespace SDWL1DeviceDTM.UI
         /// <returns>IAsyncResult</returns>
         public IAsyncResult BeginLoadDeviceUI(string invokeId, DtmInfo dtmInfo, string menu, LoadViewCallback loadViewCallback, AsyncCallback callBack, object asyncState)
         {
-            // The delegate runs on a pool thread and only queues the real work on the UI
-            // dispatcher, so the returned result is always false; the actual outcome reaches the
-            // caller through loadViewCallback.
+            // The delegate runs on the calling (UI) thread and waits for the work it hands to the
+            // UI dispatcher, so its result is the outcome of the load; the view itself reaches
+            // the caller through loadViewCallback.
             Func<bool> dtmLoadView = delegate
             {
                 bool result = false;
 
                 // Device and view are created on the UI thread because the views are WPF controls;
                 // Background priority lets pending rendering and input run first.
-                _ProgressBar.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate
+                _ProgressBar.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate
                 {
                     if (IntializeDevice(dtmInfo))
                     {
@@ -209,9 +209,11 @@ namespace SDWL1DeviceDTM.UI
                 return result; ;
             };
 
-            // The delegate is passed as the async state so the End method can recover it and call
-            // EndInvoke.
-            return dtmLoadView.BeginInvoke(callBack, dtmLoadView); ;
+            // The load result is handed back through a delegate passed as the async state, so the
+            // End method can recover it and call EndInvoke.
+            bool loaded = dtmLoadView();
+            Func<bool> loadResult = () => loaded;
+            return loadResult.BeginInvoke(callBack, loadResult);
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ using uDTM.Common.TransactionManager;
 using uDTM.DataTypes;
 using uDTM.DataTypes.ISA100;
 using uDTMBase.Common;
+using uDPI.Log;
 
 namespace uDTM.ISA100
 {

@@ -15,6 +15,9 @@ namespace uDTM.ISA100
     using uDTMBase.DeviceDtm.Channels;
     using uDTMBase.DeviceDtm.DeviceModel;
     using Jigfdt.Fdt100;
+    using uDPI.Log;
+    using uDPI.Util;
+    using EnumUtility = uDTM.Common.EnumUtility;
     using System.Threading;
 
     #endregion
@@ -580,7 +583,7 @@ namespace uDTM.ISA100
                 (error) => { ReportErrorToFrame(error); OnOnlineStateChanged(false); },
                 delegate(IAsyncResult callBack)
                 {
-                    isConnectedOnline = _DeviceModel.EndValidateDevice(asyncResult);
+                    isConnectedOnline = _DeviceModel.EndValidateDevice(callBack);
                     // A failed validation is reported as Faulty, not Offline, and the state
                     // machine is left unchanged.
                     _ConnectionStatus = isConnectedOnline ? CommunicationStatus.Online : CommunicationStatus.Faulty;

@@ -155,7 +155,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
         /// </summary>
         /// <param name="dtmDataType">Data type of the object as string</param>
         /// <returns></returns>
-        internal static FdtDataType GetFdtDataType(string dtmDataType) {
+        internal static FdtDataType GetFdtDataType(this string dtmDataType) {
             // The match is exact and case-sensitive, so "bool" falls through to the default.
             switch(dtmDataType) {
                 case ("Bit"):

@@ -16,6 +16,10 @@ using AbortCallback = uDTM.Common.AbortCallback;
 using ErrorCallback = uDTM.Common.ErrorCallback;
 using ProgressInfo = uDTM.Common.DataContracts.ProgressInfo;
 using AbortMessage = uDTM.Common.DataContracts.AbortMessage;
+using ReadSpecifier = uDPI.DataTypes.ReadSpecifier;
+using WriteSpecifier = uDPI.DataTypes.WriteSpecifier;
+using ReadResult = uDPI.DataTypes.ReadResult;
+using WriteResult = uDPI.DataTypes.WriteResult;
 
 namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 {
@@ -253,10 +257,10 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                                                {
                                                                    try
                                                                    {
-                                                                       // EndDownload is called inside the result callback,
-                                                                       // so _DeviceAsyncResult has already been set by
-                                                                       // BeginDownload at this point.
-                                                                       downloadResult = _Device.EndDownload(_DeviceAsyncResult);
+                                                                       // EndDownload is called inside the result callback
+                                                                       // with the callback's own result, which is set even
+                                                                       // before BeginDownload has returned its handle.
+                                                                       downloadResult = _Device.EndDownload(resultCallback);
                                                                    }
                                                                    catch (DpiAsyncOperationCancelledException dpiAsyncOperationCancelledException)
                                                                    {

@@ -407,10 +407,9 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                 {
                                     RangeType lowerRange = new RangeType();
                                     RangeType upperRange = new RangeType();
-                                    // Both ranges share one NumberData instance, so the number set
-                                    // last, the upper limit when present, shows in both LowerRange
-                                    // and UpperRange.
-                                    lowerRange.NumberData = upperRange.NumberData = new NumberData();
+                                    // Each range has its own NumberData instance, so LowerRange
+                                    // shows the lower limit and UpperRange the upper limit.
+                                    lowerRange.NumberData = new NumberData(); upperRange.NumberData = new NumberData();
                                     /* Find the result for lower limit variable according to the name */
                                     ReadResult lowerLimitResult = readResponse.Where(R => R.Name.Equals(variableDefinition.LowerLimit)).FirstOrDefault();
 

@@ -147,7 +147,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                 // the device.
                                 var dpilist = new DpiList<uDPI.DataTypes.ReadSpecifier> { new uDPI.DataTypes.ReadSpecifier(variableInfo.Name) };
 
-                                this._Device.Read(new uDPI.Common.OperationContext() { OperationMode = OperationMode.Online }, dpilist, (readresults) =>
+                                this._Device.Read(new uDPI.Common.OperationContext() { OperationMode = uDPI.Common.OperationMode.Online }, dpilist, (readresults) =>
                                     {
                                         // A bad status is reported as an item only when diagnostic
                                         // info is present; a bad status without it goes on to the

@@ -161,7 +161,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 
                 // Values go to the offline database, not the device, and each write is waited on
                 // before the next starts.
-                this._Device.Write(new OperationContext() { OperationMode = OperationMode.Offline }, dpilist, (writeResponse) =>
+                this._Device.Write(new OperationContext() { OperationMode = uDPI.Common.OperationMode.Offline }, dpilist, (writeResponse) =>
                 {
                     var error = writeResponse.Find(W => W.IsStatusBad());
 

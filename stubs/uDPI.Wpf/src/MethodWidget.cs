@@ -1,0 +1,62 @@
+// Stand-in for the WPF widget library of the device package runtime (uDPI): the method (wizard)
+// widget that shows the pages of a MethodWidgetDefinition. Compile-only; WPF does not run here.
+using System.Linq;
+using uDPI.Common;
+using uDPI.Device;
+
+namespace uDPI.UI
+{
+    /// <summary>
+    /// Shows the method wizard (uDPI.UI.MethodWizard, WPF-free) that runs the pages: the controls of
+    /// the current page; Next goes on; FinishMethodClicked is raised when the method ends.
+    /// </summary>
+    public class MethodWidget : Widget
+    {
+        private MethodWizard _Wizard;
+        private MethodWidgetDefinition _Definition;
+
+        public MethodWidget(IClientDevice device, MethodWidgetDefinition definition, IWidgetController controller, OperationMode mode)
+            : base(device, definition, controller, mode)
+        {
+            _Definition = definition;
+        }
+
+        public event FinishMethodDelegate FinishMethodClicked;
+
+        public bool EnableCloseWidget { get; set; }
+        public MethodPageButtonState ButtonState { get { return _Wizard == null ? MethodPageButtonState.Hidden : _Wizard.ButtonState; } }
+
+        public void Launch()
+        {
+            _Wizard = new MethodWizard(_Definition, Controller, Logger);
+            _Wizard.WidgetEnabledChanged += (enabled) => { IsEnabled = enabled; ShowCurrentPage(); };
+            _Wizard.FinishMethodClicked += (sender, page) =>
+            {
+                if (FinishMethodClicked != null)
+                {
+                    FinishMethodClicked(this, page);
+                }
+            };
+            _Wizard.Launch();
+        }
+
+        public void Next()
+        {
+            if (_Wizard != null)
+            {
+                _Wizard.Next();
+            }
+        }
+
+        private void ShowCurrentPage()
+        {
+            WidgetController controller = Controller as WidgetController;
+            MethodPageDefinition page = _Wizard.CurrentPage == null ? null : _Definition.Pages.Find(P => P.Name == _Wizard.CurrentPage.Name);
+            if (controller == null || page == null)
+            {
+                return;
+            }
+            ShowControls(controller.Controls.Where(C => C.Definition != null && page.Elements.Contains(C.Definition)));
+        }
+    }
+}

@@ -120,7 +120,8 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         /// <returns>Variant</returns>
         private Variant GetDiagnosticVariant(String result)
         {
-            Variant variant = new Variant();
+            // The code has the data type of the device status item (id "0") of the item list.
+            Variant variant = new Variant { DataType = FdtDataType.UnsignedInt };
             // Text that matches no case is passed through as the number unchanged.
             switch (result)
             {

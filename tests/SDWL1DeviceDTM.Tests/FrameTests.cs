@@ -24,6 +24,33 @@ namespace SDWL1DeviceDTM.Tests
             return output.ToString();
         }
 
+        /// <summary>
+        /// A fresh file name in a folder of its own.
+        /// </summary>
+        internal static string TempFile(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sdwl1-tests", Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name);
+        }
+
+        /// <summary>
+        /// A device memory file: the seed with the given attributes ("object/attribute" = hex bytes) changed.
+        /// </summary>
+        internal static string DeviceFile(params string[] changes)
+        {
+            string file = TempFile("device.xml");
+            XDocument seed = XDocument.Load(Path.Combine(Path.GetDirectoryName(typeof(FrameApplication).Assembly.Location), "DeviceSeed.xml"));
+            foreach (string[] change in changes.Select(C => C.Split('=')))
+            {
+                string[] address = change[0].Split('/');
+                seed.Root.Elements("Attribute").Single(E => (string)E.Attribute("ObjectId") == address[0] && (string)E.Attribute("AttributeId") == address[1])
+                    .SetAttributeValue("Data", change[1]);
+            }
+            seed.Save(file);
+            return file;
+        }
+
         [Fact]
         public void StartGivesTheFunctionListOfTheLoadedDeviceModel()
         {
@@ -46,6 +73,85 @@ namespace SDWL1DeviceDTM.Tests
             int exitCode;
             Assert.StartsWith("usage:", Run(out exitCode, "fly"));
             Assert.NotEqual(0, exitCode);
+        }
+
+        [Fact]
+        public void IdentifyGivesTheIsa100DeviceIdentification()
+        {
+            XElement identification = XElement.Parse(Run("identify")).Descendants("DeviceIdentification").Single();
+            Assert.Equal("specificSupport", (string)identification.Attribute("idDTMSupportLevel"));
+            Assert.Equal("ISA_100_11a_6LoWPAN", (string)identification.Element("IdBusProtocol").Attribute("busProtocol"));
+            Assert.Equal("5393227", (string)identification.Element("IdManufacturer").Attribute("vendorId"));
+            Assert.Equal("1", (string)identification.Element("IdTypeID").Attribute("modelId"));
+            Assert.Equal("1", (string)identification.Element("IdSoftwareRevision").Attribute("deviceRevision"));
+            Assert.Equal("1", (string)identification.Element("IdHardwareRevision").Attribute("deviceRevision"));
+        }
+
+        [Fact]
+        public void RegisterWritesTheCategoriesAndUnregisterRemovesTheClassKey()
+        {
+            string registered = Run("register");
+            Assert.Contains("= FDT DTM\n", registered.Replace("\r", string.Empty));
+            Assert.Contains("= FDT DTM Device", registered);
+            Assert.Contains("= ISA100", registered);
+            int exitCode;
+            Assert.Contains("not registered", Run(out exitCode, "unregister"));
+            Assert.Equal(0, exitCode);
+        }
+
+        [Fact]
+        public void ChannelSetInOneRunIsKeptInTheProjectForTheNext()
+        {
+            string project = TempFile("project.xml"), channel = TempFile("channel.xml");
+            File.WriteAllText(channel, "<ISA100ChannelConfigurations channelType=\"ISA100\"><ISA100Channel id=\"Channel1\" tag=\"renamed\" /></ISA100ChannelConfigurations>");
+            Assert.Contains("tag=\"SDWL-1 gas concentration\"", Run("channel"));
+            Assert.Contains("channel: done", Run("--project", project, "channel", channel));
+            Assert.Contains("tag=\"renamed\"", Run("--project", project, "channel"));
+        }
+
+        [Fact]
+        public void ChannelIdTheFileLacksIsRefused()
+        {
+            string channel = TempFile("channel.xml");
+            File.WriteAllText(channel, "<ISA100ChannelConfigurations channelType=\"ISA100\"><ISA100Channel id=\"Other\" tag=\"x\" /></ISA100ChannelConfigurations>");
+            int exitCode;
+            Assert.Contains("channel: failed", Run(out exitCode, "channel", channel));
+            Assert.Equal(1, exitCode);
+        }
+
+        [Fact]
+        public void OnlineReadGivesDeviceValuesAndAWriteIsReadBack()
+        {
+            string device = DeviceFile();
+            string read = Run("--device", device, "read", "vendor_id", "model_id", "product_type", "eu_100", "nosuch");
+            Assert.Contains("vendor_id = 5393227 (Good)", read);
+            Assert.Contains("model_id = 1 (Good)", read);
+            Assert.Contains("product_type = 2 (Good)", read);
+            Assert.Contains("eu_100 = 100 (Good)", read);
+            Assert.Contains("nosuch =  (Bad)", read);
+            Assert.Contains("alarm1_point (Good)", Run("--device", device, "write", "alarm1_point=20"));
+            Assert.Contains("alarm1_point = 20 (Good)", Run("--device", device, "read", "alarm1_point"));
+        }
+
+        [Fact]
+        public void AnotherVendorFailsValidationAndTheDtmStaysOffline()
+        {
+            int exitCode;
+            string output = Run(out exitCode, "--device", DeviceFile("1/1=00524B4C"), "read", "vendor_id");
+            Assert.Contains("Device Validation failed", output);
+            Assert.Contains("the DTM is offline", output);
+            Assert.Equal(1, exitCode);
+        }
+
+        [Theory]
+        [InlineData("00000000", "DeviceFaultStatus = 0 (Good)", "failure_status = False (Good)")]
+        [InlineData("80000000", "DeviceFaultStatus = 3 (Good)", "failure_status = True (Good)")]
+        [InlineData("40000000", "DeviceFaultStatus = 7 (Good)", "function_check_status = True (Good)")]
+        public void StatusCommandsDecodeTheDiagnosticStatus(string diagnosticStatus, string faultStatus, string flag)
+        {
+            string read = Run("--device", DeviceFile("1/4=" + diagnosticStatus), "read", "DeviceFaultStatus", "failure_status", "function_check_status");
+            Assert.Contains(faultStatus, read);
+            Assert.Contains(flag, read);
         }
     }
 }

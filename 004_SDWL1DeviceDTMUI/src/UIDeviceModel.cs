@@ -37,7 +37,7 @@ namespace SDWL1DeviceDTM.UI
         /// <summary>
         /// ProgressBar
         /// </summary>
-        private ProgressBar _ProgressBar;
+        private System.Windows.Threading.DispatcherObject _ProgressBar;
 
         #endregion
 

@@ -1,6 +1,9 @@
 // Stand-in for the WPF widget library of the device package runtime (uDPI): the method (wizard)
-// widget that shows the pages of a MethodWidgetDefinition. Compile-only; WPF does not run here.
+// widget that shows the pages of a MethodWidgetDefinition and the wizard's Next button. Compile-only;
+// WPF does not run here.
 using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
 using uDPI.Common;
 using uDPI.Device;
 
@@ -14,11 +17,18 @@ namespace uDPI.UI
     {
         private MethodWizard _Wizard;
         private MethodWidgetDefinition _Definition;
+        /// <summary>The wizard's Next button, shown while the current page enables it.</summary>
+        private Button _NextButton = new Button() { Content = "Next", Visibility = Visibility.Collapsed };
 
         public MethodWidget(IClientDevice device, MethodWidgetDefinition definition, IWidgetController controller, OperationMode mode)
             : base(device, definition, controller, mode)
         {
             _Definition = definition;
+            _NextButton.Click += (sender, e) => Next();
+            DockPanel.SetDock(_NextButton, Dock.Bottom);
+            UIElement pageControls = (UIElement)Content;
+            Content = null;
+            Content = new DockPanel() { Children = { _NextButton, pageControls } };
         }
 
         public event FinishMethodDelegate FinishMethodClicked;
@@ -38,6 +48,7 @@ namespace uDPI.UI
                 }
             };
             _Wizard.Launch();
+            ShowNextButton();
         }
 
         public void Next()
@@ -45,7 +56,16 @@ namespace uDPI.UI
             if (_Wizard != null)
             {
                 _Wizard.Next();
+                ShowNextButton();
             }
+        }
+
+        /// <summary>
+        /// The page entered last sets the button state: Next is shown while it is VisibleNextEnabled.
+        /// </summary>
+        private void ShowNextButton()
+        {
+            _NextButton.Visibility = ButtonState == MethodPageButtonState.VisibleNextEnabled ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void ShowCurrentPage()

@@ -76,6 +76,15 @@ namespace uDPI.UI
             }
         }
 
+        /// <summary>
+        /// The widget of the tab that becomes selected is activated (its mediators run).
+        /// </summary>
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            Initialize();
+        }
+
         public void RefreshTabItems()
         {
             foreach (IWidget widget in Widgets)

@@ -249,8 +249,9 @@ namespace uDPI.Common
         public string UpperLimit { get; set; }
         [XmlAttribute]
         public string SpecialUnit { get; set; }
+        /// <summary>The formatter that displays the value; empty for plain text.</summary>
         [XmlAttribute]
-        public string Formatter { get; set; }
+        public string Formatter { get; set; } = string.Empty;
         [XmlAttribute]
         public string DisplayFormat { get; set; }
         [XmlAttribute]

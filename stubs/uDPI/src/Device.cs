@@ -424,10 +424,17 @@ namespace uDPI.Device
             return _FeatureManager != null && _FeatureManager.IsFeatureEnabled(includeIf);
         }
 
+        /// <summary>
+        /// The value formatted by the named formatter; a value given as text is first converted to the
+        /// data type of the variable that names the formatter, as the formatters format typed values.
+        /// </summary>
         public string GetFormattedText(string formatterName, object value, string displayFormat)
         {
             if (_FormatterManager == null)
                 return value == null ? null : value.ToString();
+            VariableDefinition variable = string.IsNullOrEmpty(formatterName) ? null : _Configuration.Variables.FirstOrDefault(V => V.Formatter == formatterName);
+            if (variable != null && value is string)
+                value = DataValue.GetDataValue(DPIUtility.GetDataType(variable.DataType), value).Value;
             return _FormatterManager.Format(formatterName, value, displayFormat);
         }
 
@@ -456,6 +463,9 @@ namespace uDPI.Device
         private ISA100DataSource _DataSource;
         /// <summary>Last values read from or written to the device.</summary>
         private Dictionary<string, ReadResult> _Cache = new Dictionary<string, ReadResult>();
+        /// <summary>Device operations started and not yet ended (lock: _RunningLock).</summary>
+        private int _RunningOperations;
+        private readonly object _RunningLock = new object();
 
         #endregion
 
@@ -476,8 +486,17 @@ namespace uDPI.Device
             return onlineChannel != null;
         }
 
+        /// <summary>
+        /// Lets the operations already started end (a write sent without waiting still reaches the
+        /// device), then drops the channel.
+        /// </summary>
         public void DisableCommunication()
         {
+            lock (_RunningLock)
+            {
+                while (_RunningOperations > 0)
+                    Monitor.Wait(_RunningLock);
+            }
             _OnlineChannel = null;
         }
 
@@ -489,9 +508,9 @@ namespace uDPI.Device
         {
             DeviceAsyncResult asyncResult = new DeviceAsyncResult(asyncState);
             OperationMode mode = context == null ? OperationMode.Online : context.OperationMode;
-            Run(asyncResult, asyncCallback, () =>
+            DpiList<ReadResult> results = null;
+            Run(asyncResult, asyncCallback, () => results = ReadNow(mode, readSpecifiers ?? new DpiList<ReadSpecifier>()), () =>
             {
-                DpiList<ReadResult> results = ReadNow(mode, readSpecifiers ?? new DpiList<ReadSpecifier>());
                 if (readCallback != null)
                     readCallback(results);
             });
@@ -502,13 +521,15 @@ namespace uDPI.Device
         {
             DeviceAsyncResult asyncResult = new DeviceAsyncResult(asyncState);
             OperationMode mode = context == null ? OperationMode.Online : context.OperationMode;
+            DpiList<WriteResult> results = new DpiList<WriteResult>();
             Run(asyncResult, asyncCallback, () =>
             {
-                DpiList<WriteResult> results = new DpiList<WriteResult>();
                 foreach (WriteSpecifier specifier in writeSpecifiers ?? new DpiList<WriteSpecifier>())
                 {
                     results.Add(IsOffline(mode) ? WriteOffline(specifier) : WriteOnline(specifier));
                 }
+            }, () =>
+            {
                 if (writeCallback != null)
                     writeCallback(results);
             });
@@ -516,15 +537,31 @@ namespace uDPI.Device
         }
 
         /// <summary>
-        /// Runs the work on its own thread; the callback has run when the result completes.
+        /// Runs the work on its own thread, counted as running until the work (the device access) has
+        /// ended; the callback has run when the result completes.
         /// </summary>
-        private void Run(DeviceAsyncResult asyncResult, AsyncCallback asyncCallback, Action work)
+        private void Run(DeviceAsyncResult asyncResult, AsyncCallback asyncCallback, Action work, Action callback = null)
         {
+            lock (_RunningLock)
+                _RunningOperations++;
             Thread thread = new Thread(() =>
             {
                 try
                 {
-                    work();
+                    try
+                    {
+                        work();
+                    }
+                    finally
+                    {
+                        lock (_RunningLock)
+                        {
+                            _RunningOperations--;
+                            Monitor.PulseAll(_RunningLock);
+                        }
+                    }
+                    if (callback != null)
+                        callback();
                 }
                 catch (Exception exception)
                 {

@@ -568,6 +568,13 @@ namespace uDTMBase.DeviceDtm
         public virtual bool DownloadRequest(string parameterPath)
         {
             IAsyncResult asyncResult = _DeviceModel.BeginDownloadRequest(Guid.NewGuid(), ReportProgress, ReportAbort, ReportError, null, null);
+            // The download job leaves its operation open when the data set cannot be read, so the
+            // wait for it ends after the timeout.
+            if (asyncResult != null && !asyncResult.AsyncWaitHandle.WaitOne(ConnectTimeout))
+            {
+                _Log.Error("UDeviceDtm2::DownloadRequest: The download did not finish");
+                return false;
+            }
             return asyncResult != null && _DeviceModel.EndDownloadRequest(asyncResult);
         }
 
@@ -672,7 +679,7 @@ namespace uDTMBase.DeviceDtm
         #region IUDtmUIConnector
         /// <summary>
         /// A user interface opens: it is kept by invoke id; gets the frame container and the
-        /// operation mode (1 online, 0 offline) and returns the name of the called function (its
+        /// operation mode (a uDPI.Common.OperationMode, which the UI parses it into) and returns the name of the called function (its
         /// menu). functionCall is the function id or an FDT function call holding functionId="..".
         /// </summary>
         public string OnActiveXInit(string invokeId, string functionCall, IUDtmBOConnector boConnector, ref IFdtContainer fdtContainer, ref int operationMode)
@@ -683,7 +690,7 @@ namespace uDTMBase.DeviceDtm
             }
             fdtContainer = _FdtContainer;
             bool online = _DeviceDtmImpl != null && _DeviceDtmImpl.ConnectionStatus == CommunicationStatus.Online;
-            operationMode = online ? (int)OperationMode.Online : (int)OperationMode.Offline;
+            operationMode = online ? (int)uDPI.Common.OperationMode.Online : (int)uDPI.Common.OperationMode.Offline;
             Function function = FindFunction(functionCall);
             if (function == null)
             {

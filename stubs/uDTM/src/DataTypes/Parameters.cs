@@ -137,6 +137,8 @@ namespace uDTM.DataTypes
     public class Variant
     {
         [XmlAttribute("dataType")] public FdtDataType DataType { get; set; }
+        // A variant built without a data type (the device status of the item read) carries no dataType attribute.
+        [XmlIgnore] public bool DataTypeSpecified { get { return DataType != 0; } set { } }
         public NumberData NumberData { get; set; }
         public StringData StringData { get; set; }
         public TimeData TimeData { get; set; }

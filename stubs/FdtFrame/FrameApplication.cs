@@ -222,7 +222,7 @@ namespace FdtFrame
 
         private bool Print(string xml)
         {
-            _Out.WriteLine(xml);
+            _Out.WriteLine(string.IsNullOrEmpty(xml) ? "error: the DTM gave no result" : xml);
             return !string.IsNullOrEmpty(xml);
         }
 

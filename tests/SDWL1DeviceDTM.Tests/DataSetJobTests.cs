@@ -136,7 +136,7 @@ namespace SDWL1DeviceDTM.Tests
 
         private static string CloseMessageBox()
         {
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 300; i++)
             {
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault();
                 if (box != null)

@@ -117,7 +117,7 @@ namespace SDWL1DeviceDTM.Tests
         public void PrintOfAnUnknownPageGivesNoDocument()
         {
             int exitCode;
-            Assert.Equal(string.Empty, FrameTests.Run(out exitCode, "print", "999").Trim());
+            Assert.Equal("error: the DTM gave no result", FrameTests.Run(out exitCode, "print", "999").Trim());
             Assert.NotEqual(0, exitCode);
         }
     }

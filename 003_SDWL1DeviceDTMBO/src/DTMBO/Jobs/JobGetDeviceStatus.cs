@@ -10,7 +10,6 @@ using uDPI.DataTypes;
 using uDPI.Delegates;
 using uDPI.Common;
 using uDTM.Common;
-using DeviceStatusType = SDWL1DeviceDTM.BO.DTMBO.Jobs.JobReadDeviceInstanceParameters.DeviceStatusType;
 
 namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 {
@@ -101,52 +100,11 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 deviceStatus = new DeviceStatusConfiguration
                 {
                     Status = status,
-                    Variant = GetDiagnosticVariant(status)
+                    Variant = JobReadDeviceInstanceParameters.GetDiagnosticVariant(status)
                 };
             }, null, null).AsyncWaitHandle.WaitOne();
 
             (this._AsyncResult as AsyncOperation<Object>).Complete(deviceStatus);
-        }
-
-        #endregion
-
-        #region Private Methods
-
-        /// <summary>
-        /// Gets the diagnostic variant, the device status code of the status text as in
-        /// JobReadDeviceInstanceParameters.
-        /// </summary>
-        /// <param name="result">String</param>
-        /// <returns>Variant</returns>
-        private Variant GetDiagnosticVariant(String result)
-        {
-            // The code has the data type of the device status item (id "0") of the item list.
-            Variant variant = new Variant { DataType = FdtDataType.UnsignedInt };
-            // Text that matches no case is passed through as the number unchanged.
-            switch (result)
-            {
-                case DeviceStatusType.Failed:
-                    result = "3";
-                    break;
-                case DeviceStatusType.Maintanance:
-                    result = "1";
-                    break;
-                case DeviceStatusType.Advisory:
-                    result = "255";
-                    break;
-                case DeviceStatusType.OutOfSpecification:
-                    result = "4";
-                    break;
-                case DeviceStatusType.FunctionCheck:
-                    result = "7";
-                    break;
-                case DeviceStatusType.Good:
-                case "":
-                    result = "0";
-                    break;
-            }
-            variant.NumberData = new NumberData { Number = result };
-            return variant;
         }
 
         #endregion

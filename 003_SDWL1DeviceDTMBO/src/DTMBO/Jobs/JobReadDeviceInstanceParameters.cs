@@ -252,7 +252,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         /// </summary>
         /// <param name="result">String</param>
         /// <returns>Variant</returns>
-        public Variant GetDiagnosticVariant(String result)
+        public static Variant GetDiagnosticVariant(String result)
         {
             Variant variant = new Variant();
             // The match is exact and case-sensitive; text that matches no case is passed through

@@ -133,8 +133,9 @@ namespace uDTM.Common.JobManager
             {
                 Execute();
             }
-            catch (OperationCanceledException)
+            catch (Exception)
             {
+                // A cancelled or failed job completes without a result.
                 (_AsyncResult as AsyncOperation<object>).Complete(null);
             }
         }

@@ -372,11 +372,9 @@ namespace FdtFrame
             return true;
         }
         public bool OnProgress(string systemTag, string title, short percent, bool show) { return true; }
-        public bool OnParameterChanged(string systemTag, string parameter) { return true; }
         public bool LockDataSet(string systemTag) { return true; }
         public bool UnlockDataSet(string systemTag) { return true; }
         public bool SaveRequest(string systemTag) { return true; }
-        public bool OpenActiveXControlRequest(string systemTag, string functionCall) { return false; }
         public bool CloseActiveXControlRequest(string invokeId) { return true; }
         public string UserDialog(string systemTag, string userMessage)
         {

@@ -19,7 +19,6 @@ namespace Jigfdt.Fdt100
         bool ReleaseCommunication();
         bool PrepareToRelease();
         bool ReleaseDtm();
-        bool SetLanguage(int languageId);
     }
 
     /// <summary>
@@ -133,7 +132,6 @@ namespace Jigfdt.Fdt100
         bool OnPreparedToReleaseCommunication(string systemTag);
         bool OnErrorMessage(string systemTag, string errorMessage);
         bool OnProgress(string systemTag, string title, short percent, bool show);
-        bool OnParameterChanged(string systemTag, string parameter);
     }
 
     /// <summary>
@@ -153,7 +151,6 @@ namespace Jigfdt.Fdt100
     [ComVisible(true)]
     public interface IFdtActiveX
     {
-        bool OpenActiveXControlRequest(string systemTag, string functionCall);
         bool CloseActiveXControlRequest(string invokeId);
     }
 

@@ -34,7 +34,6 @@ namespace uDPI.UI
         public event FinishMethodDelegate FinishMethodClicked;
 
         public bool EnableCloseWidget { get; set; }
-        public MethodPageButtonState ButtonState { get { return _Wizard == null ? MethodPageButtonState.Hidden : _Wizard.ButtonState; } }
 
         public void Launch()
         {
@@ -65,7 +64,7 @@ namespace uDPI.UI
         /// </summary>
         private void ShowNextButton()
         {
-            _NextButton.Visibility = ButtonState == MethodPageButtonState.VisibleNextEnabled ? Visibility.Visible : Visibility.Collapsed;
+            _NextButton.Visibility = _Wizard != null && _Wizard.ButtonState == MethodPageButtonState.VisibleNextEnabled ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void ShowCurrentPage()

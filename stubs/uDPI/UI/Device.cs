@@ -72,8 +72,6 @@ namespace uDPI.Common
     {
         None,
         OK,
-        OKCancel,
-        YesNo,
         YesNoCancel
     }
 
@@ -82,7 +80,6 @@ namespace uDPI.Common
     {
         Information,
         Question,
-        Exclamation,
-        Error
+        Exclamation
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the device package runtime (uDPI), UI part: the frame services a client device
 // uses (IFrameUi) and the audit trail notifications handed to it. WPF-free.
-using System;
 using uDPI.Common;
 using uDPI.DataTypes;
 using uDPI.Delegates;
@@ -8,7 +7,7 @@ using uDPI.Delegates;
 namespace uDPI.Interfaces
 {
     /// <summary>
-    /// Frame services of the DTM UI: dialogs, progress, audit trail, popups and methods, and
+    /// Frame services of the DTM UI: dialogs, popups and methods, and
     /// reads and writes routed to the DTM business object.
     /// </summary>
     public interface IFrameUi
@@ -16,15 +15,8 @@ namespace uDPI.Interfaces
         event ShowPopupDelegate ShowPopup;
         event ShowMethodDelegate ShowMethod;
 
-        void NotifyAuditTrailEvents(DpiList<AuditTrailNotification> auditTrailNotifications, string additionalDescription, bool isOnlineNotification);
         MessageBoxResult ShowMessageBox(string messageBoxText);
-        MessageBoxResult ShowMessageBox(string messageBoxText, string caption);
-        MessageBoxResult ShowMessageBox(string messageBoxText, string caption, MessageButtons button);
-        MessageBoxResult ShowMessageBox(string messageBoxText, string caption, MessageButtons button, MessageType messageType);
         MessageBoxResult ShowMessageBox(string messageBoxText, string caption, MessageButtons button, MessageType messageType, MessageBoxResult defaultResult);
-        Guid ShowProgress(string message, CancelEventHandler cancelCallback);
-        void UpdateProgress(ProgressInfo progressInfo);
-        void EndShowProgress(ProgressInfo progressInfo);
         void LaunchPopup(string popupName);
         void LaunchMethod(string methodName);
         void Read(OperationContext context, DpiList<ReadSpecifier> itemsToRead, out DpiList<ReadResult> readResults);

@@ -9,16 +9,10 @@ using uDPI.UI.Events;
 namespace uDPI.UI.Events
 {
     /// <summary>
-    /// Arguments of the action after a write: the results of the written items.
+    /// Arguments of the action after a write.
     /// </summary>
     public class WriteResultItemsEventArgs : EventArgs
     {
-        public WriteResultItemsEventArgs(DpiList<WriteResult> writeResults)
-        {
-            WriteResults = writeResults;
-        }
-
-        public DpiList<WriteResult> WriteResults { get; private set; }
     }
 }
 

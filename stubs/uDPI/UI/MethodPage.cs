@@ -30,9 +30,7 @@ namespace uDPI.UI
     public enum MethodPageButtonState
     {
         Hidden,
-        VisibleNextDisabled,
-        VisibleNextEnabled,
-        VisibleFinishEnabled
+        VisibleNextEnabled
     }
 
     /// <summary>

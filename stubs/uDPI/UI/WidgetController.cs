@@ -508,7 +508,7 @@ namespace uDPI.UI
                 }
                 foreach (IWidgetMediator mediator in _Mediators.ToArray())
                 {
-                    mediator.OnPostWriteAction(this, new WriteResultItemsEventArgs(writeResults));
+                    mediator.OnPostWriteAction(this, new WriteResultItemsEventArgs());
                 }
             });
         }

@@ -133,6 +133,5 @@ namespace uDPI.Core
     /// </summary>
     public interface IDPIContainer
     {
-        T Resolve<T>();
     }
 }

@@ -36,7 +36,6 @@ namespace uDPI.Common
     {
         LowPriority,
         Low,
-        Normal,
         High,
         VeryHigh,
         Highest
@@ -47,11 +46,6 @@ namespace uDPI.Common
     /// </summary>
     public class OperationContext
     {
-        public OperationContext()
-        {
-            Priority = Priorities.Normal;
-        }
-
         public OperationMode OperationMode { get; set; }
         public Priorities Priority { get; set; }
     }

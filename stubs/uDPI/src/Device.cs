@@ -35,13 +35,11 @@ namespace uDPI.Device
         {
             Name = name;
             Version = version;
-            PublicKeyToken = publicKeyToken;
             Path = path;
         }
 
         public string Name { get; private set; }
         public string Version { get; private set; }
-        public string PublicKeyToken { get; private set; }
         public string Path { get; private set; }
     }
 
@@ -339,8 +337,6 @@ namespace uDPI.Device
     {
         #region Members
 
-        protected uint _LanguageId;
-        protected string _DtmName;
         protected Assembly _Package;
         protected DPIPackage _DPIPackage;
         protected ISA100CommandConfiguration _Configuration;
@@ -354,8 +350,6 @@ namespace uDPI.Device
 
         protected DeviceBase(uint languageId, string dtmName, Assembly package, ISA100CommandConfiguration configuration, ILogger logger)
         {
-            _LanguageId = languageId;
-            _DtmName = dtmName;
             _Package = package;
             _Configuration = configuration;
             _Log = logger;

@@ -224,11 +224,6 @@ namespace uDTMBase.DeviceDtm.Channels
             _DtmInfo = dtmInfo;
         }
 
-        public string ChannelId
-        {
-            get { return _ChannelId; }
-        }
-
         public string GetChannelParameters(string parameterPath, string protocolId)
         {
             return _UDtmChannel.GetChannelData(parameterPath, protocolId, _ChannelId);

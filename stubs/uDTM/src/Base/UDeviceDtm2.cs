@@ -122,7 +122,7 @@ namespace uDTMBase.DeviceDtm
             _DtmEvents = container;
             _FdtContainer = container as IFdtContainer;
             _FrameInfo = new FrameInformation();
-            _ParentDtmnfo = new ParentInformation() { SystemTag = systemTag };
+            _ParentDtmnfo = new ParentInformation();
             InitializeLogger();
             if (_Log == null)
             {
@@ -166,12 +166,6 @@ namespace uDTMBase.DeviceDtm
                 return string.Empty;
             }
             return _DtmFunctions.ToString();
-        }
-
-        public virtual bool SetLanguage(int languageId)
-        {
-            _DtmInfo.LanguageID = (uint)languageId;
-            return NotifyDtmEvent(EventTypes.LanguageChanged, languageId.ToString());
         }
 
         public virtual bool PrepareToRelease()

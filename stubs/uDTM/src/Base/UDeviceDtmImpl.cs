@@ -33,7 +33,6 @@ namespace uDTMBase.DeviceDtm
         #region Fields
         protected DtmInfo _DtmInfo;
         protected FrameInformation _FrameInfo;
-        protected ParentInformation _ParentDtmInfo;
         protected IUDeviceDtmBOModel _DeviceModel;
         protected IFdtContainer _FdtContainer;
         protected IFdtDtmPackage _Package;
@@ -63,7 +62,6 @@ namespace uDTMBase.DeviceDtm
         {
             _DtmInfo = dtmInfo;
             _FrameInfo = frameInfo;
-            _ParentDtmInfo = parentDtmInfo;
             _DeviceModel = deviceModel;
             _FdtContainer = fdtContainer;
             _Package = package;
@@ -73,11 +71,6 @@ namespace uDTMBase.DeviceDtm
         #endregion
 
         #region Properties
-        public string ProtocolId
-        {
-            get { return _ProtocolID; }
-        }
-
         public CommunicationStatus ConnectionStatus
         {
             get { return _ConnectionStatus; }

@@ -79,25 +79,6 @@ namespace uDTM.Common.TransactionManager
             return handler.AsyncResultRef;
         }
 
-        public TransactionResponse EndTransaction(IAsyncResult asyncResult)
-        {
-            AsyncOperation<TransactionResponse> operation = asyncResult as AsyncOperation<TransactionResponse>;
-            if (operation == null)
-            {
-                return null;
-            }
-            return operation.WaitForResult() as TransactionResponse;
-        }
-
-        public void CancelTransaction(IAsyncResult asyncResult)
-        {
-            AsyncOperation operation = asyncResult as AsyncOperation;
-            if (operation != null)
-            {
-                operation.Cancel();
-            }
-        }
-
         /// <summary>
         /// The worker loop: takes the next request, executes it and waits for its response up to
         /// _TransactionTimeout; an unanswered request is completed with TimedOut.

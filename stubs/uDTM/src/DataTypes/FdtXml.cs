@@ -73,9 +73,7 @@ namespace uDTM.DataTypes
     {
         [XmlEnum("false")] BoolTypeFalse = 0,
         [XmlEnum("true")] BoolTypeTrue = 1,
-        [XmlIgnore] Disable = BoolTypeFalse,
         [XmlIgnore] Enable = BoolTypeTrue,
-        [XmlIgnore] NO = BoolTypeFalse,
         [XmlIgnore] YES = BoolTypeTrue
     }
 
@@ -133,36 +131,28 @@ namespace uDTM.DataTypes
     public enum DtmDataState
     {
         [XmlEnum("validModified")] ValidModified,
-        [XmlEnum("validUnmodified")] ValidUnmodified,
-        [XmlEnum("invalidModified")] InvalidModified,
-        [XmlEnum("invalidUnmodified")] InvalidUnmodified
+        [XmlEnum("validUnmodified")] ValidUnmodified
     }
 
     public enum UserLevel
     {
         [XmlEnum("observer")] Observer,
-        [XmlEnum("operator")] Operator,
-        [XmlEnum("maintenance")] Maintenance,
-        [XmlEnum("planningEngineer")] PlanningEngineer,
-        [XmlEnum("administrator")] Administrator
+        [XmlEnum("maintenance")] Maintenance
     }
 
     public enum ChannelModeEnum
     {
-        [XmlEnum("enable")] Enable,
-        [XmlEnum("disable")] Disable
+        [XmlEnum("enable")] Enable
     }
 
     public enum ItemType
     {
-        [XmlEnum("item")] Item,
-        [XmlEnum("group")] Group
+        [XmlEnum("item")] Item
     }
 
     public enum ItemKindEnum
     {
-        [XmlEnum("data")] Data,
-        [XmlEnum("alarm")] Alarm
+        [XmlEnum("data")] Data
     }
 
     [Flags]
@@ -177,18 +167,13 @@ namespace uDTM.DataTypes
 
     public enum LimitBitsEnum
     {
-        [XmlEnum("notLimited")] NotLimited,
-        [XmlEnum("lowLimited")] LowLimited,
-        [XmlEnum("highLimited")] HighLimited,
-        [XmlEnum("constant")] Constant
+        [XmlEnum("notLimited")] NotLimited
     }
 
     public enum ItemErrorDescriptionEnum
     {
         [XmlEnum("validValue")] ValidValue,
-        [XmlEnum("itemDoesntExist")] ItemDoesntExist,
-        [XmlEnum("readOnly")] ReadOnly,
-        [XmlEnum("invalidValue")] InvalidValue
+        [XmlEnum("itemDoesntExist")] ItemDoesntExist
     }
 
     public enum StatusFlag
@@ -209,8 +194,7 @@ namespace uDTM.DataTypes
     public enum FdtApplicationIds
     {
         [XmlEnum("fdtMenu_Overview")] FdtMenu_Overview,
-        [XmlEnum("fdtMenu_Configuration")] FdtMenu_Configuration,
-        [XmlEnum("fdtMenu_Diagnosis")] FdtMenu_Diagnosis
+        [XmlEnum("fdtMenu_Configuration")] FdtMenu_Configuration
     }
     #endregion
 
@@ -220,11 +204,11 @@ namespace uDTM.DataTypes
     /// </summary>
     public class FrameInformation
     {
-        public ReleaseVersion ReleaseVersion { get; set; } = ReleaseVersion.SP121;
+        private ReleaseVersion _ReleaseVersion = ReleaseVersion.SP121;
 
         public ReleaseVersion GetReleaseVersion()
         {
-            return ReleaseVersion;
+            return _ReleaseVersion;
         }
     }
 
@@ -233,7 +217,6 @@ namespace uDTM.DataTypes
     /// </summary>
     public class ParentInformation
     {
-        public string SystemTag { get; set; }
     }
 
     /// <summary>
@@ -243,7 +226,6 @@ namespace uDTM.DataTypes
     public class FDTUserInformation : FdtXmlType
     {
         [XmlAttribute("userLevel")] public UserLevel UserLevel { get; set; } = UserLevel.Maintenance;
-        [XmlAttribute("userName")] public string UserName { get; set; }
     }
 
     public class UserInfo

@@ -20,7 +20,6 @@ namespace uDTM.DataTypes.ISA100
     {
         public const string CommunicationSchema = "x-schema:FdtISA100CommunicationSchema.xml";
         public const string FdtDataTypesSchema = "x-schema:FDTDataTypesSchema.xml";
-        public const string ISA100DataTypesSchema = "x-schema:FdtISA100DataTypesSchema.xml";
 
         public ISA100ConnectRequest ConnectRequest { get; set; }
         public ISA100ConnectResponse ConnectResponse { get; set; }
@@ -42,7 +41,6 @@ namespace uDTM.DataTypes.ISA100
         {
             XmlSerializerNamespaces xmlNamespaces = new XmlSerializerNamespaces();
             xmlNamespaces.Add("fdt", FdtDataTypesSchema);
-            xmlNamespaces.Add("isa100_11atypes", ISA100DataTypesSchema);
             XmlSerializer serializer = new XmlSerializer(typeof(ISA100Communication));
             using (StringWriter writer = new StringWriter())
             {
@@ -103,12 +101,6 @@ namespace uDTM.DataTypes.ISA100
     public class ISA100ConnectRequest
     {
         [XmlAttribute("tag", Namespace = ISA100Communication.FdtDataTypesSchema)] public string Tag { get; set; }
-        [XmlAttribute("address", Namespace = ISA100Communication.FdtDataTypesSchema)] public string Address { get; set; }
-        [XmlAttribute("burst", Namespace = ISA100Communication.ISA100DataTypesSchema)] public short Burst { get; set; }
-        /// <summary>
-        /// True when the request carries a burst.
-        /// </summary>
-        [XmlIgnore] public bool BurstSpecified { get; set; }
     }
 
     public class ISA100ConnectResponse

@@ -10,8 +10,7 @@ namespace uDTM.DataTypes
     #region User message
     public enum ResultStatus
     {
-        [XmlEnum("succeeded")] Succeeded,
-        [XmlEnum("failed")] Failed
+        [XmlEnum("succeeded")] Succeeded
     }
 
     /// <summary>

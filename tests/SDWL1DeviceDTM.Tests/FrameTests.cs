@@ -68,6 +68,29 @@ namespace SDWL1DeviceDTM.Tests
         }
 
         [Fact]
+        public void WithoutThePackageTheDeviceModelIsReportedNotInitialized()
+        {
+            string folder = Path.GetDirectoryName(TempFile("none"));
+            string frameFolder = Path.GetDirectoryName(typeof(FrameApplication).Assembly.Location);
+            foreach (string file in Directory.GetFiles(frameFolder).Where(F => !F.Contains("DeviceSDWL1Device.Package")))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            }
+            var start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(folder, "FdtFrame.exe") + "\" functions")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            using (var frame = System.Diagnostics.Process.Start(start))
+            {
+                string output = frame.StandardOutput.ReadToEnd();
+                Assert.True(frame.WaitForExit(60000));
+                Assert.Contains("the device model could not be initialized", output);
+                Assert.Equal(1, frame.ExitCode);
+            }
+        }
+
+        [Fact]
         public void UnknownCommandPrintsTheUsage()
         {
             int exitCode;

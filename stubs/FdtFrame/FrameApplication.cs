@@ -308,7 +308,7 @@ namespace FdtFrame
         /// </summary>
         private string ItemList(List<string> assignments)
         {
-            DtmItemInfoList infos = FdtXml.FromXml<DtmItemInfoList>(_Dtm.ItemListRequest());
+            DtmItemInfoList infos = uDPI.Util.Serializer<DtmItemInfoList>.Deserialize(_Dtm.ItemListRequest());
             var list = new DtmItemList { DtmItem = new List<DtmItem>() };
             foreach (string[] pair in assignments.Select(A => A.Split(new[] { '=' }, 2)))
             {

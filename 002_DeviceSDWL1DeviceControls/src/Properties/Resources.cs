@@ -1,6 +1,3 @@
-using System.Globalization;
-using System.Resources;
-
 namespace DeviceSDWL1Device.Properties
 {
     /// <summary>
@@ -9,24 +6,5 @@ namespace DeviceSDWL1Device.Properties
     /// </summary>
     internal class Resources
     {
-        private static ResourceManager _ResourceManager;
-
-        internal Resources()
-        {
-        }
-
-        internal static ResourceManager ResourceManager
-        {
-            get
-            {
-                if (_ResourceManager == null)
-                {
-                    _ResourceManager = new ResourceManager("DeviceSDWL1Device.Properties.Resources", typeof(Resources).Assembly);
-                }
-                return _ResourceManager;
-            }
-        }
-
-        internal static CultureInfo Culture { get; set; }
     }
 }

@@ -145,7 +145,7 @@ namespace uDTMBase.DeviceDtm
         /// </summary>
         public virtual bool Config(string userInformation)
         {
-            FDTUserInformation userInfo = FdtXml.FromXml<FDTUserInformation>(userInformation);
+            FDTUserInformation userInfo = uDPI.Util.Serializer<FDTUserInformation>.Deserialize(userInformation);
             if (userInfo == null)
             {
                 _Log.Error("UDeviceDtm2::Config: Invalid user information " + userInformation);
@@ -642,7 +642,7 @@ namespace uDTMBase.DeviceDtm
         /// </summary>
         public virtual string ReadRequest(string itemSelectionList)
         {
-            DtmItemSelectionList selection = FdtXml.FromXml<DtmItemSelectionList>(itemSelectionList);
+            DtmItemSelectionList selection = uDPI.Util.Serializer<DtmItemSelectionList>.Deserialize(itemSelectionList);
             if (selection == null)
             {
                 _Log.Error("UDeviceDtm2::ReadRequest: Invalid item selection list " + itemSelectionList);
@@ -658,7 +658,7 @@ namespace uDTMBase.DeviceDtm
         /// </summary>
         public virtual string WriteRequest(string itemList)
         {
-            DtmItemList items = FdtXml.FromXml<DtmItemList>(itemList);
+            DtmItemList items = uDPI.Util.Serializer<DtmItemList>.Deserialize(itemList);
             if (items == null)
             {
                 _Log.Error("UDeviceDtm2::WriteRequest: Invalid item list " + itemList);

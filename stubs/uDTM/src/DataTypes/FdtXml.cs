@@ -11,7 +11,7 @@ namespace uDTM.DataTypes
 {
     #region Xml helper
     /// <summary>
-    /// Serializes the FDT XML data types to text and back.
+    /// Serializes the FDT XML data types to text (uDPI.Util.Serializer reads them back).
     /// </summary>
     public static class FdtXml
     {
@@ -29,26 +29,6 @@ namespace uDTM.DataTypes
                 serializer.Serialize(xmlWriter, value);
                 xmlWriter.Flush();
                 return writer.ToString();
-            }
-        }
-
-        public static T FromXml<T>(string xml) where T : class
-        {
-            if (string.IsNullOrEmpty(xml))
-            {
-                return null;
-            }
-            try
-            {
-                XmlSerializer serializer = new XmlSerializer(typeof(T));
-                using (StringReader reader = new StringReader(xml))
-                {
-                    return serializer.Deserialize(reader) as T;
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                return null;
             }
         }
     }

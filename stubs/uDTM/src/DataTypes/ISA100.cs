@@ -3,7 +3,6 @@
 // device identification.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml.Serialization;
 using uDTM.Common.Utilities;
 
@@ -41,12 +40,7 @@ namespace uDTM.DataTypes.ISA100
         {
             XmlSerializerNamespaces xmlNamespaces = new XmlSerializerNamespaces();
             xmlNamespaces.Add("fdt", FdtDataTypesSchema);
-            XmlSerializer serializer = new XmlSerializer(typeof(ISA100Communication));
-            using (StringWriter writer = new StringWriter())
-            {
-                serializer.Serialize(writer, this, xmlNamespaces);
-                return writer.ToString();
-            }
+            return uDPI.Util.Serializer<ISA100Communication>.Serialize(this, xmlNamespaces);
         }
 
         /// <summary>
@@ -54,22 +48,7 @@ namespace uDTM.DataTypes.ISA100
         /// </summary>
         public static ISA100Communication ParseResponse(string xml)
         {
-            if (string.IsNullOrEmpty(xml))
-            {
-                return null;
-            }
-            try
-            {
-                XmlSerializer serializer = new XmlSerializer(typeof(ISA100Communication));
-                using (StringReader reader = new StringReader(xml))
-                {
-                    return serializer.Deserialize(reader) as ISA100Communication;
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                return null;
-            }
+            return uDPI.Util.Serializer<ISA100Communication>.Deserialize(xml);
         }
 
         /// <summary>
@@ -230,7 +209,7 @@ namespace uDTM.DataTypes.ISA100
 
         public static ISA100ChannelConfigurations Deserialize(string xml)
         {
-            return FdtXml.FromXml<ISA100ChannelConfigurations>(xml);
+            return uDPI.Util.Serializer<ISA100ChannelConfigurations>.Deserialize(xml);
         }
 
         public void Dispose()

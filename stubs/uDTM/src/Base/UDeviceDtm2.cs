@@ -308,8 +308,7 @@ namespace uDTMBase.DeviceDtm
             List<PersistantStorage> persistentStorage = null;
             try
             {
-                XmlSerializer serializer = new XmlSerializer(typeof(List<PersistantStorage>));
-                persistentStorage = serializer.Deserialize(stream) as List<PersistantStorage>;
+                persistentStorage = uDPI.Util.Serializer<List<PersistantStorage>>.Deserialize(stream);
             }
             catch (InvalidOperationException exception)
             {
@@ -610,14 +609,13 @@ namespace uDTMBase.DeviceDtm
 
         #region IDtmDocumentation
         /// <summary>
-        /// The DocumentVariables XML of a print page; functionCall is the function id (or holds
-        /// functionId="..."). Online the values are read from the device, offline from the data set.
+        /// The DocumentVariables XML of a print page; functionCall is the function id. Online the
+        /// values are read from the device, offline from the data set.
         /// </summary>
         public virtual string GetDocumentation(string functionCall)
         {
-            Match match = Regex.Match(functionCall ?? string.Empty, "functionId\\s*=\\s*\"(\\d+)\"");
             int functionId;
-            if (!int.TryParse(match.Success ? match.Groups[1].Value : (functionCall ?? string.Empty).Trim(), out functionId))
+            if (!int.TryParse(functionCall, out functionId))
             {
                 _Log.Error("UDeviceDtm2::GetDocumentation: Invalid function call " + functionCall);
                 return string.Empty;

@@ -45,20 +45,6 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             _Log = logger;
         }
 
-        /// <summary>
-        /// JobGetDeviceStatus constructor
-        /// </summary>
-        /// <param name="jobId">Guid</param>
-        /// <param name="jobManager">IJobManager</param>
-        /// <param name="device">IServerDevice</param>
-        /// <param name="logger">ILogger</param>
-        public JobGetDeviceStatus(Guid jobId, IJobManager jobManager, IServerDevice device, ILogger logger)
-            : base(jobId, jobManager)
-        {
-            _Device = device;
-            _Log = logger;
-        }
-
         #endregion
 
         #region Public Methods

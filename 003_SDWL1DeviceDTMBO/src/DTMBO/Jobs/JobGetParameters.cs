@@ -46,24 +46,6 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             _Logger = logger;
         }
 
-        /// <summary>
-        /// Initiates JobGetParameters.
-        /// </summary>
-        /// <param name="jobId">Guid</param>
-        /// <param name="jobManager">IJobManager</param>
-        /// <param name="applicationDomain">Application domain of the semantic information</param>
-        /// <param name="exportItemMap">Dictionary of exported item ids and names</param>
-        /// <param name="device">IServerDevice</param>
-        /// <param name="logger">ILogger</param>
-        public JobGetParameters(Guid jobId, IJobManager jobManager, String applicationDomain, Dictionary<String, String> exportItemMap, IServerDevice device, ILogger logger)
-            : base(jobId, jobManager)
-        {
-            _ApplicationDomain = applicationDomain;
-            _ExportItemMap = exportItemMap;
-            _Device = device;
-            _Logger = logger;
-        }
-
         #endregion
 
         #region Public Methods

@@ -53,24 +53,6 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             _AbortCallBack = abortCallback;
         }
 
-        /// <summary>
-        /// Represents the job for comparing the data set with the device.
-        /// </summary>
-        /// <param name="jobId">Represents the JobId</param>
-        /// <param name="jobManager">Represents the interface to job process management.</param>
-        /// <param name="device">Represents the interface for operations connected to a device in online mode.</param>
-        /// <param name="logger">Represents the interface to provide logging feature.</param>
-        /// <param name="progressCallback">Delegate used to provide progress information to the caller.</param>
-        /// <param name="abortCallback">Delegate used to abort an operation.</param>
-        public JobOnlineCompare(Guid jobId, IJobManager jobManager, IServerDevice device, ILogger logger, ProgressCallback progressCallback, AbortCallback abortCallback)
-            : base(jobId, jobManager)
-        {
-            _Device = device;
-            _Logger = logger;
-            _ProgressCallBack = progressCallback;
-            _AbortCallBack = abortCallback;
-        }
-
         #endregion
 
         #region Public Methods

@@ -47,24 +47,6 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             _DtmItems = dtmItems;
         }
 
-        /// <summary>
-        /// JobWriteDeviceInstanceParameters constructor
-        /// </summary>
-        /// <param name="jobId">Guid</param>
-        /// <param name="jobManager">IJobManager</param>
-        /// <param name="exportItemMap">Dictionary of exported item ids and names</param>
-        /// <param name="device">IServerDevice</param>
-        /// <param name="logger">ILogger</param>
-        /// <param name="dtmItems">Items and values given by the FDT client</param>
-        public JobWriteDeviceInstanceParameters(Guid jobId, IJobManager jobManager, Dictionary<String, String> exportItemMap, IServerDevice device, ILogger logger, DtmItemList dtmItems)
-            : base(jobId, jobManager)
-        {
-            _Device = device;
-            _Log = logger;
-            _ExportItemMap = exportItemMap;
-            _DtmItems = dtmItems;
-        }
-
         #endregion
 
         #region Public Methods

@@ -43,7 +43,9 @@ namespace SDWL1DeviceDTM.Tests
         public void OfflineWriteIsReadBackFromTheProjectsDataSet()
         {
             string project = FrameTests.TempFile("project.xml");
-            Assert.Contains("alarm1_point (Good)", FrameTests.Run("--project", project, "write", "--offline", "alarm1_point=30"));
+            string written = FrameTests.Run("--project", project, "write", "--offline", "alarm_delay_time=xyz", "alarm1_point=30");
+            Assert.Contains("alarm_delay_time (Bad)", written);
+            Assert.Contains("alarm1_point (Good)", written);
             string output = FrameTests.Run("--project", project, "read", "--offline", "alarm1_point", "alarm2_point");
             Assert.Contains("alarm1_point = 30 (Good)", output);
             // Neither uploaded nor written: the new data set has no value for it.

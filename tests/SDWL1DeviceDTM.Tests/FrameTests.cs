@@ -152,7 +152,9 @@ namespace SDWL1DeviceDTM.Tests
             Assert.Contains("product_type = 2 (Good)", read);
             Assert.Contains("eu_100 = 100 (Good)", read);
             Assert.Contains("nosuch =  (Bad)", read);
-            Assert.Contains("alarm1_point (Good)", Run("--device", device, "write", "alarm1_point=20"));
+            string written = Run("--device", device, "write", "alarm_delay_time=abc", "alarm1_point=20");
+            Assert.Contains("alarm_delay_time (Bad)", written);
+            Assert.Contains("alarm1_point (Good)", written);
             Assert.Contains("alarm1_point = 20 (Good)", Run("--device", device, "read", "alarm1_point"));
         }
 

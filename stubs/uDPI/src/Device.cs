@@ -520,7 +520,14 @@ namespace uDPI.Device
             {
                 foreach (WriteSpecifier specifier in writeSpecifiers ?? new DpiList<WriteSpecifier>())
                 {
-                    results.Add(IsOffline(mode) ? WriteOffline(specifier) : WriteOnline(specifier));
+                    try
+                    {
+                        results.Add(IsOffline(mode) ? WriteOffline(specifier) : WriteOnline(specifier));
+                    }
+                    catch (Exception exception) when (exception is FormatException || exception is OverflowException || exception is InvalidCastException)
+                    {
+                        results.Add(BadWrite(specifier.Name, "Value does not fit the data type of " + specifier.Name));
+                    }
                 }
             }, () =>
             {
@@ -671,6 +678,7 @@ namespace uDPI.Device
                 return BadWrite(specifier.Name, "Device is not connected");
             if (specifier.Value == null || specifier.Value.Value == null)
                 return BadWrite(specifier.Name, "No value to write");
+            DataValue value = DataValue.GetDataValue(DPIUtility.GetDataType(variable.DataType), specifier.Value.Value);
             ISA100Command command = CreateCommand(variable);
             TransactionRequest request = command == null ? null : command.CreateWriteRequest(variable.Name, specifier.Value.Value);
             if (request == null)
@@ -681,7 +689,7 @@ namespace uDPI.Device
                 return BadWrite(specifier.Name, errorInfo);
             lock (_Cache)
             {
-                _Cache[variable.Name] = new ReadResult(variable.Name, DataValue.GetDataValue(DPIUtility.GetDataType(variable.DataType), specifier.Value.Value), StatusCode.Good, null);
+                _Cache[variable.Name] = new ReadResult(variable.Name, value, StatusCode.Good, null);
             }
             return new WriteResult(specifier.Name, StatusCode.Good, null);
         }

@@ -1,5 +1,5 @@
 // Stand-in for the device package runtime (uDPI), UI part: the package's UI definition
-// (embedded file PackageUI.xml, format in notes/UI_NOTES.md) read with XmlSerializer. WPF-free.
+// (embedded file PackageUI.xml) read with XmlSerializer. WPF-free.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -524,7 +524,7 @@ namespace uDPI.Device
                     {
                         results.Add(IsOffline(mode) ? WriteOffline(specifier) : WriteOnline(specifier));
                     }
-                    catch (Exception exception) when (exception is FormatException || exception is OverflowException || exception is InvalidCastException)
+                    catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                     {
                         results.Add(BadWrite(specifier.Name, "Value does not fit the data type of " + specifier.Name));
                     }

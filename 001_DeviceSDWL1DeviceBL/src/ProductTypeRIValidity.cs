@@ -45,9 +45,8 @@ namespace DeviceSDWL1Device.BL
 			ReadResult productType = readResults.Find(R => R.Name.Equals("product_type"));
 			if (productType != null && productType.GetValue() != null)
 			{
-				// The value is compared as a string, so "1" and "01" are different. Only the
-				// change to disabled raises _FeatureValueChanged, so a switch to enabled is not
-				// reported.
+				// The value is compared as a string, so "1" and "01" are different. Both the
+				// change to disabled and the change to enabled raise _FeatureValueChanged.
 				if (productType.GetValue().ToString() == "1")
 				{
 					_IsValidityEnabled = false;
@@ -56,6 +55,7 @@ namespace DeviceSDWL1Device.BL
 				else
 				{
 					_IsValidityEnabled = true;
+					_FeatureValueChanged(_Name);
 				}
 			}
 		}

@@ -32,6 +32,7 @@ namespace DeviceSDWL1Device.BL
 	{
 		private Int32 _ProcessItemLength;
 		public String _ProcessItemValue = String.Empty;
+		private String _ProcessItemName = String.Empty;
 
 		public ReadBitEnumCommand(IDataSource dataSource, ISA100CommandDefinition commandDefinition, ISA100CommandConfiguration commandConfiguration, ILogger logger)
 			: base(dataSource, commandDefinition, commandConfiguration, logger)
@@ -110,6 +111,7 @@ namespace DeviceSDWL1Device.BL
 			}
 			// This second pass runs after all raw parameters are unpacked, so the process item it
 			// refers to already holds its value.
+			_ProcessItemValue = String.Empty;
 			foreach (Parameter isa100Param in _Responses)
 			{
 				if (!String.IsNullOrEmpty(isa100Param.ProcessItemName))
@@ -119,9 +121,9 @@ namespace DeviceSDWL1Device.BL
 					{
 						Int64 processItemValue = -1;
 						// The process item value is cached in _ProcessItemValue and reused by the
-						// next consecutive bit-enum parameters. It is cleared only when a plain
-						// parameter follows.
-						if (String.IsNullOrEmpty(_ProcessItemValue))
+						// next consecutive bit-enum parameters of the same process item. It is
+						// cleared at the start of each unpack and when a plain parameter follows.
+						if (String.IsNullOrEmpty(_ProcessItemValue) || _ProcessItemName != isa100Param.ProcessItemName)
 						{
 							if (isa1000processItemParam.DataType == "Bool")
 							{
@@ -130,12 +132,14 @@ namespace DeviceSDWL1Device.BL
 							else if (!Int64.TryParse(isa1000processItemParam.Value.ToString(), out processItemValue))
 							{
 								_Log.Error("ReadBitEnumCommand :: UnpackData : Failed to typecast value to integer", LogType.FileOnly);
+								return false;
 							}
 							// The bit width comes from the dependent parameter's length for Byte
 							// items and from the process item otherwise. For example 2 bytes gives
 							// 16.
 							_ProcessItemLength = isa1000processItemParam.DataType == "Byte" ? (isa100Param.Length * 8) : (isa1000processItemParam.Length * 8);
 							_ProcessItemValue = processItemValue.ToString();
+							_ProcessItemName = isa100Param.ProcessItemName;
 						}
 						if (!String.IsNullOrEmpty(_ProcessItemValue))
 						{

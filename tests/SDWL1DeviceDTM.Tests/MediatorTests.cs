@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using FdtFrame;
 using uDPI.Common;
 using uDPI.DataTypes;
 using uDPI.DataTypes.DataValues;
+using uDPI.Feature;
 using uDPI.UI;
 using Xunit;
 using RadioButton = DeviceSDWL1Device.Controls.RadioButton;
@@ -142,6 +144,27 @@ namespace SDWL1DeviceDTM.Tests
                 Assert.False(controllers[0].GetControl("DeviceimageEC").Visible);
                 Assert.True(controllers[1].GetControl("ox_atom").Visible);
                 Assert.False(controllers[1].GetControl("ec_set_voltage").Visible);
+            }
+        }
+
+        /// <summary>
+        /// The RI feature reports its change to disabled (RI) and back to enabled (EC).
+        /// </summary>
+        [Fact]
+        public void TheRIFeatureReportsEachChangeOfTheProductType()
+        {
+            using (var session = new FrameUiTests.UiSession(FrameTests.DeviceFile("1/3=01")))
+            {
+                var feature = (FeatureBase)Activator.CreateInstance(typeof(RadioButton).Assembly.GetType("DeviceSDWL1Device.BL.ProductTypeRIValidity"),
+                    BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new object[] { "ProductTypeRI", null, session.Device, session.Log }, null);
+                var reported = new List<bool>();
+                feature.ValueChanged += (name) => reported.Add(feature.IsFeatureEnabled(name));
+                foreach (byte productType in new byte[] { 1, 2 })
+                {
+                    session.Frame.Device.Write(1, 3, new[] { productType });
+                    session.Device.Read(new OperationContext { OperationMode = OperationMode.Online }, feature.GetFeatureItems(), feature.UpdateFeatureValues, null, null).AsyncWaitHandle.WaitOne();
+                }
+                Assert.Equal(new[] { false, true }, reported);
             }
         }
 

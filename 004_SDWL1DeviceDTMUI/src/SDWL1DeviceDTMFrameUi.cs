@@ -153,18 +153,17 @@ namespace SDWL1DeviceDTM.UI
         /// <param name="isOnlineNotification">The is->A notification is an online notification.</param>
         public void NotifyAuditTrailEvents(DpiList<AuditTrailNotification> auditTrailNotifications, string additionalDescription, bool isOnlineNotification)
         {
-            // All notifications are folded into one AuditTrailEvent; a later parameter change
-            // overwrites an earlier one, and likewise for function events, so only the last of
-            // each kind in the list is logged.
+            // The frame takes one AuditTrailEvent a document, so each notification is logged in
+            // an event of its own.
             FdtAuditTrail fdtAuditTrailEvent = new FdtAuditTrail();
-            AuditTrailEvent auditTrailEvent = new AuditTrailEvent();
-            auditTrailEvent.Descriptor = additionalDescription;
-            // Null entries are skipped, but a parameter change without BeforeChange or AfterChange
-            // ends the whole method, so nothing at all is logged for that call.
+            // Null entries are skipped, and so is a parameter change without BeforeChange or
+            // AfterChange; the other notifications of the call are still logged.
             foreach (AuditTrailNotification auditNotification in auditTrailNotifications)
             {
                 if (auditNotification != null)
                 {
+                    AuditTrailEvent auditTrailEvent = new AuditTrailEvent();
+                    auditTrailEvent.Descriptor = additionalDescription;
                     AuditTrailVariableEvent variableEvent = null;
                     AuditTrailFunctionEvent functionEvent = null;
 
@@ -182,7 +181,7 @@ namespace SDWL1DeviceDTM.UI
 
                         if (parameterChange.BeforeChange == null)
                         {
-                            return;
+                            continue;
                         }
 
                         variableEvent.Name = parameterChange.BeforeChange.Name;
@@ -192,11 +191,11 @@ namespace SDWL1DeviceDTM.UI
 
                         variableEvent.ChangedTo = new ChangedTo();
                         variableEvent.ChangedTo.AuditTrailVariable = new AuditTrailVariable();
-                        // ChangedTo is attached before this check, but returning here drops the
+                        // ChangedTo is attached before this check, but skipping here drops the
                         // event entirely.
                         if (parameterChange.AfterChange == null)
                         {
-                            return;
+                            continue;
                         }
 
                         variableEvent.ChangedTo.AuditTrailVariable.Display = string.Format("Name: {0} & Value: {1}", parameterChange.AfterChange.Name, parameterChange.AfterChange.Value);
@@ -234,25 +233,23 @@ namespace SDWL1DeviceDTM.UI
 
                         auditTrailEvent.AuditTrailFunctionEvent = functionEvent;
                     }
+
+                    fdtAuditTrailEvent.AuditTrailEvent = auditTrailEvent;
+
+                    var fdtAuditTrailEventString = fdtAuditTrailEvent.ToString();
+                    if (string.IsNullOrEmpty(fdtAuditTrailEventString))
+                    {
+                        _Log.Error("SDWL1DeviceDTMFrameUi::NotifyAuditTrailEvents:Unable to invoke audit trail event, failed to serialize the fdtAuditTrailEvent", LogType.FileOnly);
+                        continue;
+                    }
+
+                    // Only this method and Read and Write check the connector; the message box, progress
+                    // and launch methods call it unchecked.
+                    if (_UDtmUIConnector != null)
+                    {
+                        _UDtmUIConnector.LogAuditTrailEvent(fdtAuditTrailEventString);
+                    }
                 }
-            }
-
-            fdtAuditTrailEvent.AuditTrailEvent = auditTrailEvent;
-
-            // An empty list still yields an event that carries only the descriptor, and it is
-            // logged if it serializes.
-            var fdtAuditTrailEventString = fdtAuditTrailEvent.ToString();
-            if (string.IsNullOrEmpty(fdtAuditTrailEventString))
-            {
-                _Log.Error("SDWL1DeviceDTMFrameUi::NotifyAuditTrailEvents:Unable to invoke audit trail event, failed to serialize the fdtAuditTrailEvent", LogType.FileOnly);
-                return;
-            }
-
-            // Only this method and Read and Write check the connector; the message box, progress
-            // and launch methods call it unchecked.
-            if (_UDtmUIConnector != null)
-            {
-                _UDtmUIConnector.LogAuditTrailEvent(fdtAuditTrailEventString);
             }
         }
 

@@ -101,16 +101,19 @@ namespace SDWL1DeviceDTM.Tests
                 session.FrameUi.NotifyAuditTrailEvents(new DpiList<AuditTrailNotification>
                 {
                     new ParameterChangeNotification { BeforeChange = new AuditTrailValue { Name = "alarm1_point", Value = 25 }, AfterChange = new AuditTrailValue { Name = "alarm1_point", Value = 30 } },
+                    new ParameterChangeNotification { BeforeChange = new AuditTrailValue { Name = "alarm2_point", Value = 40 }, AfterChange = new AuditTrailValue { Name = "alarm2_point", Value = 45 } },
                     new FunctionStartNotification { Name = "reset_energy_method", Descriptor = "Reset" }
                 }, "changed by the user", true);
-                string xml = session.Frame.AuditTrail.Single();
-                Assert.Contains("Name: alarm1_point &amp; Value: 30", xml);
-                Assert.Contains("Function Name: reset_energy_method &amp; Descriptor: Reset", xml);
-                Assert.Contains("changed by the user", xml);
+                // Each notification reaches the frame as an event of its own.
+                Assert.Equal(3, session.Frame.AuditTrail.Count);
+                Assert.Contains("Name: alarm1_point &amp; Value: 30", session.Frame.AuditTrail[0]);
+                Assert.Contains("Name: alarm2_point &amp; Value: 45", session.Frame.AuditTrail[1]);
+                Assert.Contains("Function Name: reset_energy_method &amp; Descriptor: Reset", session.Frame.AuditTrail[2]);
+                Assert.All(session.Frame.AuditTrail, X => Assert.Contains("changed by the user", X));
 
-                // A parameter change without its value before drops the whole call.
+                // A parameter change without its value before is not logged.
                 session.FrameUi.NotifyAuditTrailEvents(new DpiList<AuditTrailNotification> { new ParameterChangeNotification { AfterChange = new AuditTrailValue { Name = "alarm1_point", Value = 30 } } }, string.Empty, true);
-                Assert.Single(session.Frame.AuditTrail);
+                Assert.Equal(3, session.Frame.AuditTrail.Count);
             }
         }
 

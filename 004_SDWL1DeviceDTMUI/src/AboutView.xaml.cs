@@ -182,10 +182,9 @@ namespace SDWL1DeviceDTM.UI
                 {
                     if (stream != null)
                     {
-                        // BitmapFrame.Create is called with no cache option, so the frame may
-                        // still read from the stream after it is disposed at the end of the using
-                        // block.
-                        image.Source = BitmapFrame.Create(stream);
+                        // The frame is decoded while the stream is open, as the stream is disposed at
+                        // the end of the using block.
+                        image.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                         stream.Close();
                     }
                     else

@@ -245,14 +245,15 @@ namespace SDWL1DeviceDTM.UI
             // runs while the unload is still in progress.
             handle.AsyncWaitHandle.WaitOne();
 
-            // The connector is told about the release only when the unload succeeded. Either way
-            // the method returns true.
-            if (_UIDeviceModel.EndUnloadDeviceUI(handle))
+            // The connector is told about the release only when the unload succeeded, and the
+            // method returns whether it did.
+            bool released = _UIDeviceModel.EndUnloadDeviceUI(handle);
+            if (released)
             {
                 _DtmUIConnector.OnActiveXRelease(_InvokeID);
             }
 
-            return true;
+            return released;
         }
 
         #endregion IDtmActiveXControl Implementations

@@ -466,7 +466,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             {
                 _FormatterResetEvent = new AutoResetEvent(false);
                 // The handler subscribes before SubscribeAll, so a completion raised during that
-                // call is not missed. The handler is never removed.
+                // call is not missed. Dispose removes it when the job ends.
                 this._Device.FormatterManager.FormattersReadComplete += FormatterManager_OnAllFormattersReadComplete;
                 // EventedRead maps to a cache read. Every other mode reads from the device.
                 var operationMode = this._OperationMode == uDTM.DataTypes.OperationMode.EventedRead ? uDPI.Common.OperationMode.EventedCacheRead : uDPI.Common.OperationMode.Read;
@@ -822,9 +822,9 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             }
 
             VariableDefinition unitVariableDefinition = this._Device.FDADeviceConfiguration.GetVariableDefinition(variableDefinition.Unit);
-            // Fixed units need no device read. A missing unit definition (null) is not fixed
-            // either, so its Name is read in the final else.
-            if (!(unitVariableDefinition is FixedUnitVariableDefinition))
+            // Fixed units need no device read, and a missing unit definition (null) has
+            // nothing to read.
+            if (unitVariableDefinition != null && !(unitVariableDefinition is FixedUnitVariableDefinition))
             {
                 if (unitVariableDefinition is SpecialUnitVariableDefinition)
                 {
@@ -967,7 +967,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         #region Inherited Methods
 
         /// <summary>
-        /// The wait handles are closed and nulled, so late complete events find null and skip Set.
+        /// The complete handlers are removed from the device, and the wait handles are closed and nulled.
         /// </summary>
         protected override void Dispose(bool isDisposed)
         {
@@ -975,11 +975,13 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             {
                 if (_FormatterResetEvent != null)
                 {
+                    this._Device.FormatterManager.FormattersReadComplete -= FormatterManager_OnAllFormattersReadComplete;
                     _FormatterResetEvent.Close();
                     _FormatterResetEvent = null;
                 }
                 if (_FeatureResetEvent != null)
                 {
+                    this._Device.FeatureManager.FeaturesReadComplete -= FeatureManager_OnAllFeaturesReadComplete;
                     _FeatureResetEvent.Close();
                     _FeatureResetEvent = null;
                 }

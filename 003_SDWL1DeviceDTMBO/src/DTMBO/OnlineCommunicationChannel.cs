@@ -60,22 +60,26 @@ namespace SDWL1DeviceDTM.BO.DTMBO
             Func<uDPI.DataTypes.Communication.ConnectResponse> temp =
                 () =>
                 {
+                    // The device is taken once, so a Dispose on another thread cannot null it
+                    // between the check and the call.
+                    IServerDevice device = this._Device;
                     // A channel with no device, including one already disposed, completes with a
                     // null ConnectResponse instead of throwing.
-                    if (this._Device == null)
+                    if (device == null)
                         return null;
 
-                    // A failed enable is only logged; the caller still gets a normal
-                    // ConnectResponse and cannot tell the two cases apart.
-                    if (!this._Device.EnableCommunication(this))
+                    // A failed enable completes with a null ConnectResponse, which the caller
+                    // counts as a failed connection.
+                    if (!device.EnableCommunication(this))
                     {
                         _Log.Error("OnlineCommunicationChannel::BeginEnableCommunication:Failed to enable the online device communication", LogType.FILE);
+                        return null;
                     }
                     return new uDPI.DataTypes.Communication.ConnectResponse();
                 };
-            // The delegate itself is passed as the async state so that EndEnableCommunication can
-            // retrieve it and call EndInvoke; the caller's asyncState is not used.
-            return temp.BeginInvoke(asyncCallback, temp); // calls the async method                                
+            // The caller's asyncState is passed on; EndEnableCommunication finds the delegate
+            // through the AsyncResult that BeginInvoke returns and calls EndInvoke.
+            return temp.BeginInvoke(asyncCallback, asyncState); // calls the async method                                
 
         }
 
@@ -86,9 +90,9 @@ namespace SDWL1DeviceDTM.BO.DTMBO
         /// <returns>ConnectResponse</returns>
         public uDPI.DataTypes.Communication.ConnectResponse EndEnableCommunication(IAsyncResult asyncResult)
         {
-            // This relies on the AsyncState set in BeginEnableCommunication; passing in an
+            // This relies on the AsyncResult returned by BeginEnableCommunication; passing in an
             // IAsyncResult from another source gives a null delegate.
-            return (asyncResult.AsyncState as Func<uDPI.DataTypes.Communication.ConnectResponse>).EndInvoke(asyncResult);
+            return ((asyncResult as System.Runtime.Remoting.Messaging.AsyncResult).AsyncDelegate as Func<uDPI.DataTypes.Communication.ConnectResponse>).EndInvoke(asyncResult);
         }
 
         /// <summary>
@@ -103,18 +107,20 @@ namespace SDWL1DeviceDTM.BO.DTMBO
             Func<uDPI.DataTypes.Communication.DisconnectResponse> temp =
                 () =>
                 {
+                    // As with enable, the device is taken once.
+                    IServerDevice device = this._Device;
                     // A channel with no device, including one already disposed, completes with a
                     // null DisconnectResponse.
-                    if (this._Device == null)
+                    if (device == null)
                         return null;
 
-                    this._Device.DisableCommunication();    // disable the communication on the device
+                    device.DisableCommunication();    // disable the communication on the device
 
                     return new uDPI.DataTypes.Communication.DisconnectResponse();
                 };
-            // As with enable, the delegate is the async state that EndDisableCommunication depends
-            // on; the caller's asyncState is dropped.
-            return temp.BeginInvoke(asyncCallback, temp); // calls the async method                                
+            // As with enable, the caller's asyncState is passed on and EndDisableCommunication
+            // finds the delegate through the returned AsyncResult.
+            return temp.BeginInvoke(asyncCallback, asyncState); // calls the async method                                
         }
 
         /// <summary>
@@ -124,7 +130,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO
         /// <returns>DisconnectResponse</returns>
         public uDPI.DataTypes.Communication.DisconnectResponse EndDisableCommunication(IAsyncResult asyncResult)
         {
-            return (asyncResult.AsyncState as Func<uDPI.DataTypes.Communication.DisconnectResponse>).EndInvoke(asyncResult);
+            return ((asyncResult as System.Runtime.Remoting.Messaging.AsyncResult).AsyncDelegate as Func<uDPI.DataTypes.Communication.DisconnectResponse>).EndInvoke(asyncResult);
         }
 
         /// <summary>

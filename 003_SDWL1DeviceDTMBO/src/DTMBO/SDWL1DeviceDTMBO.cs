@@ -165,6 +165,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
             RegistryKey sdwl1ISA100Config = rk.CreateSubKey(ISA100, RegistryKeyPermissionCheck.ReadWriteSubTree);
             sdwl1ISA100Config.SetValue("", uDTM.Common.BusProtocols.BusProtocol_ISA100_11a_6LoWPAN.ToString());
             sdwl1ISA100Config.Close();
+            rk.Close();
         }
 
         /// <summary>
@@ -178,8 +179,9 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
             dtmKeyName.Replace(@"HKEY_CLASSES_ROOT\", "");
 
             // This key is opened but never used, because the whole class key tree is deleted
-            // below.
+            // below; it is closed before the delete.
             RegistryKey rk = Registry.ClassesRoot.OpenSubKey(dtmKeyName.ToString(), true);
+            rk?.Close();
 
             // DeleteSubKeyTree throws if the key does not exist, so unregistering twice fails.
             Registry.ClassesRoot.DeleteSubKeyTree(dtmKeyName.ToString());

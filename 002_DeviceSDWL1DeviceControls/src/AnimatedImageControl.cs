@@ -144,9 +144,8 @@ namespace DeviceSDWL1Device.Controls
             }
             using (Stream imgStream = Device.Package.GetFileStream(newSource))
             {
-                // The default cache option decodes lazily, so the frames may still read from the
-                // stream after it is disposed at the end of the using block.
-                _Decoder = new GifBitmapDecoder(imgStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                // OnLoad decodes the frames now, as the stream is disposed at the end of the using block.
+                _Decoder = new GifBitmapDecoder(imgStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                 if (_Decoder != null)
                 {
                     Source = _Decoder.Frames[0];

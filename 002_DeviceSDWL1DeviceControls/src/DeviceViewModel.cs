@@ -346,10 +346,9 @@ namespace DeviceSDWL1Device.Controls
                     image = new System.Windows.Media.Imaging.BitmapImage();
 
                     image.BeginInit();
-                    // With CacheOption None, the image is decoded lazily from the stream. The
-                    // stream is disposed right after EndInit, so loading depends on EndInit having
-                    // read what it needs first.
-                    image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
+                    // With CacheOption OnLoad, EndInit decodes the whole image, as the stream is
+                    // disposed right after it.
+                    image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                     image.StreamSource = stream;
                     image.EndInit();
                     image.Freeze();

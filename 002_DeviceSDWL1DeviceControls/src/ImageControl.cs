@@ -234,9 +234,8 @@ namespace DeviceSDWL1Device.Controls
             {
                 if (ImageStream != null)
                 {
-                    // BitmapFrame.Create with default options may read the stream lazily, and the
-                    // stream is closed right after it.
-                    Source = BitmapFrame.Create(ImageStream);
+                    // OnLoad decodes the picture now, as the stream is closed right after it.
+                    Source = BitmapFrame.Create(ImageStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     ImageStream.Close();
                 }
                 else

@@ -131,7 +131,7 @@ namespace DeviceSDWL1Device.Controls
                         _Log.Error(string.Format("ImageState::GetImageSource:Failed to load Image Source. Unable to get stream object for the resource {0}", fileName));
                         return;
                     }
-                    _Icon.Source = BitmapFrame.Create(ImageStream);
+                    _Icon.Source = BitmapFrame.Create(ImageStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     ImageStream.Close();
                 }
             }

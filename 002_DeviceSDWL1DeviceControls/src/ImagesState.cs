@@ -77,7 +77,7 @@ namespace DeviceSDWL1Device.Controls
             {
                 if (ImageStream != null)
                 {
-                    _Icon.Source = BitmapFrame.Create(ImageStream);
+                    _Icon.Source = BitmapFrame.Create(ImageStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     ImageStream.Close();
                 }
                 else

@@ -101,7 +101,7 @@ namespace DeviceSDWL1Device.Controls
                 {
                     if (stream != null)
                     { 
-                        imgIcon.Source = BitmapFrame.Create(stream);
+                        imgIcon.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                         stream.Close();
                     }
                     else

@@ -530,8 +530,9 @@ namespace DeviceSDWL1Device.Controls
         }
 
         /// <summary>
-        /// The popup and method dialogs share one LIFO stack. Closing pops the top entry and makes
-        /// the next one current. The main view is enabled again only when the stack is empty.
+        /// The popup and method dialogs share one LIFO stack. Closing pops the top entry; the
+        /// topmost popup left on it becomes current. The main view is enabled again only when the
+        /// stack is empty.
         /// </summary>
         private void OnOverlayClosed(object sender)
         {
@@ -552,7 +553,7 @@ namespace DeviceSDWL1Device.Controls
             }
             else
             {
-                SelectedMethodLanucher = _WidgetStack.Peek();
+                SelectedMethodLanucher = _WidgetStack.OfType<Overlay>().FirstOrDefault();
             }
 
             if (SelectedLauncher == null)
@@ -578,23 +579,22 @@ namespace DeviceSDWL1Device.Controls
             {
                 _WidgetStack.Pop();
             }
-            // The method dialog is cleared when the stack is empty or when the next entry down is
-            // a popup Overlay. A method overlay only becomes current again if it sits directly
-            // below.
+            // When the stack is empty or the next entry down is a popup Overlay, the topmost
+            // method dialog left below it, if any, becomes current.
             if (_WidgetStack.Count == 0 || _WidgetStack.Peek() is Overlay)
             {
-                SelectedPopupLanucher = null;
+                SelectedPopupLanucher = _WidgetStack.OfType<MethodOverlay>().FirstOrDefault();
                 DeviceViewEnabled = true;
             }
             else
             {
                 SelectedPopupLanucher = _WidgetStack.Peek();
             }
-            // The view is enabled again only when no popup overlay remains either. The enable call
-            // in the previous branch can be undone only through this check's outcome.
-            if (SelectedMethodLanucher == null)
+            // The view is enabled again only when the stack is empty. A popup or method dialog
+            // left on it undoes the enable call in the previous branch.
+            if (_WidgetStack.Count > 0)
             {
-                DeviceViewEnabled = true;
+                DeviceViewEnabled = false;
             }
             OvelayEnable = true;
 

@@ -246,9 +246,9 @@ namespace DeviceSDWL1Device.Controls
                 return;
             }
 
-            if (Device == null)
+            if (Device == null || Device.FDADeviceConfiguration == null)
             {
-                _Log.Error(string.Format("ButtonControl :: SetLabel : Failed to set label for definition {0}. Device is Null", Definition), LogType.FileAndService);
+                _Log.Error(string.Format("ButtonControl :: SetLabel : Failed to set label for definition {0}. Device or its configuration is Null", Definition), LogType.FileAndService);
                 return;
             }
 

@@ -24,6 +24,7 @@ namespace DeviceSDWL1Device.Controls
     {
         private ImageSource _Source;
         private bool _IsInitialize = false;
+        private bool _IsDeviceChange = false;
         /// <summary>
         /// The Checked and Unchecked handlers are attached in the constructor, before Initialize
         /// assigns DataItem. Both handlers read DataItem.
@@ -122,11 +123,13 @@ namespace DeviceSDWL1Device.Controls
                 return;
             }
                             
+            // The values are set before the box, so the Checked or Unchecked handler compares the
+            // box with the new device value and leaves the item unmarked.
             if (Dispatcher.CheckAccess())
             {
-                this.CheckBoxText.IsChecked = this.DataItem.Checked = value;
-                this.DataItem.Value = value;
                 this.DataItem.DeviceValue = value;
+                this.DataItem.Value = value;
+                this.CheckBoxText.IsChecked = this.DataItem.Checked = value;
             }               
             else
                 Dispatcher.Invoke(new Action(() => { SetDataItemChecked(value); }));
@@ -160,7 +163,7 @@ namespace DeviceSDWL1Device.Controls
         }
         void OnUnChecked(object sender, RoutedEventArgs e)
         {
-           OnDataChanged();
+           OnDataChanged(isResult: _IsDeviceChange);
            // DataItem must be assigned by Initialize before any check change. A change raised
            // earlier fails on the tooltip line.
            StatusImage.ToolTip = DataItem.StatusToolTip;
@@ -168,7 +171,7 @@ namespace DeviceSDWL1Device.Controls
 
         void OnChecked(object sender, RoutedEventArgs e)
         {
-           OnDataChanged();
+           OnDataChanged(isResult: _IsDeviceChange);
            StatusImage.ToolTip = DataItem.StatusToolTip;
         }
 
@@ -298,9 +301,13 @@ namespace DeviceSDWL1Device.Controls
 
                
                 DataItem.Checked = result;
+                // A flip of the box raised here runs OnDataChanged with isResult set, so the device
+                // side value is not stored as a user value.
+                _IsDeviceChange = true;
                 this.CheckBoxText.IsChecked = DataItem.Checked;
+                _IsDeviceChange = false;
 
-                // Only a false value runs OnDataChanged here. With isResult set, it compares
+                // A false value runs OnDataChanged here too. With isResult set, it compares
                 // against the device without storing a user value.
                 if (!result)
                 {

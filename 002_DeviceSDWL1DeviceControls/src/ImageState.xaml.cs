@@ -193,13 +193,11 @@ namespace DeviceSDWL1Device.Controls
         private void OnClick(object sender, RoutedEventArgs e)
         {
             _ImageButton.IsEnabled = false;
-            if (Device == null || Controller == null || Controller.Device == null || Definition == null)
+            if (Device == null || Controller == null || Controller.Device == null || Definition == null || DataItem == null || DataItem.Definition == null)
             {
-                Logger.Error("ImageState::OnClick:Image Button Click event failed. Device or Controller is null");
+                Logger.Error("ImageState::OnClick:Image Button Click event failed. Device, Controller or DataItem is null");
                 return;
             }
-            // DataItem and its Definition are not checked here, so clicking before a data item is
-            // set throws.
             EnumerationDefinition enumeration = Device.FDADeviceConfiguration.GetEnumeration(DataItem.Definition.Enum);
             if (enumeration == null)
             {

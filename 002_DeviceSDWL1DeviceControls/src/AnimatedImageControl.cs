@@ -21,9 +21,8 @@ namespace DeviceSDWL1Device.Controls
     {
         #region Gif Source DependencyProperty
         /// <summary>
-        /// Registered under the name "GifImageControl", not "GifSource"; bindings and styles must
-        /// use the registered name, and the change callback runs only when the value really
-        /// changes.
+        /// Registered under the name "GifSource", as the CLR property; the change callback runs
+        /// only when the value really changes.
         /// </summary>
         public static readonly DependencyProperty GifSourceProperty = DependencyProperty.Register("GifSource", typeof(string), typeof(AnimatedImageControl), new UIPropertyMetadata(string.Empty, GifSourceChanged));
         #endregion
@@ -199,12 +198,13 @@ namespace DeviceSDWL1Device.Controls
         }
 
         /// <summary>
-        /// Only references are cleared; a running animation is not removed from FrameIndex.
+        /// The running animation is removed from FrameIndex and the references are cleared.
         /// </summary>
         public virtual void Dispose(bool disposable)
         {
             if (disposable)
             {
+                BeginAnimation(FrameIndexProperty, null);
                 Device = null;
                 Controller = null;
                 Definition = null;

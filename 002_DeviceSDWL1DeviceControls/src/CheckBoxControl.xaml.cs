@@ -251,9 +251,12 @@ namespace DeviceSDWL1Device.Controls
                 _Log.Error(string.Format("CheckBox:: ResourceProviderLanguageChanged : Failed to get string {0} from resource provider. Device or Definition is Null", culture), LogType.FileAndService);
                 return;
             }
-            // Only the definition's Label is reloaded here, not the DataItem label fallback that
-            // Initialize uses.
-            CheckBoxText.Content = Device.ResourceProvider.GetString(Definition.Label);         
+            // The label is reloaded as Initialize chose it: the definition's Label, else the
+            // DataItem's.
+            if (!string.IsNullOrEmpty(Definition.Label))
+                CheckBoxText.Content = Device.ResourceProvider.GetString(Definition.Label);         
+            else if (DataItem != null && DataItem.Definition != null)
+                CheckBoxText.Content = Device.ResourceProvider.GetString(DataItem.Definition.Label);
         }
 
         protected override void OnDataItemPropertyChanged(object sender, PropertyChangedEventArgs e)

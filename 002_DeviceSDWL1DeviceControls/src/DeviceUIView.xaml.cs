@@ -107,7 +107,7 @@ namespace DeviceSDWL1Device.Controls
             set
             {
                 // A null value is ignored, so the current view model and DataContext stay in
-                // place; Dispose therefore cannot clear them through this setter.
+                // place; Dispose clears the field itself.
                 if (null != value)
                 {
                     _ViewModel = value;
@@ -800,9 +800,9 @@ namespace DeviceSDWL1Device.Controls
                 if (null != ViewModel)
                 {
                     ViewModel.Dispose();
-                    // Has no effect because the setter ignores null; ViewModel still refers to the
-                    // disposed model.
-                    ViewModel = null;
+                    // The field is cleared, as the setter ignores null, so a second Dispose does
+                    // not dispose the model again.
+                    _ViewModel = null;
                 }
 
                 _Device = null;

@@ -703,8 +703,10 @@ namespace DeviceSDWL1Device.Controls
                 }
 
                 // The callback runs when the write completes, which can be after the view was
-                // closed. It captures dtmWidget and widget, so it must not assume SelectedLauncher
-                // or SelectedMenu still hold what they held when the write started.
+                // closed. It captures dtmWidget, widget and the tab control they sit in, so it
+                // must not assume SelectedLauncher or SelectedMenu still hold what they held when
+                // the write started.
+                TabControlWidget tabLauncher = SelectedLauncher as TabControlWidget;
                 dtmWidget.Controller.WriteHotItemsAsync(Priorities.VeryHigh, writeResponse =>
                 {
                     // Even if call back function comes when the device view is closed, all trace information will be lost. 
@@ -756,7 +758,7 @@ namespace DeviceSDWL1Device.Controls
                     // state has changed.
                     if (dtmWidget.Controller.HandleErrorWarningMessages(writeResponse) == false)
                     {
-                        (SelectedLauncher as TabControlWidget).ClearTabItemHotStyle(widget);
+                        tabLauncher.ClearTabItemHotStyle(widget);
                         SetActionAreaStatus();
                         return;
                     }

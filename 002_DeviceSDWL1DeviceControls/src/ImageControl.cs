@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -147,27 +148,27 @@ namespace DeviceSDWL1Device.Controls
                 return;
             }
             double leftMargin;
-            // TryParse uses the current culture, so a decimal separator in the definition must
-            // match the user's locale.
-            if (!double.TryParse(margins[0].ToString(), out leftMargin))
+            // The definition is read with the invariant culture, so a decimal separator is a dot
+            // whatever the user's locale.
+            if (!double.TryParse(margins[0].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out leftMargin))
             {
                 Logger.Debug(string.Format("ImageControl::SetMargin: Failed to set Margin. Left margin data {0} is invalid", margins[0]));
                 return;
             }
             double topMargin;
-            if (!double.TryParse(margins[1].ToString(), out topMargin))
+            if (!double.TryParse(margins[1].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out topMargin))
             {
                 Logger.Debug(string.Format("ImageControl::SetMargin: Failed to set Margin. Top margin data {0} is invalid", margins[1]));
                 return;
             }
             double rightMargin;
-            if (!double.TryParse(margins[2].ToString(), out rightMargin))
+            if (!double.TryParse(margins[2].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out rightMargin))
             {
                 Logger.Debug(string.Format("ImageControl::SetMargin: Failed to set Margin. Right margin data {0} is invalid", margins[2]));
                 return;
             }
             double bottomMargin = 0;
-            if (!double.TryParse(margins[3].ToString(), out bottomMargin))
+            if (!double.TryParse(margins[3].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out bottomMargin))
             {
                 Logger.Debug(string.Format("ImageControl::SetMargin: Failed to set Margin. Bottom margin data {0} is invalid", margins[3]));
                 return;

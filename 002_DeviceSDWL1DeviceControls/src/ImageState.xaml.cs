@@ -172,8 +172,8 @@ namespace DeviceSDWL1Device.Controls
                             _Log.Error(string.Format("ImageState:: Initialize : Failed to initialize image state, Typecasting failed from IConfigurationElement to EnumItemDefinition for the dataItem {0}", DataItem.Definition.Name));
                             return;
                         }
-                        // This throws if the item has a null Value; the catch below logs it.
-                        if (enumItemDefinition.Value.ToLower().Equals(DataItem.DeviceValue.ToString().ToLower()))
+                        // An item with a null Value matches nothing, and the loop goes on.
+                        if (enumItemDefinition.Value != null && enumItemDefinition.Value.ToLower().Equals(DataItem.DeviceValue.ToString().ToLower()))
                         {
                             SetImageSource(enumItemDefinition.ImageSource);
                         }

@@ -111,10 +111,11 @@ namespace DeviceSDWL1Device.Controls
             // TabControlLayout.
             BuildLayout(ctrlLayout);
             SetMargin(ctrlLayout);
-            // IsEnabled and Visibility are written directly, so the Enabled and Visible properties
-            // and their backing fields stay as they were and no change event is raised.
-            this.IsEnabled = Definition.Enabled;
-            this.Visibility = Definition.Visible ? Visibility.Visible : Visibility.Collapsed;
+            // IsEnabled, Visibility and the backing fields of Enabled and Visible are written
+            // directly, so no change event is raised.
+            this.IsEnabled = _Enabled = Definition.Enabled;
+            _Visible = Definition.Visible;
+            this.Visibility = _Visible ? Visibility.Visible : Visibility.Collapsed;
         }
         #endregion
 

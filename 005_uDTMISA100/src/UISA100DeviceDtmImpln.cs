@@ -102,10 +102,11 @@ namespace uDTM.ISA100
                 return channelParameterXML;
             }
 
-            // This removes semantic info from the stored channel object itself, not from a copy.
-            // Later Save calls and later reads see the stripped channel too.
-            if (_FrameInfo.GetReleaseVersion() != ReleaseVersion.SP100)
+            // The SP100 schema has no semantic info: it is removed from a copy, so the stored
+            // channel keeps it for later Save calls and later reads.
+            if (_FrameInfo.GetReleaseVersion() == ReleaseVersion.SP100)
             {
+                isa100Channel = ISA100ChannelConfigurations.Deserialize(ISA100ChannelConfigurations.Serialize(_ISA100ChannelConfiguration)).GetChannelByID(channelID);
                 isa100Channel.RemoveSemanticInfo();
             }
             channelParameterXML = ISA100ChannelConfigurations.Serialize(new ISA100ChannelConfigurations()

@@ -126,10 +126,14 @@ namespace SDWL1DeviceDTM.Tests
         public void ChannelSetInOneRunIsKeptInTheProjectForTheNext()
         {
             string project = TempFile("project.xml"), channel = TempFile("channel.xml");
-            File.WriteAllText(channel, "<ISA100ChannelConfigurations channelType=\"ISA100\"><ISA100Channel id=\"Channel1\" tag=\"renamed\" /></ISA100ChannelConfigurations>");
+            File.WriteAllText(channel, "<ISA100ChannelConfigurations channelType=\"ISA100\"><ISA100Channel id=\"Channel1\" tag=\"renamed\">" +
+                "<SemanticInformation applicationDomain=\"FDT_ISA100_11a\" semanticId=\"GasConcentration\" /></ISA100Channel></ISA100ChannelConfigurations>");
             Assert.Contains("tag=\"SDWL-1 gas concentration\"", Run("channel"));
             Assert.Contains("channel: done", Run("--project", project, "channel", channel));
-            Assert.Contains("tag=\"renamed\"", Run("--project", project, "channel"));
+            string kept = Run("--project", project, "channel");
+            Assert.Contains("tag=\"renamed\"", kept);
+            // This frame's release is not SP100: the channel keeps its semantic information.
+            Assert.Contains("semanticId=\"GasConcentration\"", kept);
         }
 
         [Fact]

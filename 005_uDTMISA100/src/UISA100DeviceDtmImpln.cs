@@ -289,29 +289,30 @@ namespace uDTM.ISA100
 
             //Set the Device parameters here
             DTMParameters dtmParameters = Serializer<DTMParameters>.Deserialize(FdtXmlDocument);
-            // The tag is assigned before it is validated. If the incoming tag is empty, the stored
-            // tag is left empty even though the call returns false.
-            _DtmInfo.Tag = dtmParameters.DtmDevice.Tag;
-            if (string.IsNullOrEmpty(_DtmInfo.Tag))
+            // The tag is validated before it is assigned. An empty incoming tag leaves the stored
+            // tag as it was and gives the data set lock back.
+            if (string.IsNullOrEmpty(dtmParameters.DtmDevice.Tag))
             {
-                _Log.Error(string.Format("UISA100DeviceDtmImpln::SetParameters: Setting the _DeviceTag = {0} and _DeviceTag is empty", _DtmInfo.Tag));
+                _Log.Error(string.Format("UISA100DeviceDtmImpln::SetParameters: Setting the _DeviceTag = {0} and _DeviceTag is empty", dtmParameters.DtmDevice.Tag));
+                _FdtContainer.UnlockDataSet(_DtmInfo.SystemTag);
+                _IsParameterChangCalled = false;
                 return result;
             }
+            _DtmInfo.Tag = dtmParameters.DtmDevice.Tag;
 
             DtmVariables exportVariables = dtmParameters.DtmDevice.ExportedVariables.DtmVariables;
             var asyncResult = _DeviceModel.BeginSetParameters(exportVariables,
                 (error) => { ReportErrorToFrame(error); },
                delegate(IAsyncResult callBack) { },
                null);
-            // The device model result is overwritten by true further down, so a failed device
-            // model write still reports success. The data state and storage state are marked
-            // modified/transient either way.
+            // The device model result is returned, so a failed device model write reports failure.
+            // The data state and storage state are marked modified/transient either way, as the
+            // tag and any values written before the failure have changed.
             result = _DeviceModel.EndSetParameters(asyncResult);
             _DtmInfo.DtmDataState = DtmDataState.ValidModified;
             _DtmInfo.DtmStorageState = "transient";
 
             SaveRequest();
-            result = true;
             return result;
         }
 

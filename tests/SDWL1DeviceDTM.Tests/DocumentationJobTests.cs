@@ -57,6 +57,22 @@ namespace SDWL1DeviceDTM.Tests
         }
 
         [Fact]
+        public void ParametersTheDeviceModelCannotApplyAreRefused()
+        {
+            string project = FrameTests.TempFile("project.xml");
+            FrameTests.Run("--project", project, "write", "--offline", "alarm1_point=21");
+            XElement parameters = RunXml("--project", project, "parameters");
+            parameters.Descendants("DtmDevice").Single().SetAttributeValue("tag", "GAS-7");
+            parameters.Descendants("DtmVariable").Single(E => (string)E.Attribute("name") == "alarm1_point").SetAttributeValue("name", "nosuch");
+            string file = FrameTests.TempFile("parameters.xml");
+            parameters.Save(file);
+
+            int exitCode;
+            Assert.Contains("parameters: failed", FrameTests.Run(out exitCode, "--project", project, "parameters", file));
+            Assert.NotEqual(0, exitCode);
+        }
+
+        [Fact]
         public void ItemsAreListedWrittenAndReadFromTheDevice()
         {
             XElement items = RunXml("items");

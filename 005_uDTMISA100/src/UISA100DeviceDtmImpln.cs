@@ -531,9 +531,6 @@ namespace uDTM.ISA100
             };
             string disconnectRequestXml = isa100RequestOfflineReq.GetRequest();
             _Log.Debug(string.Format("UISA100DeviceDtmImpln:: DisconnectDevice: DisConnect Request Xml = {0}", disconnectRequestXml));
-            // A new offline event is created for each disconnect, so waiters must pick it up after
-            // this call.
-            _OfflineEvent = new AutoResetEvent(false);
             _DtmInfo.StateMachine = DTMState.Disconnect;
             // Throws if _Communication is null. Unlike the other send paths, this one does not
             // check it.
@@ -773,9 +770,13 @@ namespace uDTM.ISA100
                 return false;
             }
 
-            // Online devices send the device-level disconnect directly. Release is signaled and
-            // the status set to offline even if sending fails.
-            bool result = DisconnectDevice();
+            // Online devices send the port disconnect first; its response sends the device-level
+            // disconnect. A new offline event is created for each disconnect, and the Disconnect
+            // state makes the release wait for it. Release is signaled and the status set to
+            // offline even if sending fails.
+            _OfflineEvent = new AutoResetEvent(false);
+            _DtmInfo.StateMachine = DTMState.Disconnect;
+            bool result = DisconnectPort();
             if (result)
             {
                 _Log.Debug(string.Format("UISA100DeviceDtmImpln:: PrepareToReleaseCommunication: Disconnect Port request Processed Successfully."));

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using FdtFrame;
+using Jigfdt.Fdt100;
 using Xunit;
 
 namespace SDWL1DeviceDTM.Tests
@@ -170,6 +172,45 @@ namespace SDWL1DeviceDTM.Tests
             Assert.Contains("Device Validation failed", output);
             Assert.Contains("the DTM is offline", output);
             Assert.Equal(1, exitCode);
+        }
+
+        /// <summary>
+        /// The frame's gateway, noting the request element of each request the DTM sends it.
+        /// </summary>
+        private sealed class RecordingGateway : IFdtCommunication
+        {
+            private readonly Isa100Gateway _Gateway;
+            public readonly List<string> Requests = new List<string>();
+
+            public RecordingGateway(SimulatedDevice device) { _Gateway = new Isa100Gateway(device); }
+
+            public bool ConnectRequest(IFdtCommunicationEvents callback, string invokeId, string protocolId, string xmlData)
+            {
+                return Note(xmlData) && _Gateway.ConnectRequest(callback, invokeId, protocolId, xmlData);
+            }
+
+            public bool TransactionRequest(string invokeId, string xmlData) { return Note(xmlData) && _Gateway.TransactionRequest(invokeId, xmlData); }
+
+            public bool DisconnectRequest(string invokeId, string xmlData) { return Note(xmlData) && _Gateway.DisconnectRequest(invokeId, xmlData); }
+
+            private bool Note(string xmlData)
+            {
+                lock (Requests) { Requests.Add(XElement.Parse(xmlData).Elements().First().Name.LocalName); }
+                return true;
+            }
+        }
+
+        [Fact]
+        public void ReleasingCommunicationDisconnectsThePortAndThenTheDevice()
+        {
+            var frame = new FrameApplication(new StringWriter());
+            Assert.True(frame.Start(null, null));
+            var gateway = new RecordingGateway(SimulatedDevice.Load(DeviceFile()));
+            Assert.True(frame.Dtm.SetCommunication(gateway));
+            frame.Dtm.PrepareToReleaseCommunication();
+            frame.Dtm.ReleaseCommunication();
+            frame.Release(null, null);
+            Assert.Equal(new[] { "DisconnectPortRequest", "DisconnectRequest" }, gateway.Requests.Skip(gateway.Requests.Count - 2));
         }
 
         [Theory]

@@ -236,6 +236,7 @@ namespace uDTM.ISA100
                     ErrorDescriptor = "Invalid Transaction Event Arguments"
                 };
                 _CurrentRequestHandler.HandleResponse();
+                SignalTransactionEvent();
                 return;
             }
             // The raw XML reply is parsed into read or write response parts. A null result means

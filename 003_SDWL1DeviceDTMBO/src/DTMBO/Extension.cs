@@ -159,11 +159,10 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
             // The match is exact and case-sensitive, so "bool" falls through to the default.
             switch(dtmDataType) {
                 case ("Bit"):
-                case ("Bool"):
-                // Bool and Byte are both reported as Bit here.
-                case ("Byte"): {
+                case ("Bool"): {
                     return FdtDataType.Bit;
                 }
+                case ("Byte"):
                 case ("UInt8"):
                 case ("UInt16"):
                 case ("UInt32"):

@@ -213,6 +213,20 @@ namespace SDWL1DeviceDTM.Tests
             Assert.Equal(new[] { "DisconnectPortRequest", "DisconnectRequest" }, gateway.Requests.Skip(gateway.Requests.Count - 2));
         }
 
+        /// <summary>
+        /// A vendor_id the device cannot answer (too short) fails validation at once with its own
+        /// message; the connect does not wait out its timeout.
+        /// </summary>
+        [Fact]
+        public void UnreadableVendorFailsValidationAtOnce()
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            string output = Run("--device", DeviceFile("1/1=00"), "read", "vendor_id");
+            Assert.Contains("Invalid vendor_id specific device is connected.", output);
+            Assert.Contains("the DTM is offline", output);
+            Assert.True(watch.Elapsed.TotalSeconds < 45);
+        }
+
         [Theory]
         [InlineData("00000000", "DeviceFaultStatus = 0 (Good)", "failure_status = False (Good)")]
         [InlineData("80000000", "DeviceFaultStatus = 3 (Good)", "failure_status = True (Good)")]

@@ -70,11 +70,11 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             testParams.Add(new ReadSpecifier("model_id"));
             OperationContext context = new OperationContext() { OperationMode = OperationMode.READ_PARAMETER };
 
-            // A missing device is only logged, and the async result is never completed on this
-            // path.
+            // A missing device is logged and the job completes with false.
             if (_Device == null)
             {
                 _Log.Error("JobDeviceValidation :: Execute : _Device is nulll", LogType.FILE);
+                (_AsyncResult as AsyncOperation<Object>).Complete(false);
                 return;
             }
             _Device.Read(context, testParams,
@@ -90,14 +90,16 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                         SoftwareRevision = 1,
                         BoardType = -1
                     };
-                    // With no response or no error callback the job returns without completing its
-                    // async result.
+                    // With no response or no error callback the job completes with false.
                     if (readResponse == null || _ErrorCallback==null)
+                    {
+                        (_AsyncResult as AsyncOperation<Object>).Complete(false);
                         return;
+                    }
 
                     //Vendor Code
                     var itemPath = readResponse.Find(x => x.Name.Equals("vendor_id"));
-                    if (itemPath != null && itemPath.Value != null)
+                    if (itemPath != null && itemPath.GetValue() != null)
                     {
                         int code = 0;
                         if (int.TryParse(itemPath.GetValue().ToString(), out code))
@@ -106,11 +108,11 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                         }
                         else
                         {
-                            // A parse failure completes the result with false but does not return,
-                            // so later steps may call Complete and the error callback again.
+                            // A parse failure completes the result with false and ends the check.
                             _ErrorCallback.Invoke("Invalid vendor_id specific device is connected.");
                             (_AsyncResult as AsyncOperation<Object>).Complete(false);
                             _Log.Error("JobDeviceValidation :: Execute : Failed to convert the vendor code value {0}" + itemPath.GetValue().ToString(), LogType.FILE); 
+                            return;
                         }
                     }
                     else
@@ -118,12 +120,11 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                         _ErrorCallback.Invoke("Invalid vendor_id specific device is connected.");
                         (_AsyncResult as AsyncOperation<Object>).Complete(false);
                         _Log.Error("JobDeviceValidation ::  Execute : Failed to read the Vendor code value.", LogType.FILE);
+                        return;
                        
                     }
                     //Device Type Code
                     itemPath = readResponse.Find(x => x.Name.Equals("model_id"));
-                    // The check here calls GetValue() while the vendor check tests Value, so the
-                    // two branches do not use quite the same test.
                     if (itemPath != null && itemPath.GetValue() != null)
                     {
                         int code = 1;
@@ -136,6 +137,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                             _ErrorCallback.Invoke("Device with invalid device type code is connected.");
                             (_AsyncResult as AsyncOperation<Object>).Complete(false);
                             _Log.Error("JobDeviceValidation ::  Execute : Failed to convert the Device Type Code value {0}" + itemPath.GetValue().ToString(), LogType.FILE); 
+                            return;
                            
                         }
                     }
@@ -144,6 +146,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                         _ErrorCallback.Invoke("Device with invalid device type code is connected.");
                         (_AsyncResult as AsyncOperation<Object>).Complete(false);
                         _Log.Error("JobDeviceValidation ::  Execute : Failed to read the Device Type code value.", LogType.FILE);
+                        return;
                        
                     }
                     // The vendor code is compared as text, so "42" matches only "42" exactly;
@@ -160,8 +163,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                         }
                       
                     }
-                    // Reached on any mismatch, including after an earlier failure branch has
-                    // already completed the result and raised an error.
+                    // Reached on a mismatch of codes that were both read.
                     _ErrorCallback.Invoke("Device Validation failed.");
                     (_AsyncResult as AsyncOperation<Object>).Complete(false);
                     _Log.Debug("JobDeviceValidation :: Execute : Invalid Vendor ID or Model is connected.", LogType.FILE);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -130,9 +131,27 @@ namespace SDWL1DeviceDTM.Tests
         {
             string device = FrameTests.DeviceFile("5/2=01");
             string project = UploadedProject(device, "alarm1_point=30");
-            FrameTests.Run("--project", project, "--device", device, "download");
+            string output = FrameTests.Run("--project", project, "--device", device, "download");
             Assert.Equal("SDWL-1 Device DTM", CloseMessageBox());
+            Assert.Contains("download: failed", output);
             Assert.Equal("41C80000", Attribute(device, 4, 1));
+            Assert.Equal("00", Attribute(device, 5, 1));
+        }
+
+        /// <summary>
+        /// A download that cannot go on ends at once as failed, with maintenance mode off: a data set
+        /// without values (the job has switched maintenance mode on), or a write protection the device
+        /// cannot answer.
+        /// </summary>
+        [Theory]
+        [InlineData("5/1=00")] // the seed as it is: maintenance mode off, not write protected
+        [InlineData("5/2=")]
+        public void DownloadThatCannotGoOnFailsAtOnceWithMaintenanceModeOff(string change)
+        {
+            string device = FrameTests.DeviceFile(change);
+            var watch = Stopwatch.StartNew();
+            Assert.Contains("download: failed", FrameTests.Run("--project", FrameTests.TempFile("project.xml"), "--device", device, "download"));
+            Assert.True(watch.Elapsed.TotalSeconds < 45);
             Assert.Equal("00", Attribute(device, 5, 1));
         }
 

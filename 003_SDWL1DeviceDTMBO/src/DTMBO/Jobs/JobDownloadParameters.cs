@@ -135,7 +135,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         public void DownloadStart()
         {
             // Captured by the result callback and passed to Complete; stays true if EndDownload
-            // never assigns it.
+            // never assigns it, and turns false when EndDownload fails.
             var downloadResult = true;
 
             try
@@ -143,9 +143,10 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 var downloadableItems = new DpiList<ReadSpecifier>();
 
                 // Without a device configuration there is no download section to read, so the job
-                // returns without completing its async operation.
+                // completes with false.
                 if (_Device == null || ((IDeviceBase)_Device).FDADeviceConfiguration == null)
                 {
+                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
@@ -153,10 +154,16 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 var downloadSection = (_Device as IDeviceBase)?.FDADeviceConfiguration?.GetSection(_DownloadSection);
 
                 // A missing section or missing children means nothing can be listed for download;
-                // this path also returns without completing the async operation.
+                // the job switches maintenance mode back off when it switched it on and completes
+                // with false.
                 if (downloadSection == null || downloadSection.Children == null)
                 {
                     _Logger.Error("JobDownloadParameters::Execute:Failed to get Get download section for the Name, unable to get download section");
+                    if (!_IsMaintOnEnabled)
+                    {
+                        WriteMaintenanceValueToDevice(0);
+                    }
+                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
@@ -188,10 +195,16 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 //Get the download parameters and then download it
                 _Device?.Read(operationContext, dpiReadParameters, response =>
                 {
-                    // A single bad status anywhere in the response aborts the whole download, and
-                    // the async operation is left uncompleted.
+                    // A single bad status anywhere in the response aborts the whole download; the
+                    // job switches maintenance mode back off when it switched it on and completes
+                    // with false.
                     if (response.Find(R => R.IsStatusBad()) != null)
                     {
+                        if (!_IsMaintOnEnabled)
+                        {
+                            WriteMaintenanceValueToDevice(0);
+                        }
+                        (_AsyncResult as AsyncOperation<object>).Complete(false);
                         return;
                     }
 
@@ -220,8 +233,21 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                     }
 
                     // Checked again because the read callback can arrive after the job was
-                    // cancelled.
-                    ThrowIfCancellationRequested();
+                    // cancelled; a cancelled job ends here as the bad status above does.
+                    try
+                    {
+                        ThrowIfCancellationRequested();
+                    }
+                    catch (OperationCanceledException operationCanceledException)
+                    {
+                        _Logger.Exception(string.Format("JobDownloadParameters::Execute:Exception occured during the download operation. Exception Message => {0}", operationCanceledException.Message), operationCanceledException);
+                        if (!_IsMaintOnEnabled)
+                        {
+                            WriteMaintenanceValueToDevice(0);
+                        }
+                        (_AsyncResult as AsyncOperation<object>).Complete(false);
+                        return;
+                    }
 
                     _DeviceAsyncResult = _Device.BeginDownload(Guid.NewGuid(), downloadableItems,
                                                                progress =>
@@ -264,15 +290,26 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                                                    }
                                                                    catch (DpiAsyncOperationCancelledException dpiAsyncOperationCancelledException)
                                                                    {
-                                                                       // A cancelled transfer still completes the job with
-                                                                       // true, and maintenance mode is not reset on this
-                                                                       // path.
+                                                                       // A cancelled transfer completes the job with false,
+                                                                       // and maintenance mode is switched back off when
+                                                                       // this job switched it on.
                                                                        _Logger.Exception(
                                                                            string.Format(
                                                                                "JobDownloadParameters::Execute:Exception occured during the upload operations. Exception Message => {0}",
                                                                                dpiAsyncOperationCancelledException.Message), dpiAsyncOperationCancelledException);
-                                                                       (_AsyncResult as AsyncOperation<object>).Complete(true);
+                                                                       if (!_IsMaintOnEnabled)
+                                                                       {
+                                                                           WriteMaintenanceValueToDevice(0);
+                                                                       }
+                                                                       (_AsyncResult as AsyncOperation<object>).Complete(false);
                                                                        return;
+                                                                   }
+                                                                   catch (Exception exception)
+                                                                   {
+                                                                       // Any other failure to end the transfer counts as
+                                                                       // a failed download.
+                                                                       _Logger.Exception(string.Format("JobDownloadParameters::Execute:Exception occured during the download operation. Exception Message => {0}", exception.Message), exception);
+                                                                       downloadResult = false;
                                                                    }
                                                                    // Maintenance mode is only switched back off when
                                                                    // this job switched it on; the reset write is sent
@@ -288,10 +325,14 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             }
             catch (Exception exception)
             {
-                // Any exception while setting up the read or download completes the job with true
-                // after logging.
+                // Any exception while setting up the read or download completes the job with false
+                // after logging; maintenance mode is switched back off when this job switched it on.
                 _Logger.Exception(string.Format("JobDownloadParameters::Execute:Exception occured during the download operation. Exception Message => {0}", exception.Message), exception);
-                (_AsyncResult as AsyncOperation<object>).Complete(true);
+                if (!_IsMaintOnEnabled)
+                {
+                    WriteMaintenanceValueToDevice(0);
+                }
+                (_AsyncResult as AsyncOperation<object>).Complete(false);
             }
         }
 
@@ -310,6 +351,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 if (readResponse == null)
                 {
                     _Logger.Error("JobDownloadParameters :: ReadMaintenance : readResponse is null");
+                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
@@ -317,40 +359,44 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 
                 ReadResult resultItemWrite = readResponse.Find(R => R.Name.Equals("write_protection"));
 
-                // Both values must be present, otherwise the job stops here without completing its
-                // async operation.
+                // Both values must be present, otherwise the job stops here and completes with
+                // false.
                 if ((resultItem == null) || (resultItem.GetValue() == null) || (resultItemWrite == null) || (resultItemWrite.GetValue() == null))
                 {
                     _Logger.Error("JobDownloadParameters :: ReadMaintenance : resultItem,resultItemWrite is null");
+                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
                 if (!Int32.TryParse(resultItem.GetValue().ToString(), out _MainMode))
                 {
                     _Logger.Error("JobDownloadParameters :: ReadMaintenance : resultItem is null");
+                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
                 if (!Int32.TryParse(resultItemWrite.GetValue().ToString(), out _WriteValue))
                 {
                     _Logger.Error("JobDownloadParameters :: ReadMaintenance : resultItemWrite is null");
+                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
                 // The message text is fetched before the write protection check, so a missing
-                // resource string stops the job even when the device is not protected.
+                // resource string ends the job with false even when the device is not protected.
                 var writeProtectedMessage = _Device.ResourceProvider.GetString("writepopup_lbl");
                 if (writeProtectedMessage == null)
                 {
                     _Logger.Error("JobDownloadParameters :: ReadMaintenance : WriteProtectedMessage is null");
+                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
-                // A write protection value of 1 ends the job as completed with true and shows a
+                // A write protection value of 1 ends the job as completed with false and shows a
                 // modal message; nothing is written to the device.
                 if (_WriteValue == 1)
                 {
-                    (_AsyncResult as AsyncOperation<object>).Complete(true);
+                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                     MessageBox.Show(writeProtectedMessage, "SDWL-1 Device DTM", MessageBoxButtons.OK);
                     return;
                 }
@@ -384,14 +430,16 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                 if (writeResponse == null)
                                 {
                                     _Logger.Error("JobDownloadParameters :: WriteMaintenanceValue : writeResponse is null");
+                                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                                     return;
                                 }
                                 WriteResult resultItem = writeResponse.Find(R => R.Name.Equals("mainte_on_off"));
                                 // A missing or bad write result stops the chain, so the download
-                                // never starts and the job stays uncompleted.
+                                // never starts and the job completes with false.
                                 if (resultItem == null || resultItem.IsStatusBad())
                                 {
                                     _Logger.Error("JobDownloadParameters :: WriteMaintenanceValue : writeResponse is null");
+                                    (_AsyncResult as AsyncOperation<object>).Complete(false);
                                     return;
                                 }
                                 if (value == 1)

@@ -65,14 +65,14 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         /// </summary>
         protected override void Execute()
         {
-            // Stays true unless EndUpload returns false, so a failure to start also completes the
-            // job with true.
+            // Stays true unless EndUpload returns false or fails; a failure to start completes the
+            // job with false.
             Boolean uploadResult = true;
 
             try
             {
                 // A job cancelled before it starts throws here, and the catch below completes it
-                // and skips the upload.
+                // with false and skips the upload.
                 base.ThrowIfCancellationRequested();
 
                 //Framework Call for upload the parameters
@@ -114,8 +114,13 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                        catch (DpiAsyncOperationCancelledException dpiAsyncOperationCancelledException)
                                        {
                                            _Logger.Exception(string.Format("JobUploadParameters::Execute:Exception occured during the upload operations. Exception Message => {0}", dpiAsyncOperationCancelledException.Message), dpiAsyncOperationCancelledException, LogType.LogOnly);
-                                           (this._AsyncResult as AsyncOperation<Object>).Complete(true);
+                                           (this._AsyncResult as AsyncOperation<Object>).Complete(false);
                                            return;
+                                       }
+                                       catch (Exception exception)
+                                       {
+                                           _Logger.Exception(string.Format("JobUploadParameters::Execute:Exception occured during the upload operations. Exception Message => {0}", exception.Message), exception, LogType.LogOnly);
+                                           uploadResult = false;
                                        }
                                        (this._AsyncResult as AsyncOperation<Object>).Complete(uploadResult);
                                    },
@@ -124,7 +129,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             catch (Exception exception)
             {
                 _Logger.Exception(string.Format("JobUploadParameters::Execute:Exception occured during the upload operations. Exception Message => {0}", exception.Message), exception, LogType.LogOnly);
-                (this._AsyncResult as AsyncOperation<Object>).Complete(uploadResult);
+                (this._AsyncResult as AsyncOperation<Object>).Complete(false);
             }
         }
 

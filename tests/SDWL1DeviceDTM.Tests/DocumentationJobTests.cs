@@ -98,6 +98,22 @@ namespace SDWL1DeviceDTM.Tests
             Assert.Equal("itemDoesntExist", (string)item.Element("ItemError").Attribute("itemErrorDescription"));
         }
 
+        /// <summary>
+        /// The unknown id is the last selection: the job answers it as not found and completes; the
+        /// read runs on a task so that a job that never completes fails the test instead of hanging it.
+        /// </summary>
+        [Fact]
+        public void ReadingAnItemOutsideTheExportMapGivesABadItemBesideTheOthers()
+        {
+            var read = System.Threading.Tasks.Task.Run(() => RunXml("--device", FrameTests.DeviceFile(), "item-read", "3", "99"));
+            Assert.True(read.Wait(60000));
+            XElement item = read.Result.Elements("DtmItem").Single(E => (string)E.Attribute("id") == "99");
+            Assert.Equal("bad_DataNotAvailable", (string)item.Element("ItemStatus").Attribute("qualityBits"));
+            Assert.Equal("itemDoesntExist", (string)item.Element("ItemError").Attribute("itemErrorDescription"));
+            XElement known = read.Result.Elements("DtmItem").Single(E => (string)E.Attribute("id") == "3");
+            Assert.Equal("25", (string)known.Descendants("NumberData").Single().Attribute("number"));
+        }
+
         [Fact]
         public void PrintShowsThePageWithValuesFromTheDevice()
         {

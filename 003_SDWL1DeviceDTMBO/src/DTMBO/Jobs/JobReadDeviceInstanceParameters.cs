@@ -92,20 +92,21 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         protected override void Execute()
         {
             // Results from every selection are gathered into this one list; the job completes with
-            // it only once its count equals the number of selections.
+            // it once every selection has been read.
             DtmItemList item = new DtmItemList { DtmItem = new List<DtmItem>() };
 
-            // Returning here never completes the async result, so a caller waiting on this job
-            // gets no item list.
+            // Without a device or its configuration the job completes with the empty item list.
             if (this._Device == null)
             {
                 _Log.Error("JobReadDeviceInstanceParameters:Execute:Failed to get the device instance parameters,_Device is null", LogType.LogOnly);
+                (this._AsyncResult as AsyncOperation<Object>).Complete(item);
                 return;
             }
                         
             if (this._Device.FDADeviceConfiguration == null)
             {
                 _Log.Error("JobReadDeviceInstanceParameters:Execute:Failed to get the device instance parameters,FDADeviceConfiguration is null", LogType.LogOnly);
+                (this._AsyncResult as AsyncOperation<Object>).Complete(item);
                 return;
             }
 
@@ -119,18 +120,17 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                     // The current time is turned into text and parsed back, which drops fractions
                     // of a second, so 13:46:38.512 becomes 13:46:38.
                     DateTime TimeStamp = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));   //Format : 2016-05-24T13:46:38
-                    // When the export map is null, no item is added for this selection, so the
-                    // count check below can never be met.
+                    // When the export map is null, no item is added for this selection.
                     if (this._ExportItemMap != null)
                     {
-                        // The dictionary indexer throws KeyNotFoundException when the selection id
-                        // is not in the export map.
-                        String Name = this._ExportItemMap[Id];	// Get's device instances DTM variable Name;
+                        // An id that is not in the export map has no name, so it gets the "Item not
+                        // found" item below.
+                        String Name = this._ExportItemMap.ContainsKey(Id) ? this._ExportItemMap[Id] : null;	// Get's device instances DTM variable Name;
                         if ((this._Device != null) || (this._Device.FDADeviceConfiguration != null))
                         {
                             VariableDefinition variableInfo = this._Device.FDADeviceConfiguration.GetVariableDefinition(Name);
                             // A name the offline configuration does not know still adds an item,
-                            // so it counts toward completion without any device read.
+                            // without any device read.
                             if (variableInfo == null)
                             {
                                 item.DtmItem.Add(DtmItem.GetDtmItem(Id,
@@ -174,9 +174,8 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                         if (valueRead != null)
                                         {
                                             var Value = valueRead.GetValue();
-                                            // A null value adds no item and returns early, so the
-                                            // selection count is never reached and the job does
-                                            // not complete from here.
+                                            // A null value adds no item and returns early; the job
+                                            // then completes after the last selection without it.
                                             if (Value == null)
                                             {
                                                 return;
@@ -226,7 +225,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 
                                         // Completion is tested inside each read callback, so the
                                         // job completes on the callback that adds the last missing
-                                        // item.
+                                        // item; otherwise it completes after the last selection.
                                         if (item.DtmItem.Count == this._DtmSelectionItemIDs.DtmItemSelections.Count)
                                         {
                                             (this._AsyncResult as AsyncOperation<Object>).Complete(item);
@@ -244,6 +243,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                     }
                 }
             }
+            (this._AsyncResult as AsyncOperation<Object>).Complete(item);
             return;
 
         }
@@ -337,9 +337,9 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 // out null, and item.Value then throws.
                 EnumItemDefinition item = child as EnumItemDefinition;
 
-                // Every entry takes the enumeration's name, not the item's name; the index comes
-                // from the item's value converted to UInt32.
-                EnumeratorEntry entry = new EnumeratorEntry { Name = enumeration.Name, Index = Convert.ToUInt32(item.Value) };
+                // Every entry takes the item's name; the index comes from the item's value
+                // converted to UInt32.
+                EnumeratorEntry entry = new EnumeratorEntry { Name = item.Name, Index = Convert.ToUInt32(item.Value) };
 
                 // The device value is compared as a string with the item value, so "2" matches
                 // only an item whose value is exactly "2".

@@ -43,6 +43,22 @@ namespace SDWL1DeviceDTM.Tests
         }
 
         [Fact]
+        public void ParameterValueThatDoesNotFitItsTypeLeavesTheDataSetAsItWas()
+        {
+            string project = FrameTests.TempFile("project.xml");
+            FrameTests.Run("--project", project, "write", "--offline", "alarm1_point=21");
+            XElement parameters = RunXml("--project", project, "parameters");
+            parameters.Descendants("DtmDevice").Single().SetAttributeValue("tag", "GAS-7");
+            parameters.Descendants("DtmVariable").Single(E => (string)E.Attribute("name") == "alarm1_point")
+                .Descendants("NumberData").Single().SetAttributeValue("number", "abc");
+            string copy = FrameTests.TempFile("parameters.xml");
+            parameters.Save(copy);
+
+            FrameTests.Run("--project", project, "parameters", copy);
+            Assert.Contains("alarm1_point = 21 (Good)", FrameTests.Run("--project", project, "read", "--offline", "alarm1_point"));
+        }
+
+        [Fact]
         public void ParametersWithoutTagAreRefused()
         {
             string project = FrameTests.TempFile("project.xml");

@@ -72,6 +72,8 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 return false;
             }
 
+            // Turns false when the offline database rejects a write; the other writes go on.
+            Boolean result = true;
             foreach (DtmVariable item in _DtmVariableCollection)
             {
                 if ((item == null) || (item.Value == null) || (item.Value.Variant == null))
@@ -122,11 +124,15 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 
                             String DateText = item.Value.Variant.StringData.String;
                             DateTime DateValue = DateTime.MinValue;
-                            // A date that cannot be parsed leaves Value empty, and that empty
-                            // string is still passed on to be encoded.
+                            // The date is passed on with its time of day; a date that cannot be
+                            // parsed fails the set.
                             if (DateTime.TryParse(DateText, out DateValue))
                             {
-                                Value = DateValue.ToShortDateString();
+                                Value = DateValue.ToString("s");
+                            }
+                            else
+                            {
+                                return false;
                             }
                             break;
                         }
@@ -154,7 +160,17 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                     // stay in the offline store.
                     return false;
                 }
-                var dataValue = DataValue.GetDataValue(DPIUtility.GetDataType(variableInfo.DataType), Value);
+                // A value that does not fit the data type fails the set, as an unknown name does.
+                DataValue dataValue;
+                try
+                {
+                    dataValue = DataValue.GetDataValue(DPIUtility.GetDataType(variableInfo.DataType), Value);
+                }
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
+                {
+                    this._Logger.Error(string.Format("JobSetParameters::SetDtmVariables:Value {0} does not fit the data type of {1}", Value, Name), LogType.LogOnly);
+                    return false;
+                }
 
 
                 var dpilist = new DpiList<WriteSpecifier> { new WriteSpecifier(Name, dataValue) };
@@ -168,6 +184,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                     if (error != null)
                     {
                         this._Logger.Error(string.Format("JobSetParameters::SetDtmVariables:Exported Variable {0} failed to write OfflineDatabase", Name), LogType.LogOnly);
+                        result = false;
                         return;
                     }
 
@@ -175,7 +192,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 }, null, null).AsyncWaitHandle.WaitOne();
             }
 
-            return true;
+            return result;
         }
 
         /// <summary>

@@ -194,7 +194,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                         DateTime DateValue = DateTime.MinValue;
                         if (DateTime.TryParse(variant.StringData.String, out DateValue))
                         {
-                            return DateValue.ToShortDateString();
+                            return DateValue.ToString("s");
                         }
                         return null;
                     }

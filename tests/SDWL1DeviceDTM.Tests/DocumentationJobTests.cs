@@ -43,22 +43,6 @@ namespace SDWL1DeviceDTM.Tests
         }
 
         [Fact]
-        public void ParameterValueThatDoesNotFitItsTypeLeavesTheDataSetAsItWas()
-        {
-            string project = FrameTests.TempFile("project.xml");
-            FrameTests.Run("--project", project, "write", "--offline", "alarm1_point=21");
-            XElement parameters = RunXml("--project", project, "parameters");
-            parameters.Descendants("DtmDevice").Single().SetAttributeValue("tag", "GAS-7");
-            parameters.Descendants("DtmVariable").Single(E => (string)E.Attribute("name") == "alarm1_point")
-                .Descendants("NumberData").Single().SetAttributeValue("number", "abc");
-            string copy = FrameTests.TempFile("parameters.xml");
-            parameters.Save(copy);
-
-            FrameTests.Run("--project", project, "parameters", copy);
-            Assert.Contains("alarm1_point = 21 (Good)", FrameTests.Run("--project", project, "read", "--offline", "alarm1_point"));
-        }
-
-        [Fact]
         public void ParametersWithoutTagAreRefused()
         {
             string project = FrameTests.TempFile("project.xml");
@@ -72,20 +56,28 @@ namespace SDWL1DeviceDTM.Tests
             Assert.NotEqual(0, exitCode);
         }
 
-        [Fact]
-        public void ParametersTheDeviceModelCannotApplyAreRefused()
+        /// <summary>
+        /// A variable the data set does not know, or a value that does not fit its type, fails the set
+        /// and leaves the data set as it was.
+        /// </summary>
+        [Theory]
+        [InlineData("name", "nosuch")]
+        [InlineData("number", "abc")]
+        public void ParametersTheDeviceModelCannotApplyAreRefused(string attribute, string value)
         {
             string project = FrameTests.TempFile("project.xml");
             FrameTests.Run("--project", project, "write", "--offline", "alarm1_point=21");
             XElement parameters = RunXml("--project", project, "parameters");
             parameters.Descendants("DtmDevice").Single().SetAttributeValue("tag", "GAS-7");
-            parameters.Descendants("DtmVariable").Single(E => (string)E.Attribute("name") == "alarm1_point").SetAttributeValue("name", "nosuch");
+            XElement variable = parameters.Descendants("DtmVariable").Single(E => (string)E.Attribute("name") == "alarm1_point");
+            (attribute == "name" ? variable : variable.Descendants("NumberData").Single()).SetAttributeValue(attribute, value);
             string file = FrameTests.TempFile("parameters.xml");
             parameters.Save(file);
 
             int exitCode;
             Assert.Contains("parameters: failed", FrameTests.Run(out exitCode, "--project", project, "parameters", file));
             Assert.NotEqual(0, exitCode);
+            Assert.Contains("alarm1_point = 21 (Good)", FrameTests.Run("--project", project, "read", "--offline", "alarm1_point"));
         }
 
         [Fact]

@@ -241,8 +241,8 @@ namespace uDTM.ISA100
             }
             // The raw XML reply is parsed into read or write response parts. A null result means
             // it could not be loaded.
-            ISA100Communication ISA100Response = ISA100Communication.ParseResponse( eventArg.Response );
-            if( ISA100Response == null ) 
+            ISA100Communication parsedResponse = ISA100Communication.ParseResponse( eventArg.Response );
+            if( parsedResponse == null ) 
             {
                 _Log.Error( String.Format( "ISA100TransactionManager::HandleTransactionResponse: Failed to load Xml response {0}, Failed to parse the response data", eventArg.Response ));
                 isa100Response.Status = null;
@@ -258,13 +258,13 @@ namespace uDTM.ISA100
                 return;
             }
             // Any parsed reply without a read part is handled as a write reply.
-            if( ISA100Response.ReadResponse != null )
+            if( parsedResponse.ReadResponse != null )
             {
-                ProcessReadResponseData( ISA100Response );
+                ProcessReadResponseData( parsedResponse );
             }
             else
             {
-                ProcessWriteResponseData( ISA100Response );
+                ProcessWriteResponseData( parsedResponse );
             }
             _CurrentRequestHandler.HandleResponse();
             base.SignalTransactionEvent();

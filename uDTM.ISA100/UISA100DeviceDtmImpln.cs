@@ -326,7 +326,7 @@ namespace uDTM.ISA100
         protected override string GetConnectionRequest()
         {
             string connectRequestData = string.Empty;
-            if (_ProtocolID.ToLower().ToString() == EnumUtility.GetEnumDescription(BusProtocols.ISA100).ToLower().ToString())
+            if (_ProtocolID.ToLower() == EnumUtility.GetEnumDescription(BusProtocols.ISA100).ToLower())
             {
                 connectRequestData = PrepareISA100ConnectRequest();                
             }

@@ -522,14 +522,14 @@ namespace uDTM.ISA100
         /// </summary>
         private bool DisconnectDevice()
         {
-            ISA100Communication isa100RequestOfflineReq = new ISA100Communication()
+            ISA100Communication isa100DisconnectRequest = new ISA100Communication()
             {
                 DisconnectRequest = new ISA100DisconnectRequest()
                 {
                     CommunicationReference = _ConnectResponseReference
                 }
             };
-            string disconnectRequestXml = isa100RequestOfflineReq.GetRequest();
+            string disconnectRequestXml = isa100DisconnectRequest.GetRequest();
             _Log.Debug(string.Format("UISA100DeviceDtmImpln:: DisconnectDevice: DisConnect Request Xml = {0}", disconnectRequestXml));
             _DtmInfo.StateMachine = DTMState.Disconnect;
             // Throws if _Communication is null. Unlike the other send paths, this one does not
@@ -796,8 +796,8 @@ namespace uDTM.ISA100
         {
             bool result = false;
 
-            string disConnectPortRequestXml = string.Empty;
-            ISA100Communication isa100RequestOfflineReq = new ISA100Communication()
+            string disconnectPortRequestXml = string.Empty;
+            ISA100Communication isa100DisconnectPortRequest = new ISA100Communication()
             {
                 DisconnectPortRequest = new ISA100DisconnectPortRequest()
                 {
@@ -805,13 +805,13 @@ namespace uDTM.ISA100
                 }
             };
 
-            disConnectPortRequestXml = isa100RequestOfflineReq.GetRequest();
+            disconnectPortRequestXml = isa100DisconnectPortRequest.GetRequest();
             if (null == _Communication)
             {
                 _Log.Error("UISA100DeviceDtmImpln::DisconnectPort: Failed to send the Disconnect Port Request, FdtCommunication pointer is null");
                 return result;
             }
-            result = _Communication.TransactionRequest(Guid.NewGuid().ToString(), disConnectPortRequestXml);
+            result = _Communication.TransactionRequest(Guid.NewGuid().ToString(), disconnectPortRequestXml);
             if (result == false)
             {
                 _Log.Error("UISA100DeviceDtmImpln::DisconnectPort: TransactionRequest failed");

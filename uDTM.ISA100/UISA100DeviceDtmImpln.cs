@@ -289,8 +289,8 @@ namespace uDTM.ISA100
 
             //Set the Device parameters here
             DTMParameters dtmParameters = Serializer<DTMParameters>.Deserialize(FdtXmlDocument);
-            // The tag is validated before it is assigned. An empty incoming tag leaves the stored
-            // tag as it was and gives the data set lock back.
+            // An empty incoming tag leaves the stored tag as it was and gives the data set lock
+            // back.
             if (string.IsNullOrEmpty(dtmParameters.DtmDevice.Tag))
             {
                 _Log.Error(string.Format("UISA100DeviceDtmImpln::SetParameters: Setting the _DeviceTag = {0} and _DeviceTag is empty", dtmParameters.DtmDevice.Tag));
@@ -305,9 +305,8 @@ namespace uDTM.ISA100
                 (error) => { ReportErrorToFrame(error); },
                delegate(IAsyncResult callBack) { },
                null);
-            // The device model result is returned, so a failed device model write reports failure.
-            // The data state and storage state are marked modified/transient either way, as the
-            // tag and any values written before the failure have changed.
+            // The data state and storage state are marked modified/transient even when the device
+            // model write fails, as the tag and any values written before the failure have changed.
             result = _DeviceModel.EndSetParameters(asyncResult);
             _DtmInfo.DtmDataState = DtmDataState.ValidModified;
             _DtmInfo.DtmStorageState = "transient";

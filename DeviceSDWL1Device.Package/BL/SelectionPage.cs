@@ -70,10 +70,10 @@ namespace DeviceSDWL1Device.BL
                 return;
             }
             // Execute writes 1 (ResetEnable); anything else writes 0, so a write always happens.
-            int valueToWrite = ResetEnegyLeft.ResetDisable;
+            int valueToWrite = ResetEnergyLeft.ResetDisable;
             if (executeRB.IsChecked())
             {
-                valueToWrite = ResetEnegyLeft.ResetEnable;
+                valueToWrite = ResetEnergyLeft.ResetEnable;
             }
             // Always written in operational mode, whatever mode the widget is in, so it goes to
             // the device itself.

@@ -54,7 +54,7 @@ namespace DeviceSDWL1Device.BL.Mediators
     /// <summary>
     /// Values written to reset_energy_left: 1 asks for a reset and 0 asks for none.
     /// </summary>
-    internal struct ResetEnegyLeft
+    internal struct ResetEnergyLeft
     {
         public const int ResetEnable = 1;
         public const int ResetDisable = 0;

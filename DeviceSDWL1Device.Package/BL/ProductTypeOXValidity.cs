@@ -1,3 +1,4 @@
+using DeviceSDWL1Device.BL.Mediators;
 using System;
 using uDPI.DataTypes;
 using uDPI.Feature;
@@ -38,7 +39,7 @@ namespace DeviceSDWL1Device.BL
 			ReadResult productType = readResults.Find(R => R.Name.Equals("product_type"));
 			if (productType != null && productType.GetValue() != null)
 			{
-				if (productType.GetValue().ToString() == "3")
+				if (productType.GetValue().ToString() == ValidityConstants.ValidityThree)
 				{
 					_IsValidityEnabled = true;
 				}

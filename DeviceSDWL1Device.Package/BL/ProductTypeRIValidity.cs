@@ -1,3 +1,4 @@
+using DeviceSDWL1Device.BL.Mediators;
 using System;
 using uDPI.ISA100;
 using uDPI.Converters;
@@ -47,7 +48,7 @@ namespace DeviceSDWL1Device.BL
 			{
 				// The value is compared as a string, so "1" and "01" are different. Both the
 				// change to disabled and the change to enabled raise _FeatureValueChanged.
-				if (productType.GetValue().ToString() == "1")
+				if (productType.GetValue().ToString() == ValidityConstants.ValidityOne)
 				{
 					_IsValidityEnabled = false;
 					_FeatureValueChanged(_Name);

@@ -1,3 +1,4 @@
+using DeviceSDWL1Device.BL.Mediators;
 using System;
 
 using uDPI;
@@ -95,19 +96,19 @@ namespace DeviceSDWL1Device.BL
                 // branch, including the fallback.
                 switch (convertedParam)//productType
                 {
-                    case 1:
+                    case SwitchDeviceType.IRIImageDefinition:
                         iRIImageDefinition.Visible = true;
                         iECImageDefinition.Visible = false;
                         iOXImageDefinition.Visible = false;
                         dummyLayout.Visible = false;
                         break;
-                    case 2:
+                    case SwitchDeviceType.IECImageDefinition:
                         iRIImageDefinition.Visible = false;
                         iECImageDefinition.Visible = true;
                         iOXImageDefinition.Visible = false;
                         dummyLayout.Visible = false;
                         break;
-                    case 3:
+                    case SwitchDeviceType.IOXImageDefinition:
                         iRIImageDefinition.Visible = false;
                         iECImageDefinition.Visible = false;
                         iOXImageDefinition.Visible = true;

@@ -1,3 +1,4 @@
+using DeviceSDWL1Device.BL.Mediators;
 using System;
 
 using uDPI.Common;
@@ -106,17 +107,17 @@ namespace DeviceSDWL1Device.BL
                 // Exactly one image is visible after each successful read.
                 switch (productWriteValue)
                 {
-                    case 1:
+                    case SwitchDeviceType.IRIImageDefinition:
                         riControl.Visible = true;
                         ecControl.Visible = false;
                         oxControl.Visible = false;
                         break;
-                    case 2:
+                    case SwitchDeviceType.IECImageDefinition:
                         riControl.Visible = false;
                         ecControl.Visible = true;
                         oxControl.Visible = false;
                         break;
-                    case 3:
+                    case SwitchDeviceType.IOXImageDefinition:
                         riControl.Visible = false;
                         ecControl.Visible = false;
                         oxControl.Visible = true;

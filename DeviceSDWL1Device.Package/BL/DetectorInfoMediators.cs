@@ -1,3 +1,4 @@
+using DeviceSDWL1Device.BL.Mediators;
 using System;
 
 using uDPI;
@@ -89,8 +90,8 @@ namespace DeviceSDWL1Device.BL
                     return;
                 }
 
-                int productWriteValue = 0;
-                if (!int.TryParse(productType.GetValue().ToString(), out productWriteValue))
+                int productTypeValue = DetectorInfoConstants.Zero;
+                if (!int.TryParse(productType.GetValue().ToString(), out productTypeValue))
                 {
                     _Log.Error($"DetectorInfoMediators :: SensorVoltageOnAndOffVisibility : Failed to convert itemSetPoint value {productType.GetValue()} ", LogType.ApplicationError);
                     return;
@@ -107,7 +108,7 @@ namespace DeviceSDWL1Device.BL
                 }
                 // The two checks are independent. Type 1 or any unknown type hides all three
                 // controls, type 2 shows two of them and type 3 shows one.
-                if (productWriteValue == 2)
+                if (productTypeValue == DetectorInfoConstants.Two)
                 {
                     voltageControl.Visible = true;
                     sensorTempControl.Visible = true;      
@@ -117,7 +118,7 @@ namespace DeviceSDWL1Device.BL
                     voltageControl.Visible = false;
                     sensorTempControl.Visible = false;
                 }
-                if (productWriteValue == 3)
+                if (productTypeValue == DetectorInfoConstants.Three)
                 {
                     atmPressureControl.Visible = true;   
                 }

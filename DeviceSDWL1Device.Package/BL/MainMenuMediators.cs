@@ -1,3 +1,4 @@
+using DeviceSDWL1Device.BL.Mediators;
 using System;
 
 using uDPI;
@@ -76,15 +77,15 @@ namespace DeviceSDWL1Device.BL
                     maintControl.Enabled = true;
                     return;
                 }
-                int writeValue = 0;
-                if (!int.TryParse(alarmTest.GetValue().ToString(), out writeValue))
+                int alarmTestValue = MainMenuConstants.Zero;
+                if (!int.TryParse(alarmTest.GetValue().ToString(), out alarmTestValue))
                 {
                     _Log.Error($"MainMenuMediators :: MaintenanceModeOnAndOffVisibility : Failed to convert itemSetPoint value {alarmTest.GetValue()} ", LogType.ApplicationError);
                     return;
                 }
                 // Only an alarm-test value of 1 disables the maintenance switch. Zero or any other
                 // integer enables it.
-                if (writeValue == 1)
+                if (alarmTestValue == MainMenuConstants.One)
                 {
                     maintControl.Enabled = false;
                 }

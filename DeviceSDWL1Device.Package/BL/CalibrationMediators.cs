@@ -77,62 +77,62 @@ namespace DeviceSDWL1Device.BL
                     _Log.Error($"CalibrationMediators :: CalibrationModeOnAndOffVisibility : maintOnOff,alramTest or productType value is null", LogType.ApplicationError);
                     return;
                 }
-                int maintWriteValue = 0;
+                int maintOnOffValue = 0;
                 // The value goes through ToString and int.TryParse, so both integer and
                 // numeric-string values are accepted. A fractional text such as "1.0" fails to
                 // parse and aborts the update.
-                if (!int.TryParse(maintOnOff.GetValue().ToString(), out maintWriteValue))
+                if (!int.TryParse(maintOnOff.GetValue().ToString(), out maintOnOffValue))
                 {
                     _Log.Error($"CalibrationMediators :: CalibrationModeOnAndOffVisibility : Failed to convert itemSetPoint value {maintOnOff.GetValue()} ", LogType.ApplicationError);
                     return;
                 }
-                int sensorWriteValue = 0;
-                if (!int.TryParse(productType.GetValue().ToString(), out sensorWriteValue))
+                int productTypeValue = 0;
+                if (!int.TryParse(productType.GetValue().ToString(), out productTypeValue))
                 {
                     _Log.Error($"CalibrationMediators :: CalibrationModeOnAndOffVisibility : Failed to convert itemSetPoint value {productType.GetValue()} ", LogType.ApplicationError);
                     return;
                 }
                 var zeroCalControl = _WidgetController?.GetControl("zero_cal");
-                var spaCalControl = _WidgetController?.GetControl("span_cal");
-                var spandensCalControl = _WidgetController?.GetControl("span_denst");
-                var firstSPanControl = _WidgetController?.GetControl("firstZeroSpan");
-                var seccondSPanControl = _WidgetController?.GetControl("secondZeroSpan");
+                var spanCalControl = _WidgetController?.GetControl("span_cal");
+                var spanDenstControl = _WidgetController?.GetControl("span_denst");
+                var firstSpanControl = _WidgetController?.GetControl("firstZeroSpan");
+                var secondSpanControl = _WidgetController?.GetControl("secondZeroSpan");
                 var zeroSpanInitializeControl = _WidgetController?.GetControl("zero_span_init");
                 // All six controls must exist before any is changed. This keeps the screen from
                 // being left half-updated.
-                if (zeroCalControl == null || spaCalControl == null || spandensCalControl == null || firstSPanControl == null || seccondSPanControl == null || zeroSpanInitializeControl == null)
+                if (zeroCalControl == null || spanCalControl == null || spanDenstControl == null || firstSpanControl == null || secondSpanControl == null || zeroSpanInitializeControl == null)
                 {
                     _Log.Error($"CalibrationMediators :: CalibrationModeOnAndOffVisibility : zerocalControl,zeroSpanInitializeControl, alarmTestControl,alarmTestDenstControl, alarmTestContactControl, spanCalibrationControl, secondSpanControl, firstSpanControl value is null", LogType.ApplicationError);
                     return;
                 }
                 // Only a maintenance value of exactly 1 enables calibration. Zero, 2 or any other
                 // integer disables all four controls.
-                if (maintWriteValue == 1)
+                if (maintOnOffValue == 1)
                 {
                     zeroCalControl.Enabled = true;
-                    spaCalControl.Enabled = true;
-                    spandensCalControl.Enabled = true;
+                    spanCalControl.Enabled = true;
+                    spanDenstControl.Enabled = true;
                     zeroSpanInitializeControl.Enabled = true;
 
                 }
                 else
                 {
                     zeroCalControl.Enabled = false;
-                    spaCalControl.Enabled = false;
-                    spandensCalControl.Enabled = false;
+                    spanCalControl.Enabled = false;
+                    spanDenstControl.Enabled = false;
                     zeroSpanInitializeControl.Enabled = false;
                 }
                 // Product type 1 hides both zero/span step controls, and every other type shows
                 // them. Their Enabled state is never changed here.
-                if (sensorWriteValue == 1)
+                if (productTypeValue == 1)
                 {
-                    firstSPanControl.Visible = false;
-                    seccondSPanControl.Visible = false;
+                    firstSpanControl.Visible = false;
+                    secondSpanControl.Visible = false;
                 }
                 else
                 {
-                    firstSPanControl.Visible = true;
-                    seccondSPanControl.Visible = true;
+                    firstSpanControl.Visible = true;
+                    secondSpanControl.Visible = true;
                 }
             });
         }

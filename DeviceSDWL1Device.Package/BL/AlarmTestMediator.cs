@@ -75,8 +75,8 @@ namespace DeviceSDWL1Device.BL
 					_Log.Error("AlarmTestMediator :: AlarmTestVisibility : alramTest value is null", LogType.FileOnly);
 					return;
 				}
-				Int32 zeroSpanIdle;
-				if (!Int32.TryParse(maintOnOffValue.GetValue().ToString(), out zeroSpanIdle))
+				Int32 maintOnOffInt32;
+				if (!Int32.TryParse(maintOnOffValue.GetValue().ToString(), out maintOnOffInt32))
 				{
 					_Log.Error(String.Format("AlarmTestMediator :: AlarmTestVisibility : Failed to convert itemSetPoint value {0} ", maintOnOffValue.GetValue()), LogType.FileOnly);
 					return;
@@ -97,7 +97,7 @@ namespace DeviceSDWL1Device.BL
 				}
 				// Only the exact value 1 disables alarm_test. Any other integer, such as 0 or 2,
 				// enables it.
-				if (zeroSpanIdle == 1)
+				if (maintOnOffInt32 == 1)
 				{
 					alarmTestControl.Enabled = false;
 				}

@@ -84,17 +84,17 @@ namespace DeviceSDWL1Device.BL
                     dummyLayout.Visible = false;
                     return;
                 }
-                Int32 convertedParam = -1;
+                Int32 productType = -1;
                 // An unparsable value returns without changing any visibility. The previous
                 // picture stays on screen.
-                if (!Int32.TryParse(readResultR.GetValue().ToString(), out convertedParam))
+                if (!Int32.TryParse(readResultR.GetValue().ToString(), out productType))
                 {
                     _Log.Error($"ChangeDeviceImage :: UpdateHeaderImage:: Can't parse readResultR.GetValue() to int ", LogType.ApplicationError);
                     return;
                 }
                 // Exactly one of the three images is shown. The dummy layout is hidden in every
                 // branch, including the fallback.
-                switch (convertedParam)//productType
+                switch (productType)
                 {
                     case SwitchDeviceType.IRIImageDefinition:
                         iRIImageDefinition.Visible = true;

@@ -88,9 +88,9 @@ namespace DeviceSDWL1Device.BL
                     _Log.Error($"DetectorInfoMediators :: UpdateDeviceImage : productType value is null", LogType.ApplicationError);
                     return;
                 }
-                int productWriteValue = 0;
+                int productTypeValue = 0;
                 // A non-integer value aborts the update, and the previous image stays visible.
-                if (!int.TryParse(productType.GetValue().ToString(), out productWriteValue))
+                if (!int.TryParse(productType.GetValue().ToString(), out productTypeValue))
                 {
                     _Log.Error($"DeviceImageMediator :: UpdateDeviceImage : Failed to convert itemSetPoint value {productType.GetValue()} ", LogType.ApplicationError);
                     return;
@@ -105,7 +105,7 @@ namespace DeviceSDWL1Device.BL
                     return;
                 }
                 // Exactly one image is visible after each successful read.
-                switch (productWriteValue)
+                switch (productTypeValue)
                 {
                     case SwitchDeviceType.IRIImageDefinition:
                         riControl.Visible = true;

@@ -59,31 +59,31 @@ namespace DeviceSDWL1Device.BL
                     _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : readResponse is null"));
                     return;
                 }
-                ReadResult item = readResponse.Find(F => F.Name.Equals("mainte_on_off"));
+                ReadResult maintOnOff = readResponse.Find(F => F.Name.Equals("mainte_on_off"));
                 ReadResult itemProductType = readResponse.Find(A => A.Name.Equals("product_type"));
                 // A missing, bad or unparsable value for either parameter returns before any
                 // control is changed, leaving the screen as it was.
-                if (item == null || itemProductType == null)
+                if (maintOnOff == null || itemProductType == null)
                 {
                     _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff , productType value is null"));
                     return;
                 }
-                if (item.IsStatusBad() || itemProductType.IsStatusBad())
+                if (maintOnOff.IsStatusBad() || itemProductType.IsStatusBad())
                 {
                     _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff, productType value is null or status is Bad"));
                     return;
                 }
-                if (item.GetValue() == null || itemProductType.GetValue() == null)
+                if (maintOnOff.GetValue() == null || itemProductType.GetValue() == null)
                 {
                     _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff,proType value is null"));
                     return;
                 }
                 // Both starting values are replaced by TryParse, so a failed parse never falls
                 // through with 0.
-                int itemSetPoint = DetectorInfoConstants.Zero;
-                if (!int.TryParse(item.GetValue().ToString(), out itemSetPoint))
+                int maintOnOffValue = DetectorInfoConstants.Zero;
+                if (!int.TryParse(maintOnOff.GetValue().ToString(), out maintOnOffValue))
                 {
-                    _Log.Error(String.Format("SettingsMediators :: AlarmSettingsOnAndOffVisibility : Failed to convert itemSetPoint value {0} ", item.GetValue()));
+                    _Log.Error(String.Format("SettingsMediators :: AlarmSettingsOnAndOffVisibility : Failed to convert itemSetPoint value {0} ", maintOnOff.GetValue()));
                     return;
                 }
                 int productType = DetectorInfoConstants.Zero;
@@ -113,7 +113,7 @@ namespace DeviceSDWL1Device.BL
                 }
                 // Only the value 1 turns maintenance on; 0, 2 or any other number disables all
                 // twelve settings.
-                if (itemSetPoint == 1)
+                if (maintOnOffValue == 1)
                 {
                     firstAlarmPointControl.Enabled = true;
                     secondAlarmPointControl.Enabled = true;

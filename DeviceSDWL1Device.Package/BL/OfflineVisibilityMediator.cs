@@ -62,7 +62,7 @@ namespace DeviceSDWL1Device.BL
                     _Log.Error(string.Format("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : readResponse is null"));
                     return;
                 }
-                ReadResult itemProductType = readResponse.Find(productTyp => productTyp.Name.Equals("product_type"));
+                ReadResult itemProductType = readResponse.Find(R => R.Name.Equals("product_type"));
                 if (itemProductType == null)
                 {
                     _Log.Error(string.Format("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : productType value is null"));
@@ -125,40 +125,40 @@ namespace DeviceSDWL1Device.BL
         /// </summary>
         public void SetDefaultValue()
         {
-            IDataItem itemData = _WidgetController?.GetItem("alarm1_point");
-            IDataItem secondItemData = _WidgetController?.GetItem("alarm2_point");
-            IDataItem item = _WidgetController?.GetItem("alarm_delay_time");
-            IDataItem secondItem = _WidgetController?.GetItem("suppres_value");
+            IDataItem alarm1PointItem = _WidgetController?.GetItem("alarm1_point");
+            IDataItem alarm2PointItem = _WidgetController?.GetItem("alarm2_point");
+            IDataItem alarmDelayTimeItem = _WidgetController?.GetItem("alarm_delay_time");
+            IDataItem suppressValueItem = _WidgetController?.GetItem("suppres_value");
             IDataItem backlightItem = _WidgetController?.GetItem("lcd_backlight");
             // All five items must exist and hold a device value, otherwise nothing is cleared at
             // all.
-            if (itemData == null || secondItemData == null || item == null || secondItem == null || backlightItem == null)
+            if (alarm1PointItem == null || alarm2PointItem == null || alarmDelayTimeItem == null || suppressValueItem == null || backlightItem == null)
             {
                 _Log.Error(String.Format($"OfflineVisibilityMediator :: SetDefaultValue : control is null"));
                 return;
             }
-            if (itemData.DeviceValue == null || secondItemData.DeviceValue == null || item.DeviceValue == null || secondItem.DeviceValue == null || backlightItem.DeviceValue == null)
+            if (alarm1PointItem.DeviceValue == null || alarm2PointItem.DeviceValue == null || alarmDelayTimeItem.DeviceValue == null || suppressValueItem.DeviceValue == null || backlightItem.DeviceValue == null)
             {
                 _Log.Error(String.Format($"OfflineVisibilityMediator :: SetDefaultValue : DeviceValue is null"));
                 return;
             }
             // Compares as text, so only a value whose string form is exactly "0" is cleared; "0.0"
             // or " 0" is kept.
-            if (itemData.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
+            if (alarm1PointItem.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
             {
-                itemData.SetValue(null);
+                alarm1PointItem.SetValue(null);
             }
-            if (secondItemData.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
+            if (alarm2PointItem.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
             {
-                secondItemData.SetValue(null);
+                alarm2PointItem.SetValue(null);
             }
-            if (item.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
+            if (alarmDelayTimeItem.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
             {
-                item.SetValue(null);
+                alarmDelayTimeItem.SetValue(null);
             }
-            if (secondItem.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
+            if (suppressValueItem.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
             {
-                secondItem.SetValue(null);
+                suppressValueItem.SetValue(null);
             }
             if (backlightItem.DeviceValue.ToString() == DetectorInfoConstants.Zero.ToString())
             {

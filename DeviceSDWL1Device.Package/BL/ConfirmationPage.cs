@@ -49,9 +49,9 @@ namespace DeviceSDWL1Device.BL
             }
             // The widget is disabled until the next page's Enter turns it back on.
             Wizard.IsWidgetEnabled = false;
-            RadioButton autoRadioButton = Controller.GetControl("ResetConfirmNo") as RadioButton;
+            RadioButton noRadioButton = Controller.GetControl("ResetConfirmNo") as RadioButton;
             // Choosing No ends the wizard; any other choice goes on to the selection step.
-            if (autoRadioButton.IsChecked())
+            if (noRadioButton.IsChecked())
             {
                 Wizard.AddMethodPage("MethodFinished");
                 callback.Invoke();

@@ -84,9 +84,9 @@ namespace DeviceSDWL1Device.BL
                     _Log.Error($"SelectionPage:: OnNext :: writeResult is null " );
                     return;
                 }
-                WriteResult secondItem = writeResult.Find(R => R.Name.Equals("reset_energy_left"));
+                WriteResult resetEnergyResult = writeResult.Find(R => R.Name.Equals("reset_energy_left"));
                 // A missing result for the parameter counts as failure, the same as a bad status.
-                if (secondItem == null || secondItem.IsStatusBad())
+                if (resetEnergyResult == null || resetEnergyResult.IsStatusBad())
                 {
                     Wizard.AddAbortMethod("FailedPage", true);
                     Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResult, String.Empty, "FailedPage", "ErrorPage", callback);

@@ -57,9 +57,9 @@ namespace DeviceSDWL1Device.BL
 			DpiList<ReadSpecifier> readItemList = new DpiList<ReadSpecifier>();
 			// Every child must be a StateDefinition or Cast throws. Cast never returns null, so
 			// this check never fails.
-			IEnumerable<StateDefinition> Child = expressionCommandDefinition.GetChildren().Cast<StateDefinition>();
+			IEnumerable<StateDefinition> stateDefinitions = expressionCommandDefinition.GetChildren().Cast<StateDefinition>();
 
-			if (Child == null)
+			if (stateDefinitions == null)
 			{
 				return StatusCode.Bad;
 			}
@@ -69,7 +69,7 @@ namespace DeviceSDWL1Device.BL
 
 			// States are tried in rising Priority order, and the first true item wins. Config
 			// priorities therefore decide which fault state takes precedence.
-			foreach (StateDefinition StateDef in Child.OrderBy(p => p.Priority))
+			foreach (StateDefinition StateDef in stateDefinitions.OrderBy(p => p.Priority))
 			{
 				readItemList.Clear();
 

@@ -116,8 +116,8 @@ namespace DeviceSDWL1Device.BL
 			{
 				if (!String.IsNullOrEmpty(isa100Param.ProcessItemName))
 				{
-					ISA100Parameter isa1000processItemParam = _Responses.Find(P => P.Name == isa100Param.ProcessItemName) as ISA100Parameter;
-					if (isa1000processItemParam != null)
+					ISA100Parameter isa100ProcessItemParam = _Responses.Find(P => P.Name == isa100Param.ProcessItemName) as ISA100Parameter;
+					if (isa100ProcessItemParam != null)
 					{
 						Int64 processItemValue = -1;
 						// The process item value is cached in _ProcessItemValue and reused by the
@@ -125,11 +125,11 @@ namespace DeviceSDWL1Device.BL
 						// cleared at the start of each unpack and when a plain parameter follows.
 						if (String.IsNullOrEmpty(_ProcessItemValue) || _ProcessItemName != isa100Param.ProcessItemName)
 						{
-							if (isa1000processItemParam.DataType == "Bool")
+							if (isa100ProcessItemParam.DataType == "Bool")
 							{
-								processItemValue = (Boolean)isa1000processItemParam.Value ? 1 : 0;
+								processItemValue = (Boolean)isa100ProcessItemParam.Value ? 1 : 0;
 							}
-							else if (!Int64.TryParse(isa1000processItemParam.Value.ToString(), out processItemValue))
+							else if (!Int64.TryParse(isa100ProcessItemParam.Value.ToString(), out processItemValue))
 							{
 								_Log.Error("ReadBitEnumCommand :: UnpackData : Failed to typecast value to integer", LogType.FileOnly);
 								return false;
@@ -137,7 +137,7 @@ namespace DeviceSDWL1Device.BL
 							// The bit width comes from the dependent parameter's length for Byte
 							// items and from the process item otherwise. For example 2 bytes gives
 							// 16.
-							_ProcessItemLength = isa1000processItemParam.DataType == "Byte" ? (isa100Param.Length * 8) : (isa1000processItemParam.Length * 8);
+							_ProcessItemLength = isa100ProcessItemParam.DataType == "Byte" ? (isa100Param.Length * 8) : (isa100ProcessItemParam.Length * 8);
 							_ProcessItemValue = processItemValue.ToString();
 							_ProcessItemName = isa100Param.ProcessItemName;
 						}

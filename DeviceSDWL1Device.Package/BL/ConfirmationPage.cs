@@ -28,7 +28,7 @@ namespace DeviceSDWL1Device.BL
         {
             if (Wizard == null)
             {
-                _Log.Error(string.Format($"ConfirmationPage :: Enter : Wizard is NULL"));
+                _Log.Error($"ConfirmationPage :: Enter : Wizard is NULL");
                 return;
             }
             Wizard.IsWidgetEnabled = true;
@@ -44,7 +44,7 @@ namespace DeviceSDWL1Device.BL
         {
             if (Controller == null || Wizard == null)
             {
-                _Log.Error(string.Format($"ConfirmationPage :: OnNext :: Controller or Wizard is NULL"));
+                _Log.Error($"ConfirmationPage :: OnNext :: Controller or Wizard is NULL");
                 return;
             }
             // The widget is disabled until the next page's Enter turns it back on.

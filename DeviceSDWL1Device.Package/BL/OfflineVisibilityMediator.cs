@@ -48,7 +48,7 @@ namespace DeviceSDWL1Device.BL
             // read completes.
             if (_WidgetController == null)
             {
-                _Log.Error(string.Format("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : _WidgetController is null"));
+                _Log.Error("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : _WidgetController is null");
                 return;
             }
             DpiList<ReadSpecifier> paramToRead = new DpiList<ReadSpecifier> ();
@@ -59,27 +59,27 @@ namespace DeviceSDWL1Device.BL
             {
                 if (readResponse == null)
                 {
-                    _Log.Error(string.Format("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : readResponse is null"));
+                    _Log.Error("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : readResponse is null");
                     return;
                 }
                 ReadResult itemProductType = readResponse.Find(R => R.Name.Equals("product_type"));
                 if (itemProductType == null)
                 {
-                    _Log.Error(string.Format("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : productType value is null"));
+                    _Log.Error("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : productType value is null");
                     return;
                 }
                 // A bad status ends the method here, so SetDefaultValue is not reached on this
                 // path.
                 if (itemProductType.IsStatusBad())
                 {
-                    _Log.Error(string.Format("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : productType value is null or status is Bad"));
+                    _Log.Error("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : productType value is null or status is Bad");
                     return;
                 }
                 // Only a missing product type value leads to SetDefaultValue; a present value
                 // leaves the zero-valued settings as they are.
                 if (itemProductType.GetValue() == null)
                 {
-                    _Log.Error(string.Format("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : productType value is null"));
+                    _Log.Error("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : productType value is null");
                     SetDefaultValue();
                     return;
                 }
@@ -96,7 +96,7 @@ namespace DeviceSDWL1Device.BL
                 // If either control is missing, neither one's visibility is changed.
                 if (zeroFollowerControl == null || pressureCorrectionControl == null)
                 {
-                    _Log.Error(string.Format($"OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : zeroFollowerControl, pressureCorrectionControl are null"));
+                    _Log.Error($"OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : zeroFollowerControl, pressureCorrectionControl are null");
                     return;
                 }
                 // Type 2 shows zero follow and type 3 shows pressure correction; any other type,
@@ -134,12 +134,12 @@ namespace DeviceSDWL1Device.BL
             // all.
             if (alarm1PointItem == null || alarm2PointItem == null || alarmDelayTimeItem == null || suppressValueItem == null || backlightItem == null)
             {
-                _Log.Error(String.Format($"OfflineVisibilityMediator :: SetDefaultValue : control is null"));
+                _Log.Error($"OfflineVisibilityMediator :: SetDefaultValue : control is null");
                 return;
             }
             if (alarm1PointItem.DeviceValue == null || alarm2PointItem.DeviceValue == null || alarmDelayTimeItem.DeviceValue == null || suppressValueItem.DeviceValue == null || backlightItem.DeviceValue == null)
             {
-                _Log.Error(String.Format($"OfflineVisibilityMediator :: SetDefaultValue : DeviceValue is null"));
+                _Log.Error($"OfflineVisibilityMediator :: SetDefaultValue : DeviceValue is null");
                 return;
             }
             // Compares as text, so only a value whose string form is exactly "0" is cleared; "0.0"

@@ -35,7 +35,7 @@ namespace DeviceSDWL1Device.BL
         {
             if (Wizard == null)
             {
-                _Log.Error(string.Format($"SelectionPage :: Enter : Wizard is NULL"));
+                _Log.Error($"SelectionPage :: Enter : Wizard is NULL");
                 return;
             }
             Wizard.IsWidgetEnabled = true;
@@ -50,7 +50,7 @@ namespace DeviceSDWL1Device.BL
         {
             if (Controller == null || Wizard == null)
             {
-                _Log.Error(string.Format($"SelectionPage :: OnNext :: Controller or Wizard is NULL"));
+                _Log.Error($"SelectionPage :: OnNext :: Controller or Wizard is NULL");
                 return;
             }
             // The widget stays disabled while the write is pending; the next page's Enter enables

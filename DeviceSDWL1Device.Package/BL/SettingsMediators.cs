@@ -44,7 +44,7 @@ namespace DeviceSDWL1Device.BL
         {
             if (_WidgetController == null)
             {
-                _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : _WidgetController is null"));
+                _Log.Error($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : _WidgetController is null");
                 return;
             }
             DpiList<ReadSpecifier> paramToRead = new DpiList<ReadSpecifier>();
@@ -56,7 +56,7 @@ namespace DeviceSDWL1Device.BL
             {
                 if (readResponse == null)
                 {
-                    _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : readResponse is null"));
+                    _Log.Error($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : readResponse is null");
                     return;
                 }
                 ReadResult maintOnOff = readResponse.Find(F => F.Name.Equals("mainte_on_off"));
@@ -65,17 +65,17 @@ namespace DeviceSDWL1Device.BL
                 // control is changed, leaving the screen as it was.
                 if (maintOnOff == null || itemProductType == null)
                 {
-                    _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff , productType value is null"));
+                    _Log.Error($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff , productType value is null");
                     return;
                 }
                 if (maintOnOff.IsStatusBad() || itemProductType.IsStatusBad())
                 {
-                    _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff, productType value is null or status is Bad"));
+                    _Log.Error($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff, productType value is null or status is Bad");
                     return;
                 }
                 if (maintOnOff.GetValue() == null || itemProductType.GetValue() == null)
                 {
-                    _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff,proType value is null"));
+                    _Log.Error($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : mainteOnOff,proType value is null");
                     return;
                 }
                 // Both starting values are replaced by TryParse, so a failed parse never falls
@@ -108,7 +108,7 @@ namespace DeviceSDWL1Device.BL
                 // the screen never ends up partly enabled.
                 if (firstAlarmPointControl == null || secondAlarmPointControl == null || alarmDelayTimeControl == null || alarmTypeControl == null || troubleTypeControl == null || alarmLimiterControl == null || suppressTypeControl == null || zeroFollowerControl == null || maintenancePasswordControl == null || pressureCorrectionControl == null || lcdBacklightTimeControl == null || suppressValueControl == null)
                 {
-                    _Log.Error(String.Format($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : firstAlarmPointControl, secondAlarmPointControl, alarmDelayTimeControl, alarmTypeControl, troubleTypeControl, alarmLimiterControl, suppressTypeControl, zeroFollowerControl, maintenancePasswordControl, pressureCorrectionControl, lcdBacklightTimeControlvalue is null"));
+                    _Log.Error($"SettingsMediators :: AlarmSettingsOnAndOffVisibility : firstAlarmPointControl, secondAlarmPointControl, alarmDelayTimeControl, alarmTypeControl, troubleTypeControl, alarmLimiterControl, suppressTypeControl, zeroFollowerControl, maintenancePasswordControl, pressureCorrectionControl, lcdBacklightTimeControlvalue is null");
                     return;
                 }
                 // Only the value 1 turns maintenance on; 0, 2 or any other number disables all

@@ -35,9 +35,9 @@ namespace DeviceSDWL1Device.Controls
 {
     public class DeviceViewModel : DPIBase
     {
-        private object _SelectedPopupLanucher = null;
+        private object _SelectedMethodLauncher = null;
         private object _TreeSelectedItem = null;
-        private object _SelectedMethodLanucher = null;
+        private object _SelectedPopupLauncher = null;
         private object _SelectedLauncher = null;
         public bool _ApplyEnable = false;
         public bool _ApplyAllEnable = false;
@@ -96,23 +96,23 @@ namespace DeviceSDWL1Device.Controls
             }
         }
 
-        public object SelectedMethodLanucher
+        public object SelectedPopupLauncher
         {
-            get { return _SelectedMethodLanucher; }
+            get { return _SelectedPopupLauncher; }
             set
             {
-                _SelectedMethodLanucher = value;
-                base.OnPropertyChanged("SelectedMethodLanucher");
+                _SelectedPopupLauncher = value;
+                base.OnPropertyChanged("SelectedPopupLauncher");
             }
         }
 
-        public object SelectedPopupLanucher
+        public object SelectedMethodLauncher
         {
-            get { return _SelectedPopupLanucher; }
+            get { return _SelectedMethodLauncher; }
             set
             {
-                _SelectedPopupLanucher = value;
-                base.OnPropertyChanged("SelectedPopupLanucher");
+                _SelectedMethodLauncher = value;
+                base.OnPropertyChanged("SelectedMethodLauncher");
             }
         }
 
@@ -281,7 +281,7 @@ namespace DeviceSDWL1Device.Controls
             _Overlay = new Overlay(_Device, _DtmInfo, _Log);
             _Overlay.Launch(popupName, _Mode);
             _Overlay.CloseOverlayClicked += new CloseOverlayEventHandler(OnOverlayClosed);
-            SelectedMethodLanucher = _Overlay;
+            SelectedPopupLauncher = _Overlay;
             _WidgetStack.Push(_Overlay);
             DeviceViewEnabled = false;
         }
@@ -299,7 +299,7 @@ namespace DeviceSDWL1Device.Controls
             _MethodOverlay = new MethodOverlay(_Device, _DtmInfo, _Log);
             _MethodOverlay.LaunchMethodWidget(methodPopupName, _Mode);
             _MethodOverlay.CloseMethodOverlayClicked += new CloseMethodOverlayEventHandler(OnCloseMethodOverlayClicked);
-            SelectedPopupLanucher = _MethodOverlay;
+            SelectedMethodLauncher = _MethodOverlay;
             _WidgetStack.Push(_MethodOverlay);
             DeviceViewEnabled = OvelayEnable = false;
         }
@@ -536,9 +536,9 @@ namespace DeviceSDWL1Device.Controls
         /// </summary>
         private void OnOverlayClosed(object sender)
         {
-            if (SelectedMethodLanucher != null)
+            if (SelectedPopupLauncher != null)
             {
-                (SelectedMethodLanucher as Overlay).Dispose();
+                (SelectedPopupLauncher as Overlay).Dispose();
             }
             if (_WidgetStack != null && _WidgetStack.Count > 0)
             {
@@ -548,12 +548,12 @@ namespace DeviceSDWL1Device.Controls
             // has cleared the stack.
             if (_WidgetStack.Count == 0)
             {
-                SelectedMethodLanucher = null;
+                SelectedPopupLauncher = null;
                 DeviceViewEnabled = true;
             }
             else
             {
-                SelectedMethodLanucher = _WidgetStack.OfType<Overlay>().FirstOrDefault();
+                SelectedPopupLauncher = _WidgetStack.OfType<Overlay>().FirstOrDefault();
             }
 
             if (SelectedLauncher == null)
@@ -561,8 +561,8 @@ namespace DeviceSDWL1Device.Controls
 
             // Focus goes back to the popup that is now on top if it has an active controller, and
             // otherwise to the main tab's active widget.
-            if (SelectedMethodLanucher != null && SelectedMethodLanucher is Overlay && (SelectedMethodLanucher as Overlay).SelectedLauncher != null && (SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget != null && (SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget.Controller != null)
-                (SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget.Controller.Activate();
+            if (SelectedPopupLauncher != null && SelectedPopupLauncher is Overlay && (SelectedPopupLauncher as Overlay).SelectedLauncher != null && (SelectedPopupLauncher as Overlay).SelectedLauncher.ActiveWidget != null && (SelectedPopupLauncher as Overlay).SelectedLauncher.ActiveWidget.Controller != null)
+                (SelectedPopupLauncher as Overlay).SelectedLauncher.ActiveWidget.Controller.Activate();
             else if ((SelectedLauncher is TabControlWidget) && (SelectedLauncher as TabControlWidget).ActiveWidget != null && (SelectedLauncher as TabControlWidget).ActiveWidget.Controller != null)
             {
                 (SelectedLauncher as TabControlWidget).ActiveWidget.Controller.Activate();
@@ -571,9 +571,9 @@ namespace DeviceSDWL1Device.Controls
 
         private void OnCloseMethodOverlayClicked(object sender)
         {
-            if (SelectedPopupLanucher != null)
+            if (SelectedMethodLauncher != null)
             {
-                (SelectedPopupLanucher as MethodOverlay).Dispose();
+                (SelectedMethodLauncher as MethodOverlay).Dispose();
             }
             if (_WidgetStack != null && _WidgetStack.Count > 0)
             {
@@ -583,12 +583,12 @@ namespace DeviceSDWL1Device.Controls
             // method dialog left below it, if any, becomes current.
             if (_WidgetStack.Count == 0 || _WidgetStack.Peek() is Overlay)
             {
-                SelectedPopupLanucher = _WidgetStack.OfType<MethodOverlay>().FirstOrDefault();
+                SelectedMethodLauncher = _WidgetStack.OfType<MethodOverlay>().FirstOrDefault();
                 DeviceViewEnabled = true;
             }
             else
             {
-                SelectedPopupLanucher = _WidgetStack.Peek();
+                SelectedMethodLauncher = _WidgetStack.Peek();
             }
             // The view is enabled again only when the stack is empty. A popup or method dialog
             // left on it undoes the enable call in the previous branch.
@@ -601,9 +601,9 @@ namespace DeviceSDWL1Device.Controls
             if (SelectedLauncher == null)
                 return;
 
-            if (SelectedMethodLanucher != null && SelectedMethodLanucher is Overlay && (SelectedMethodLanucher as Overlay).SelectedLauncher != null && (SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget != null && (SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget.Controller != null)
+            if (SelectedPopupLauncher != null && SelectedPopupLauncher is Overlay && (SelectedPopupLauncher as Overlay).SelectedLauncher != null && (SelectedPopupLauncher as Overlay).SelectedLauncher.ActiveWidget != null && (SelectedPopupLauncher as Overlay).SelectedLauncher.ActiveWidget.Controller != null)
             {
-                (SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget.Controller.Activate();
+                (SelectedPopupLauncher as Overlay).SelectedLauncher.ActiveWidget.Controller.Activate();
             }
            else if ((SelectedLauncher is TabControlWidget) && (SelectedLauncher as TabControlWidget).ActiveWidget != null && (SelectedLauncher as TabControlWidget).ActiveWidget.Controller != null)
             {

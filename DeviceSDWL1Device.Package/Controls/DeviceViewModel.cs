@@ -68,12 +68,12 @@ namespace DeviceSDWL1Device.Controls
             get { return _DeviceViewEnabled; }
             set { _DeviceViewEnabled = value; }
         }
-        private bool _OvelayEnable = true;
+        private bool _OverlayEnable = true;
 
-        public bool OvelayEnable
+        public bool OverlayEnable
         {
-            get { return _OvelayEnable; }
-            set { _OvelayEnable = value; }
+            get { return _OverlayEnable; }
+            set { _OverlayEnable = value; }
         }
         public int TabSelectedIndex
         {
@@ -294,14 +294,14 @@ namespace DeviceSDWL1Device.Controls
                 return;
             }
 
-            // A method dialog also disables the popup overlay (OvelayEnable), so only the topmost
+            // A method dialog also disables the popup overlay (OverlayEnable), so only the topmost
             // method can be used.
             _MethodOverlay = new MethodOverlay(_Device, _DtmInfo, _Log);
             _MethodOverlay.LaunchMethodWidget(methodPopupName, _Mode);
             _MethodOverlay.CloseMethodOverlayClicked += new CloseMethodOverlayEventHandler(OnCloseMethodOverlayClicked);
             SelectedMethodLauncher = _MethodOverlay;
             _WidgetStack.Push(_MethodOverlay);
-            DeviceViewEnabled = OvelayEnable = false;
+            DeviceViewEnabled = OverlayEnable = false;
         }
 
         public void Refresh()
@@ -596,7 +596,7 @@ namespace DeviceSDWL1Device.Controls
             {
                 DeviceViewEnabled = false;
             }
-            OvelayEnable = true;
+            OverlayEnable = true;
 
             if (SelectedLauncher == null)
                 return;

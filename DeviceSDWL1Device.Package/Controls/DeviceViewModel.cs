@@ -194,7 +194,7 @@ namespace DeviceSDWL1Device.Controls
             _ResourceProvider = device.ResourceProvider;
 
             _Mode = menuGroup.Mode;
-            _Package = ((IDeviceBase)device).Package;
+            _Package = device.Package;
 
             AddSubElements(_MenuList, menuGroup.Children);
             ApplyLabels();
@@ -203,7 +203,7 @@ namespace DeviceSDWL1Device.Controls
             _WidgetSetLauncherMap = new TabControlWidgetCollection();
             _Device.FrameUi.ShowPopup += new ShowPopupDelegate(ShowOverlay);
             _Device.FrameUi.ShowMethod += new ShowMethodDelegate(ShowMethodOverlay);
-            ((IDeviceBase)_Device).ResourceProvider.LanguageChanged += new LanguageChangedDelegate(OnLanguageChanged);
+            _Device.ResourceProvider.LanguageChanged += new LanguageChangedDelegate(OnLanguageChanged);
         }
 
         public void LoadHeaderSection(string dtmName, string dtmVersion)
@@ -513,8 +513,7 @@ namespace DeviceSDWL1Device.Controls
 
             // First throws if the active widget is not in Widgets. That is only reachable when
             // ActiveWidget does not belong to this launcher.
-            var tabSelectedindex = tabLauncher.Widgets.Select((item, index) => new { Item = item, Index = index }).First(i => i.Item == activeWidget).Index;
-            _TabSelectedIndex = tabSelectedindex;
+            _TabSelectedIndex = tabLauncher.Widgets.Select((item, index) => new { Item = item, Index = index }).First(i => i.Item == activeWidget).Index;
         }
 
         public void SetFocusedTabItem(int tabSelectedIndex)
@@ -737,7 +736,7 @@ namespace DeviceSDWL1Device.Controls
                                 // Update the invalid-data flag of items that the controls could not process, like for the masked textboxes.
                                 if (item != null && item.IsInvalidData == true)
                                 {
-                                    WriteResult result = writeResponse.Find(writtenItem => writtenItem.Name.Equals(item.Name.ToString()));
+                                    WriteResult result = writeResponse.Find(writtenItem => writtenItem.Name.Equals(item.Name));
                                     if (result != null )
                                     {
                                         // An item keeps its invalid-data flag unless the device

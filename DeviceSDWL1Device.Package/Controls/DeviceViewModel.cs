@@ -483,11 +483,11 @@ namespace DeviceSDWL1Device.Controls
             // widget is dirty, and the loop stops at the first one.
             if ((SelectedLauncher as TabControl).Items.Count > 1)
             {
-                foreach (TabItem items in (SelectedLauncher as TabControl).Items)
+                foreach (TabItem item in (SelectedLauncher as TabControl).Items)
                 {
-                    if (items != null)
+                    if (item != null)
                     {
-                        IWidget widget = items.Content as IWidget;
+                        IWidget widget = item.Content as IWidget;
                         if (widget != null && widget.IsDirty)
                         {
                             ApplyAllEnable = widget.IsDirty;
@@ -776,8 +776,8 @@ namespace DeviceSDWL1Device.Controls
             if (dtmWidget.Controller != null)
             {
                 bool isMainModeEnabled = false;
-                var dtm = dtmWidget.Controller.GetOrCreateBindableDataItem("mainte_on_off");
-                if (dtm == null)
+                var dataItem = dtmWidget.Controller.GetOrCreateBindableDataItem("mainte_on_off");
+                if (dataItem == null)
                 {
                     _Log.Error("DeviceViewModel :: SetTabEnable:: dataItem is null ");
                     return;
@@ -797,7 +797,7 @@ namespace DeviceSDWL1Device.Controls
                 // If no cached value exists, the value is read online and the tabs are set inside
                 // the read callback. The return below stops the synchronous path from acting on
                 // mainMode, which is still -1.
-                if (dtm.Value == null)
+                if (dataItem.Value == null)
                 {
                     if (dtmWidget.Controller == null)
                     {
@@ -812,16 +812,16 @@ namespace DeviceSDWL1Device.Controls
                             _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: readResponse is null"));
                             return;
                         }
-                        ReadResult readSpecifier = readResponse.Find(R => R.Name.Equals("mainte_on_off"));
-                        if (readSpecifier == null || readSpecifier.GetValue() == null || readSpecifier.IsStatusBad())
+                        ReadResult readResult = readResponse.Find(R => R.Name.Equals("mainte_on_off"));
+                        if (readResult == null || readResult.GetValue() == null || readResult.IsStatusBad())
                         {
                             _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: readResponse,readResponse get value and readresponseIsStatusBad is null"));
                             return;
                         }
-                        bool isParsed = Int32.TryParse(readSpecifier.GetValue().ToString(), out mainMode);
+                        bool isParsed = Int32.TryParse(readResult.GetValue().ToString(), out mainMode);
                         if (!isParsed)
                         {
-                            _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: Try parse for the main mode is failed, Non of the parameters will be  written to device.", readSpecifier.GetValue().ToString()));
+                            _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: Try parse for the main mode is failed, Non of the parameters will be  written to device.", readResult.GetValue().ToString()));
                             return;
                         }
                         isMainModeEnabled = mainMode == 0 ? false : true;
@@ -841,10 +841,10 @@ namespace DeviceSDWL1Device.Controls
                 }
                 else
                 {
-                    bool isParsed = Int32.TryParse(dtm.Value.ToString(), out mainMode);
+                    bool isParsed = Int32.TryParse(dataItem.Value.ToString(), out mainMode);
                     if (!isParsed)
                     {
-                        _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: Try parse for the main mode is failed, Non of the parameters will be  written to device.", dtm.Value.ToString()));
+                        _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: Try parse for the main mode is failed, Non of the parameters will be  written to device.", dataItem.Value.ToString()));
                         return;
                     }
                 }

@@ -59,11 +59,11 @@ namespace DeviceSDWL1Device.Controls
         /// <summary>
         /// The dtm name
         /// </summary>
-        private string dtmname;
+        private string _DtmName;
         /// <summary>
         /// The dtm version
         /// </summary>
-        private string dtmversion;
+        private string _DtmVersion;
         /// <summary>
         /// The DTM information
         /// </summary>
@@ -174,8 +174,8 @@ namespace DeviceSDWL1Device.Controls
             // Initialize checks for one.
             _Package = device.Package;
 
-            dtmname = dtmInfo.Name;
-            dtmversion = dtmVersion;
+            _DtmName = dtmInfo.Name;
+            _DtmVersion = dtmVersion;
             _DtmInfo = dtmInfo;
             // Runs after the device fields are set because the theme is read from the device
             // package.
@@ -233,7 +233,7 @@ namespace DeviceSDWL1Device.Controls
             ViewModel = new DeviceViewModel(menuGroupDefn, _Device, _DtmInfo,_Log);
 
             //Set Header Section            
-            ViewModel.LoadHeaderSection(dtmname, dtmversion);            
+            ViewModel.LoadHeaderSection(_DtmName, _DtmVersion);            
             
             return bRetVal;
         }
@@ -267,10 +267,10 @@ namespace DeviceSDWL1Device.Controls
 
             // Show message box for Not Applying parameters before closing the dtm
             String strMessage = _Device.ResourceProvider.GetString("res_ApplyMsgbox");
-            String strApplicationTilte = _Device.ResourceProvider.GetString("res_ApplicationTitle");
+            String strApplicationTitle = _Device.ResourceProvider.GetString("res_ApplicationTitle");
 
             // Only Yes writes; No and Cancel both fall through and still allow the close.
-            if (_Device.ShowMessageBox(strMessage, strApplicationTilte, MessageButtons.YesNoCancel, MessageType.Question, MessageBoxResult.Yes)
+            if (_Device.ShowMessageBox(strMessage, strApplicationTitle, MessageButtons.YesNoCancel, MessageType.Question, MessageBoxResult.Yes)
                 == MessageBoxResult.Yes)
             {
                 if (ViewModel != null && ViewModel.SelectedLauncher != null)
@@ -432,8 +432,8 @@ namespace DeviceSDWL1Device.Controls
 
                             // Show message box for Not Applying parameters in the current tab page
                             String strMessage = _Device.ResourceProvider.GetString("res_ApplyMsgbox");
-                            String strApplicationTilte = _Device.ResourceProvider.GetString("res_ApplicationTitle");
-                            MessageBoxResult msgBoxResult = _Device.ShowMessageBox(strMessage, strApplicationTilte, MessageButtons.YesNoCancel, MessageType.Question, MessageBoxResult.Yes);
+                            String strApplicationTitle = _Device.ResourceProvider.GetString("res_ApplicationTitle");
+                            MessageBoxResult msgBoxResult = _Device.ShowMessageBox(strMessage, strApplicationTitle, MessageButtons.YesNoCancel, MessageType.Question, MessageBoxResult.Yes);
 
                             // Cancel restores the previous group index, tree item and page, then
                             // relaunches it so the user stays on unsaved data.
@@ -493,7 +493,7 @@ namespace DeviceSDWL1Device.Controls
         }
 
         /// <summary>
-        /// Called when [tree view sselected].
+        /// Called when [tree view selected].
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
@@ -634,7 +634,6 @@ namespace DeviceSDWL1Device.Controls
 
         /// <summary>
         /// Handles the event for preventing control navigation using ctrl+Tab and ctrl+Shift+Tab combination. 
-        /// This event is added here for the First time ever because this behaviour is not known before.
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="KeyEventArgs"/> instance containing the event data.</param>

@@ -34,7 +34,7 @@ namespace DeviceSDWL1Device.Controls
             InitializeComponent();
 
             CheckBoxText.Checked += new RoutedEventHandler(OnChecked);
-            CheckBoxText.Unchecked += new RoutedEventHandler(OnUnChecked);
+            CheckBoxText.Unchecked += new RoutedEventHandler(OnUnchecked);
         }
 
         public override bool Enabled
@@ -152,16 +152,16 @@ namespace DeviceSDWL1Device.Controls
                 Dispatcher.Invoke(new Action(() => { SetDataItemEnabled(value); }));
         }
 
-        public void SetBackgroundempty()
+        public void SetBackgroundEmpty()
         {
             if (Dispatcher.CheckAccess())
             {
                 this.CheckBoxText.Background = null;
             }
             else
-                Dispatcher.Invoke(new Action(() => { SetBackgroundempty(); }));
+                Dispatcher.Invoke(new Action(() => { SetBackgroundEmpty(); }));
         }
-        void OnUnChecked(object sender, RoutedEventArgs e)
+        void OnUnchecked(object sender, RoutedEventArgs e)
         {
            OnDataChanged(isResult: _IsDeviceChange);
            // DataItem must be assigned by Initialize before any check change. A change raised
@@ -323,7 +323,7 @@ namespace DeviceSDWL1Device.Controls
             {
                 this.Visible = dataItem.Visible;
                 if (!DataItem.IsHot)
-                    SetBackgroundempty();
+                    SetBackgroundEmpty();
                 else
                 {
                     this.CheckBoxText.Background = new SolidColorBrush(Colors.Yellow); ;
@@ -374,7 +374,7 @@ namespace DeviceSDWL1Device.Controls
             // yellow. Nothing is written to the device.
             if (!checkBoxDefinition.AutoWrite && !Definition.IsDefault)
             {
-                bool DeviceValue;
+                bool deviceValue;
 
                 bool result = true;
                 string dValue = "";
@@ -410,7 +410,7 @@ namespace DeviceSDWL1Device.Controls
                     value = DataItem.Value.ToString();
                 }
 
-                if (!bool.TryParse(dValue, out DeviceValue))
+                if (!bool.TryParse(dValue, out deviceValue))
                 {
                     _Log.Debug(string.Format("CheckBox:: OnDataChanged :Failed to get converted value. Value {0} is not able to convert to bool type", DataItem.DeviceValue), LogType.FileAndService);
                 }
@@ -428,7 +428,7 @@ namespace DeviceSDWL1Device.Controls
                 
                 // A difference means an unsaved edit. For example, device "0" with the box checked
                 // gives IsHot true, a yellow background and the status Updated.
-                if (DeviceValue != result)
+                if (deviceValue != result)
                 {
                     DataItem.IsHot = bindableDataItem.IsHot = true;                    
                     CheckBoxText.Background = new SolidColorBrush(Colors.Yellow);
@@ -510,7 +510,7 @@ namespace DeviceSDWL1Device.Controls
             if(disposable)
             {
                 CheckBoxText.Checked -= new RoutedEventHandler(this.OnChecked);
-                CheckBoxText.Unchecked -= new RoutedEventHandler(this.OnUnChecked);
+                CheckBoxText.Unchecked -= new RoutedEventHandler(this.OnUnchecked);
 
                 if (Device != null && Device.ResourceProvider !=null)
                 {

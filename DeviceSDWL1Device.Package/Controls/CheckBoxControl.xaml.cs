@@ -227,7 +227,6 @@ namespace DeviceSDWL1Device.Controls
             }
             DataItem.PropertyChanged += OnDataItemPropertyChanged;
             CheckBoxText.Visibility = Definition.Visible ? Visibility.Visible : Visibility.Collapsed;
-            CheckBoxText.Visibility = Definition.Visible ? Visibility.Visible : Visibility.Collapsed;
             StatusImage.Visibility = Definition.Visible ? Visibility.Visible : Visibility.Collapsed;
 
             //Do not allow to enable if the feature is not allowed 
@@ -237,7 +236,7 @@ namespace DeviceSDWL1Device.Controls
                 {
                     // When the feature set does not match, both the control and the inner checkbox
                     // are disabled, whatever Definition.Enabled says.
-                    this.IsEnabled = CheckBoxText.IsEnabled = CheckBoxText.IsEnabled = false;
+                    this.IsEnabled = CheckBoxText.IsEnabled = false;
                 }
             }
 
@@ -263,7 +262,7 @@ namespace DeviceSDWL1Device.Controls
         {
                 // DataItem changes can arrive from any thread. BeginInvoke queues the handler on
                 // the UI thread without blocking the sender.
-                Dispatcher.BeginInvoke(new PropertyChangedEventHandler(OnProcessPropertyChanged), sender, e);  // use procesPropertychenged method
+                Dispatcher.BeginInvoke(new PropertyChangedEventHandler(OnProcessPropertyChanged), sender, e);
         }
 
         private void OnProcessPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -326,7 +325,7 @@ namespace DeviceSDWL1Device.Controls
                     SetBackgroundEmpty();
                 else
                 {
-                    this.CheckBoxText.Background = new SolidColorBrush(Colors.Yellow); ;
+                    this.CheckBoxText.Background = new SolidColorBrush(Colors.Yellow);
                 }
             }
         }

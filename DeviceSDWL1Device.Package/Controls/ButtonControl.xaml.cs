@@ -146,7 +146,7 @@ namespace DeviceSDWL1Device.Controls
             // inner button's margin.
             if ( marginArray.Count() == 1)
             {
-                if (!double.TryParse(marginArray[0].ToString(), out Left))
+                if (!double.TryParse(marginArray[0], out Left))
                 {
                     Logger.Debug(string.Format("TabItemControl::SetMargin: Failed to set Margin. Left margin data {0} is invalid", marginArray[0]), LogType.FileAndService);
                     return;
@@ -163,22 +163,22 @@ namespace DeviceSDWL1Device.Controls
                 return;
             }
 
-            if (!double.TryParse(marginArray[0].ToString(), out Left))
+            if (!double.TryParse(marginArray[0], out Left))
             {
                 _Log.Debug(string.Format("ButtonControl::SetMargin: Failed to set Margin for Control Definition {0}. Left margin data is invalid", marginArray[0]), LogType.FileAndService);
                 return;
             }
-            if (!double.TryParse(marginArray[1].ToString(), out Top))
+            if (!double.TryParse(marginArray[1], out Top))
             {
                 _Log.Debug(string.Format("ButtonControl::SetMargin: Failed to set Margin for Control Definition {0}. Top margin data is invalid", marginArray[1]), LogType.FileAndService);
                 return;
             }
-            if (!double.TryParse(marginArray[2].ToString(), out Right))
+            if (!double.TryParse(marginArray[2], out Right))
             {
                 _Log.Debug(string.Format("ButtonControl::SetMargin: Failed to set Margin for Control Definition {0}. Right margin data is invalid", marginArray[2]), LogType.FileAndService);
                 return;
             }
-            if (!double.TryParse(marginArray[3].ToString(), out Bottom))
+            if (!double.TryParse(marginArray[3], out Bottom))
             {
                 _Log.Debug(string.Format("ButtonControl::SetMargin: Failed to set Margin for Control Definition {0}. Bottom margin data is invalid", marginArray[3]), LogType.FileAndService);
                 return;

@@ -150,25 +150,25 @@ namespace DeviceSDWL1Device.Controls
             double leftMargin;
             // The definition is read with the invariant culture, so a decimal separator is a dot
             // whatever the user's locale.
-            if (!double.TryParse(margins[0].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out leftMargin))
+            if (!double.TryParse(margins[0], NumberStyles.Float, CultureInfo.InvariantCulture, out leftMargin))
             {
                 Logger.Debug(string.Format("ImageControl::SetMargin: Failed to set Margin. Left margin data {0} is invalid", margins[0]));
                 return;
             }
             double topMargin;
-            if (!double.TryParse(margins[1].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out topMargin))
+            if (!double.TryParse(margins[1], NumberStyles.Float, CultureInfo.InvariantCulture, out topMargin))
             {
                 Logger.Debug(string.Format("ImageControl::SetMargin: Failed to set Margin. Top margin data {0} is invalid", margins[1]));
                 return;
             }
             double rightMargin;
-            if (!double.TryParse(margins[2].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out rightMargin))
+            if (!double.TryParse(margins[2], NumberStyles.Float, CultureInfo.InvariantCulture, out rightMargin))
             {
                 Logger.Debug(string.Format("ImageControl::SetMargin: Failed to set Margin. Right margin data {0} is invalid", margins[2]));
                 return;
             }
             double bottomMargin = 0;
-            if (!double.TryParse(margins[3].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out bottomMargin))
+            if (!double.TryParse(margins[3], NumberStyles.Float, CultureInfo.InvariantCulture, out bottomMargin))
             {
                 Logger.Debug(string.Format("ImageControl::SetMargin: Failed to set Margin. Bottom margin data {0} is invalid", margins[3]));
                 return;

@@ -124,10 +124,10 @@ namespace DeviceSDWL1Device.Controls
         #region Private Functions
         private void SetMargin(ControlDefinition ctrlDefinition)
         {
-            double xMargin = 0.0d;
-            double yMargin = 0.0d;
-            double zMargin = 0.0d;
-            double aMargin = 0.0d;
+            double leftMargin = 0.0d;
+            double topMargin = 0.0d;
+            double rightMargin = 0.0d;
+            double bottomMargin = 0.0d;
 
             // Null or empty Margin leaves the current margin unchanged; this is logged at debug
             // level only.
@@ -150,25 +150,25 @@ namespace DeviceSDWL1Device.Controls
 
             // TryParse uses the current culture, so decimal separators follow the machine's
             // locale.
-            if (double.TryParse(marginArray[0].ToString(), out xMargin) == false)
+            if (double.TryParse(marginArray[0], out leftMargin) == false)
             {
                 Logger.Debug(string.Format("TabControlLayout::SetMargin: Failed to set Margin. Left margin data {0} is invalid", marginArray[0]));
                 return;
             }
 
-            if (double.TryParse(marginArray[1].ToString(), out yMargin) == false)
+            if (double.TryParse(marginArray[1], out topMargin) == false)
             {
                 Logger.Debug(string.Format("TabControlLayout::SetMargin: Failed to set Margin. Top margin data {0} is invalid", marginArray[1]));
                 return;
             }
 
-            if (double.TryParse(marginArray[2].ToString(), out zMargin) == false)
+            if (double.TryParse(marginArray[2], out rightMargin) == false)
             {
                 Logger.Debug(string.Format("TabControlLayout::SetMargin: Failed to set Margin. Right margin data {0} is invalid", marginArray[2]));
                 return;
             }
 
-            if (double.TryParse(marginArray[3].ToString(), out aMargin) == false)
+            if (double.TryParse(marginArray[3], out bottomMargin) == false)
             {
                 Logger.Debug(string.Format("TabControlLayout::SetMargin: Failed to set Margin. Bottom margin data {0} is invalid", marginArray[3]));
                 return;
@@ -176,7 +176,7 @@ namespace DeviceSDWL1Device.Controls
 
             // The margin is set only when all four values parse; one bad value leaves the whole
             // margin unchanged.
-            this.Margin = new Thickness(xMargin, yMargin, zMargin, aMargin);
+            this.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
         }
 
         private void BuildLayout(TabControlDefinition layout)

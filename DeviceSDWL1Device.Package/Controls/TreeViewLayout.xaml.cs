@@ -127,10 +127,10 @@ namespace DeviceSDWL1Device.Controls
         #region Private Functions
         private void SetMargin(ControlDefinition ctrlDefinition)
         {
-            double xMargin = 0.0d;
-            double yMargin = 0.0d;
-            double zMargin = 0.0d;
-            double aMargin = 0.0d;
+            double leftMargin = 0.0d;
+            double topMargin = 0.0d;
+            double rightMargin = 0.0d;
+            double bottomMargin = 0.0d;
 
             if (string.IsNullOrEmpty(ctrlDefinition.Margin))
             {
@@ -146,31 +146,31 @@ namespace DeviceSDWL1Device.Controls
                 return;
             }
 
-            if (double.TryParse(marginArray[0].ToString(), out xMargin) == false)
+            if (double.TryParse(marginArray[0], out leftMargin) == false)
             {
                 Logger.Debug(string.Format("TreeViewLayout::SetMargin: Failed to set Margin. Left margin data {0} is invalid", marginArray[0]));
                 return;
             }
 
-            if (double.TryParse(marginArray[1].ToString(), out yMargin) == false)
+            if (double.TryParse(marginArray[1], out topMargin) == false)
             {
                 Logger.Debug(string.Format("TreeViewLayout::SetMargin: Failed to set Margin. Top margin data {0} is invalid", marginArray[1]));
                 return;
             }
 
-            if (double.TryParse(marginArray[2].ToString(), out zMargin) == false)
+            if (double.TryParse(marginArray[2], out rightMargin) == false)
             {
                 Logger.Debug(string.Format("TreeViewLayout::SetMargin: Failed to set Margin. Right margin data {0} is invalid", marginArray[2]));
                 return;
             }
 
-            if (double.TryParse(marginArray[3].ToString(), out aMargin) == false)
+            if (double.TryParse(marginArray[3], out bottomMargin) == false)
             {
                 Logger.Debug(string.Format("TreeViewLayout::SetMargin: Failed to set Margin. Bottom margin data {0} is invalid", marginArray[3]));
                 return;
             }
 
-            this.Margin = new Thickness(xMargin, yMargin, zMargin, aMargin);
+            this.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
         }
 
         private void BuildLayout(LayoutDefinition layout)

@@ -196,15 +196,15 @@ namespace DeviceSDWL1Device.Controls
 
             // A missing or wrongly typed Header stops the build before the Body is read, so the
             // tab gets no content either.
-            TabHeaderDefinition hdeader = layout.GetElement("Header") as TabHeaderDefinition;
-            if (hdeader == null)
+            TabHeaderDefinition header = layout.GetElement("Header") as TabHeaderDefinition;
+            if (header == null)
             {
                 Logger.Error("TabItemControl::BuildLayout: Failed to Get Element Header. Unable to typeCast Header to TabHeaderDefinition");
                 return;
             }
             // Only the first header child is used; the break skips the rest. No children leaves
             // Header unset.
-            foreach (var child in hdeader.Children)
+            foreach (var child in header.Children)
             {
                 ControlDefinition headerDefinition = (ControlDefinition)child;
                 // A null result from the factory is stored as-is, without logging.
@@ -241,17 +241,17 @@ namespace DeviceSDWL1Device.Controls
             {
                 // Header and Content are disposed only when they implement IControl; other values
                 // are left alone.
-                IControl ctrl1 = (this.Header as IControl);
-                if (ctrl1 != null)
+                IControl headerControl = (this.Header as IControl);
+                if (headerControl != null)
                 {
-                    ctrl1.Dispose();
-                    ctrl1 = null;
+                    headerControl.Dispose();
+                    headerControl = null;
                 }
-                IControl ctrl2 = (this.Content as IControl);
-                if (ctrl2 != null)
+                IControl contentControl = (this.Content as IControl);
+                if (contentControl != null)
                 {
-                    ctrl2.Dispose();
-                    ctrl2 = null;
+                    contentControl.Dispose();
+                    contentControl = null;
                 }
                 Device = null;
                 Controller = null;

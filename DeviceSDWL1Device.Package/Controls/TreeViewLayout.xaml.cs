@@ -203,9 +203,9 @@ namespace DeviceSDWL1Device.Controls
                         // item right after the set itself, not nested under it.
                         if (((ConfigurationElement)(childDefinition)).TypeOf == "WaveOptionSet" && ((ConfigurationElement)(childDefinition)).Children.Count > 0)
                         {
-                            foreach (var child1 in ((ConfigurationElement)(childDefinition)).Children)
+                            foreach (var optionChild in ((ConfigurationElement)(childDefinition)).Children)
                             {
-                                ControlDefinition optionDefinition =  (ControlDefinition)(child1);
+                                ControlDefinition optionDefinition =  (ControlDefinition)(optionChild);
                                 if (optionDefinition == null)
                                 {
                                     Logger.Error("TreeViewLayout::BuildLayout: Failed to build TreeView Layout. Children control definition is null");

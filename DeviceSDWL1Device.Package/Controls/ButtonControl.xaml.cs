@@ -118,9 +118,9 @@ namespace DeviceSDWL1Device.Controls
                 {
                 // When neither source has a description, the button gets a collapsed ToolTip. The
                 // tooltip slot is filled but nothing appears on hover.
-                var _tooltip = new ToolTip();
-                _tooltip.Visibility = Visibility.Collapsed;
-                btn.ToolTip = _tooltip;
+                var tooltip = new ToolTip();
+                tooltip.Visibility = Visibility.Collapsed;
+                btn.ToolTip = tooltip;
             }
         }
 
@@ -190,7 +190,7 @@ namespace DeviceSDWL1Device.Controls
         }
 
         /// <summary>
-        /// Button click evnet.
+        /// Button click event.
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">Arguments.</param>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
-using DeviceSDWL1Device.Controls;
 using uDPI.Device;
 using uDPI.Log;
 using uDPI.Common;
@@ -70,7 +69,7 @@ namespace DeviceSDWL1Device.Controls
             try
             {
                 
-                string filename=string.Empty;
+                string iconFileName=string.Empty;
                 
                 //Assigning different icon for every variant.
                 if (!string.IsNullOrEmpty(_DtmInfo.Tag))
@@ -80,24 +79,24 @@ namespace DeviceSDWL1Device.Controls
                     switch (_DtmInfo.Tag)
                     {
                         case "SDWL-1EC-DTM":
-                            filename = "SDWL-1EC_image_1.ico";
+                            iconFileName = "SDWL-1EC_image_1.ico";
                             break;
 
                         case "SDWL-1RI-DTM":
-                            filename = "SDWL-1RI_image.ico";
+                            iconFileName = "SDWL-1RI_image.ico";
                             break;
 
                         case "SDWL-1OX-DTM":
-                            filename = "SDWL-1OX_image.ico";
+                            iconFileName = "SDWL-1OX_image.ico";
                             break;
 
                         default:
-                            filename = "SDWL-1RI_image.ico";
+                            iconFileName = "SDWL-1RI_image.ico";
                             break;
                     }
                 }
 
-                using (Stream stream = _Device.Package.GetFileStream(filename))
+                using (Stream stream = _Device.Package.GetFileStream(iconFileName))
                 {
                     if (stream != null)
                     { 
@@ -106,7 +105,7 @@ namespace DeviceSDWL1Device.Controls
                     }
                     else
                     {
-                        Logger.Error(String.Format("MethodOverlay::SetIcon:Failed to load Image Source. Unable to get stream object for the resource {0}", filename), LogType.FILE);
+                        Logger.Error(String.Format("MethodOverlay::SetIcon:Failed to load Image Source. Unable to get stream object for the resource {0}", iconFileName), LogType.FILE);
                     }
                 }
             }

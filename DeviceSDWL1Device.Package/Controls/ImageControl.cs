@@ -21,11 +21,11 @@ namespace DeviceSDWL1Device.Controls
     /// </summary>
     public class ImageControl : Image, IControl
     {
-        #region Image DepencyProperty
+        #region Image DependencyProperty
         public static readonly DependencyProperty CurrentStateDefinitionProperty = DependencyProperty.Register("CurrentStateDefinition", typeof(ImageDefinition), typeof(ImageControl), new UIPropertyMetadata());
         #endregion
 
-        #region Dependancy Properties
+        #region Dependency Properties
         public ImageDefinition CurrentStateDefinition
         {
             get { return (ImageDefinition)GetValue(CurrentStateDefinitionProperty); }

@@ -387,7 +387,7 @@ namespace DeviceSDWL1Device.Controls
                     stream.Close();
                 }
                 else
-                    _Log.Error(string.Format("DeviceView:: InitializeControlDictionary : Failed to load Theme file."));
+                    _Log.Error("DeviceView:: InitializeControlDictionary : Failed to load Theme file.");
             }
         }
 

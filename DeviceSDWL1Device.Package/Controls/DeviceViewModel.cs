@@ -801,7 +801,7 @@ namespace DeviceSDWL1Device.Controls
                 {
                     if (dtmWidget.Controller == null)
                     {
-                        _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: dtm.value is null"));
+                        _Log.Error("DeviceViewModel :: SetTabEnable: dtm.value is null");
                         return;
                     }
                     dtmWidget.Controller.ReadAsync(new OperationContext() { OperationMode = OperationMode.Online, Priority = Priorities.VeryHigh }, new DpiList<ReadSpecifier> { new ReadSpecifier("mainte_on_off") }, readResponse =>
@@ -809,13 +809,13 @@ namespace DeviceSDWL1Device.Controls
 
                         if (readResponse == null)
                         {
-                            _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: readResponse is null"));
+                            _Log.Error("DeviceViewModel :: SetTabEnable: readResponse is null");
                             return;
                         }
                         ReadResult readResult = readResponse.Find(R => R.Name.Equals("mainte_on_off"));
                         if (readResult == null || readResult.GetValue() == null || readResult.IsStatusBad())
                         {
-                            _Log.Error(string.Format("DeviceViewModel :: SetTabEnable: readResponse,readResponse get value and readresponseIsStatusBad is null"));
+                            _Log.Error("DeviceViewModel :: SetTabEnable: readResponse,readResponse get value and readresponseIsStatusBad is null");
                             return;
                         }
                         bool isParsed = Int32.TryParse(readResult.GetValue().ToString(), out mainMode);

@@ -201,9 +201,9 @@ namespace DeviceSDWL1Device.Controls
                         AddControl(childDefinition);
                         // For a "WaveOptionSet", each option child is also added as a sibling tree
                         // item right after the set itself, not nested under it.
-                        if (((ConfigurationElement)(childDefinition)).TypeOf == "WaveOptionSet" && ((ConfigurationElement)(childDefinition)).Children.Count > 0)
+                        if (childDefinition.TypeOf == "WaveOptionSet" && childDefinition.Children.Count > 0)
                         {
-                            foreach (var optionChild in ((ConfigurationElement)(childDefinition)).Children)
+                            foreach (var optionChild in childDefinition.Children)
                             {
                                 ControlDefinition optionDefinition =  (ControlDefinition)(optionChild);
                                 if (optionDefinition == null)

@@ -92,10 +92,10 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
 
             // If the events sink does not implement IFdtActiveX, the release is refused and no
             // controls are closed.
-            IFdtActiveX fdtActibeX = _DtmEvents as IFdtActiveX;
+            IFdtActiveX fdtActiveX = _DtmEvents as IFdtActiveX;
 
             // Validate IFdtActiveX
-            if (fdtActibeX == null) {
+            if (fdtActiveX == null) {
                 _Log.Error(string.Format("SDWL1DeviceDTM.BO::PrepareToRelease : IFdtActiveX is NULL. Not able to close the ActiveX control."));
                 return false;
             }
@@ -104,7 +104,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
             // CloseActiveX doesn't send any communication close the ActiveX.
             _ActivexMap.Keys.ToList().ForEach(invokeId => {
                 // A close that fails is only logged. The release still goes on to the base class.
-                if (!fdtActibeX.CloseActiveXControlRequest(invokeId)) {
+                if (!fdtActiveX.CloseActiveXControlRequest(invokeId)) {
                     _Log.Error(string.Format("SDWL1DeviceDTM.BO::PrepareToRelease: CloseActiveXControlRequest failed for : {0}", invokeId));
                 }
             });
@@ -301,7 +301,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
 
 
             //Device Identification
-            Function DevicrIdentification = new Function {
+            Function DeviceIdentification = new Function {
                 Label = "UAPMO",
                 Name = "UAPMO",
                 Help = string.Empty,
@@ -315,7 +315,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
                 },
                 OperationMode = uDTM.DataTypes.OperationMode.Online
             };
-            Function DevicrCommunication = new Function {
+            Function DeviceCommunication = new Function {
                 Label = "CO",
                 Name = "CO",
                 Help = string.Empty,
@@ -329,7 +329,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
                 },
                 OperationMode = uDTM.DataTypes.OperationMode.Online
             };
-            Function DevicrTB = new Function {
+            Function DeviceTB = new Function {
                 Label = "TB",
                 Name = "TB",
                 Help = string.Empty,
@@ -344,7 +344,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
                 OperationMode = uDTM.DataTypes.OperationMode.Online
             };
 
-            Function DevicrConcentration = new Function {
+            Function DeviceConcentration = new Function {
                 Label = "Concentration",
                 Name = "Concentration",
                 Help = string.Empty,
@@ -358,7 +358,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
                 },
                 OperationMode = uDTM.DataTypes.OperationMode.Online
             };
-            Function DevicrStatus = new Function {
+            Function DeviceStatus = new Function {
                 Label = "ALTEVIO Status",
                 Name = "ALTEVIO Status",
                 Help = string.Empty,
@@ -372,7 +372,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
                 },
                 OperationMode = uDTM.DataTypes.OperationMode.Online
             };
-            Function DevicrBattery = new Function {
+            Function DeviceBattery = new Function {
                 Label = "Battery",
                 Name = "Battery",
                 Help = string.Empty,
@@ -386,7 +386,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
                 },
                 OperationMode = uDTM.DataTypes.OperationMode.Online
             };
-            Function DevicrSDWL1 = new Function {
+            Function DeviceSDWL1 = new Function {
                 Label = "SDWL-1 Maintenance",
                 Name = "SDWL-1 Maintenance",
                 Help = string.Empty,
@@ -402,13 +402,13 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
             };
 
             // The order of these calls sets the order of the pages in the online group.
-            StandardFunctionOnline.FunctionList.Add(DevicrIdentification);           
-            StandardFunctionOnline.FunctionList.Add(DevicrCommunication);            
-            StandardFunctionOnline.FunctionList.Add(DevicrTB);
-            StandardFunctionOnline.FunctionList.Add(DevicrConcentration);
-            StandardFunctionOnline.FunctionList.Add(DevicrStatus);
-            StandardFunctionOnline.FunctionList.Add(DevicrBattery);
-            StandardFunctionOnline.FunctionList.Add(DevicrSDWL1);
+            StandardFunctionOnline.FunctionList.Add(DeviceIdentification);           
+            StandardFunctionOnline.FunctionList.Add(DeviceCommunication);            
+            StandardFunctionOnline.FunctionList.Add(DeviceTB);
+            StandardFunctionOnline.FunctionList.Add(DeviceConcentration);
+            StandardFunctionOnline.FunctionList.Add(DeviceStatus);
+            StandardFunctionOnline.FunctionList.Add(DeviceBattery);
+            StandardFunctionOnline.FunctionList.Add(DeviceSDWL1);
 
             //******StandardFunction StndFunctions*****//
             StandardFunction OnlineStndFunc = new StandardFunction {

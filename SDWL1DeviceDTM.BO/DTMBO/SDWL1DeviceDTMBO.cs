@@ -509,8 +509,6 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
         /// <param name="protocolId">Protocol ID.</param>
         /// <returns>String containing the device identification details for the give protocol ID.</returns>
         protected override string GetDeviceIdentificationData(string protocolId) {
-            var idData = string.Empty;
-
             // The protocol ID is upper-cased before the enum lookup, so the descriptions have to
             // be stored in upper case. The result is not used further, and a null protocolId would
             // throw.
@@ -558,9 +556,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
             isa100Devices.DeviceIdentifications.DeviceIdentification.Add(isa100);
 
             // The identification XML is produced by ToString on the identification object.
-            idData = isa100Devices.ToString();
-
-            return idData;
+            return isa100Devices.ToString();
         }
 
         #endregion

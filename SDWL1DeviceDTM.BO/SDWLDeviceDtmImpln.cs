@@ -34,7 +34,7 @@ namespace SDWL1DeviceDTM.BO {
             string connectionRequest = string.Empty;
             // The comparison ignores case because both sides are lowered before they are compared.
             // A null _ProtocolID would throw here.
-            if (this._ProtocolID.ToLower().ToString() == uDTM.Common.EnumUtility.GetEnumDescription(uDTM.Common.BusProtocols.BusProtocol_ISA100_11a_6LoWPAN).ToLower().ToString()) {
+            if (this._ProtocolID.ToLower() == uDTM.Common.EnumUtility.GetEnumDescription(uDTM.Common.BusProtocols.BusProtocol_ISA100_11a_6LoWPAN).ToLower()) {
                 connectionRequest = PrepareISA100ConnectRequest();
             }
             else {
@@ -49,8 +49,7 @@ namespace SDWL1DeviceDTM.BO {
         /// <returns></returns>
         private string PrepareISA100ConnectRequest() {
             // Address is never set here, so the serializer omits it from the request.
-            string request = string.Empty;
-            request = new ISA100DeviceDTMCommunication {
+            string request = new ISA100DeviceDTMCommunication {
                 ConnectRequest = new ISA100ConnectRequest {
                     Tag = this._DtmInfo.Tag,
                     Burst = this.Burst

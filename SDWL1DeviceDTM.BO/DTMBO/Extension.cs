@@ -112,33 +112,33 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
 
             // Responses that are not read responses are converted only when they are write
             // responses. Any other kind returns null.
-            var isa100FDReadResponse = transactionResponse as uDTM.Common.DataContracts.ISA100WriteResponse;
+            var isa100WriteResponse = transactionResponse as uDTM.Common.DataContracts.ISA100WriteResponse;
 
-            if (isa100FDReadResponse == null) {
+            if (isa100WriteResponse == null) {
 
                 return null;
             }
 
             // Get the error response.
             var errorResponse1 = new uDPI.DataTypes.CommunicationError {
-                Error = isa100FDReadResponse.ErrorInformation.Error,
-                ErrorCode = isa100FDReadResponse.ErrorInformation.ErrorCode,
-                ErrorDescriptor = isa100FDReadResponse.ErrorInformation.ErrorDescriptor
+                Error = isa100WriteResponse.ErrorInformation.Error,
+                ErrorCode = isa100WriteResponse.ErrorInformation.ErrorCode,
+                ErrorDescriptor = isa100WriteResponse.ErrorInformation.ErrorDescriptor
             };
 
             var status1 = new ISA100Status {
-                ServiceFeedbackCode = isa100FDReadResponse.Status.ServiceFeedbackCode,
-                StatusCode = isa100FDReadResponse.Status.StatusCode,
-                AdditionalCode = isa100FDReadResponse.Status.AdditionalCode,
-                AdditionalDescription = isa100FDReadResponse.Status.AdditionalDescription,
-                ServiceFeebackDescription = isa100FDReadResponse.Status.ServiceFeebackDescription,
-                StatusDescription = isa100FDReadResponse.Status.StatusDescription,
+                ServiceFeedbackCode = isa100WriteResponse.Status.ServiceFeedbackCode,
+                StatusCode = isa100WriteResponse.Status.StatusCode,
+                AdditionalCode = isa100WriteResponse.Status.AdditionalCode,
+                AdditionalDescription = isa100WriteResponse.Status.AdditionalDescription,
+                ServiceFeebackDescription = isa100WriteResponse.Status.ServiceFeebackDescription,
+                StatusDescription = isa100WriteResponse.Status.StatusDescription,
             };
 
             // Represents the uDPI ISA100 WriteResponse
             var responseObj1 = new ISA100WriteResponse() {
-                Id = isa100FDReadResponse.Id,
-                CommunicationData = isa100FDReadResponse.CommunicationData,
+                Id = isa100WriteResponse.Id,
+                CommunicationData = isa100WriteResponse.CommunicationData,
                 Status = status1,
                 ErrorInformation = errorResponse1
             };

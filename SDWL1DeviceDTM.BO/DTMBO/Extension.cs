@@ -30,14 +30,11 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
 
                 // A read request carries no data, so only the ID, the object ID and the attribute
                 // ID are copied.
-                var dtmRequest = new uDTM.Common.DataContracts.ISA100ReadRequest {
+                return new uDTM.Common.DataContracts.ISA100ReadRequest {
                     Id = isa100ReadRequest.Id,
                     AttributeID = isa100ReadRequest.AttributeID,
                     ObjectID = isa100ReadRequest.ObjectID,
                 };
-
-                // Return uDTM_Common.DataContracts.TransactionRequest
-                return dtmRequest;
             }
             else {
                 // Anything that is not a read request is treated as a write request. Other request
@@ -50,15 +47,13 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
                 }
 
                 // Represents the uDTM Communication ISA100WriteRequest
-                var dtmRequest = new uDTM.Common.DataContracts.ISA100WriteRequest {
+                return new uDTM.Common.DataContracts.ISA100WriteRequest {
 
                     Id = isa100WriteRequest.Id,
                     AttributeID = isa100WriteRequest.AttributeID,
                     ObjectID = isa100WriteRequest.ObjectID,
                     CommunicationData = isa100WriteRequest.CommunicationData,
                 };
-
-                return dtmRequest;
             }
         }
 
@@ -100,14 +95,12 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
                 };
 
                 // Represents the uDPI ISA100 ReadResponse
-                var responseObj = new ISA100ReadResponse {
+                return new ISA100ReadResponse {
                     Id = isa100ReadResponse.Id,
                     CommunicationData = isa100ReadResponse.CommunicationData,
                     ErrorInformation = errorResponse,
                     Status = status
                 };
-
-                return responseObj;
             }
 
             // Responses that are not read responses are converted only when they are write
@@ -136,18 +129,12 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
             };
 
             // Represents the uDPI ISA100 WriteResponse
-            var responseObj1 = new ISA100WriteResponse() {
+            return new ISA100WriteResponse() {
                 Id = isa100WriteResponse.Id,
                 CommunicationData = isa100WriteResponse.CommunicationData,
                 Status = status1,
                 ErrorInformation = errorResponse1
             };
-
-            
-           
-            // Return uDPI ISA100 WriteResponse
-            return responseObj1;
-            
         }
 
         /// <summary>

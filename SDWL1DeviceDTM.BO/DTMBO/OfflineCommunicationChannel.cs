@@ -125,10 +125,10 @@ namespace SDWL1DeviceDTM.BO.DTMBO
                 return null;
 
             // Call the DataContracts for DTM communication
-            uDTM.Common.DataContracts.ReadSpecifier dataStruct = new uDTM.Common.DataContracts.ReadSpecifier(readRequest.Name, readRequest.Path);
+            uDTM.Common.DataContracts.ReadSpecifier readSpecifier = new uDTM.Common.DataContracts.ReadSpecifier(readRequest.Name, readRequest.Path);
 
             // Call the dtm communication interface to read offline parameters
-            return _OfflineCommunication.BeginRead(dataStruct, asyncCallback, asyncState);
+            return _OfflineCommunication.BeginRead(readSpecifier, asyncCallback, asyncState);
         }
 
         /// <summary>
@@ -164,10 +164,10 @@ namespace SDWL1DeviceDTM.BO.DTMBO
                 return null;
 
             // Call the DataContracts for DTM communication
-            uDTM.Common.DataContracts.WriteSpecifier dataStruct = new uDTM.Common.DataContracts.WriteSpecifier(writeRequest.Name, writeRequest.Path, writeRequest.Value.Value);
+            uDTM.Common.DataContracts.WriteSpecifier writeSpecifier = new uDTM.Common.DataContracts.WriteSpecifier(writeRequest.Name, writeRequest.Path, writeRequest.Value.Value);
 
             // Call the dtm communication interface to write offline parameters
-            return _OfflineCommunication.BeginWrite(dataStruct, asyncCallback, asyncState);
+            return _OfflineCommunication.BeginWrite(writeSpecifier, asyncCallback, asyncState);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO
 
         #endregion Constructor
 
-        #region IOnlineCommuncationChannel Members
+        #region IOnlineCommunicationChannel Members
 
         /// <summary>
         /// Receives the asynchronous notification to EnableCommunication. Device will invoke the EnableCommunication when that wish to start communication on the channel. 
@@ -57,7 +57,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO
         /// <returns>IAsyncResult</returns>
         public IAsyncResult BeginEnableCommunication(uDPI.DataTypes.Communication.ConnectRequest connectRequest, AsyncCallback asyncCallback, object asyncState)
         {
-            Func<uDPI.DataTypes.Communication.ConnectResponse> temp =
+            Func<uDPI.DataTypes.Communication.ConnectResponse> enableCommunication =
                 () =>
                 {
                     // The device is taken once, so a Dispose on another thread cannot null it
@@ -79,7 +79,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO
                 };
             // The caller's asyncState is passed on; EndEnableCommunication finds the delegate
             // through the AsyncResult that BeginInvoke returns and calls EndInvoke.
-            return temp.BeginInvoke(asyncCallback, asyncState); // calls the async method                                
+            return enableCommunication.BeginInvoke(asyncCallback, asyncState); // calls the async method                                
 
         }
 
@@ -104,7 +104,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO
         /// <returns>IAsyncResult</returns>
         public IAsyncResult BeginDisableCommunication(uDPI.DataTypes.Communication.DisconnectRequest disconnectRequest, AsyncCallback asyncCallback, object asyncState)
         {
-            Func<uDPI.DataTypes.Communication.DisconnectResponse> temp =
+            Func<uDPI.DataTypes.Communication.DisconnectResponse> disableCommunication =
                 () =>
                 {
                     // As with enable, the device is taken once.
@@ -120,7 +120,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO
                 };
             // As with enable, the caller's asyncState is passed on and EndDisableCommunication
             // finds the delegate through the returned AsyncResult.
-            return temp.BeginInvoke(asyncCallback, asyncState); // calls the async method                                
+            return disableCommunication.BeginInvoke(asyncCallback, asyncState); // calls the async method                                
         }
 
         /// <summary>

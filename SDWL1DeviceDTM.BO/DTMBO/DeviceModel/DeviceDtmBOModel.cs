@@ -99,7 +99,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.DeviceModel
 
         public IAsyncResult BeginEnableCommunication(AsyncCallback callback, object asyncState)
         {
-            //Anonomyous method to call establish communication
+            //Anonymous method to establish communication
 
             Func<bool> enableComm = () =>
             {

@@ -175,11 +175,11 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 new DpiList<ReadSpecifier>()
                 {
                    new ReadSpecifier("product_type")
-                }, (readCallback) =>
+                }, (readResults) =>
                 {
-                    if (readCallback != null)
+                    if (readResults != null)
                     {
-                        ReadResult productType = readCallback.Find(I => I.Name.Equals("product_type"));
+                        ReadResult productType = readResults.Find(I => I.Name.Equals("product_type"));
 
                         if (productType != null && productType.GetValue() != null)
                         {
@@ -540,17 +540,17 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         /// <param name="enumGroup">Enum group to be searched</param>
         /// <param name="variableDefinition">Configuration definition of the variable</param>
         /// <returns>EnumItemDefinition object for that value</returns>
-        private EnumItemDefinition GetMatchingCondtnEnumItemValue(object value, EnumGroupDefinition enumGroup, VariableDefinition variableDefinition)
+        private EnumItemDefinition GetMatchingConditionalEnumItemValue(object value, EnumGroupDefinition enumGroup, VariableDefinition variableDefinition)
         {
             if (value == null)
             {
-                _Logger.Error("JobPrintParameters::GetMatchingCondtnEnumItemValue:Failed to get item, value is null", LogType.FileAndEvtLog);
+                _Logger.Error("JobPrintParameters::GetMatchingConditionalEnumItemValue:Failed to get item, value is null", LogType.FileAndEvtLog);
                 return null;
             }
 
             if (_Device == null)
             {
-                _Logger.Error("JobPrintParameters::GetMatchingCondtnEnumItemValue:Failed to get item, Device pointer is null", LogType.FileAndEvtLog);
+                _Logger.Error("JobPrintParameters::GetMatchingConditionalEnumItemValue:Failed to get item, Device pointer is null", LogType.FileAndEvtLog);
                 return null;
             }
 
@@ -654,7 +654,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                         EnumGroupDefinition enumGroup = (EnumGroupDefinition)enumGroupCol;
                         if (enumGroup != null)
                         {
-                            EnumItemDefinition enumItem = GetMatchingCondtnEnumItemValue(value.ToString(), enumGroup, variableDefinition);
+                            EnumItemDefinition enumItem = GetMatchingConditionalEnumItemValue(value.ToString(), enumGroup, variableDefinition);
                             if (enumItem != null)
                             {
                                 documentVariable.Display = this._Device.ResourceProvider.GetString(enumItem.Label);

@@ -143,7 +143,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                     numOfItems++;
                     if (_ProgressCallBack != null)
                     {
-                        short percentage = (short)(((float)numOfItems / (float)parameters.Count) * 100);
+                        short percentage = (short)(((float)numOfItems / parameters.Count) * 100);
                         _ProgressCallBack(new DTMDataContracts.ProgressInfo(percentage));
                     }
                 }

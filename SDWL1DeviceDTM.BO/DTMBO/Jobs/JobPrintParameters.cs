@@ -157,8 +157,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             {
                 foreach (PrintItemDefinition printItem in printGroup.Children)
                 {
-                    PrintItemDefinition piDef = (PrintItemDefinition)printItem;
-                    printItems.Add(piDef);
+                    printItems.Add(printItem);
                 }
             }
             printItemcount = printItems.Count;
@@ -316,12 +315,12 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                             {
                                 // The counter advances once per completed read callback, so
                                 // progress reflects reads finished, not items visited.
-                                int value = numOfItems++;
+                                numOfItems++;
                                 // Percentage uses printItemcount, which the skip branches lower as
                                 // items are dropped. With 10 items of which 2 are skipped, the 4th
                                 // completed read reports 4 / 8 * 100 = 50. The float division
                                 // avoids integer truncation to 0 before scaling.
-                                short percentage = (short)((((float)numOfItems / (float)printItemcount)) * 100);
+                                short percentage = (short)(((float)numOfItems / printItemcount) * 100);
                                 _ProgressCallBack(new uDTM.Common.DataContracts.ProgressInfo(percentage));
                                 ReadResult badDataResult = readResponse.Find(R => R.IsStatusBad());
 
@@ -866,12 +865,10 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         /// <returns>Read item of the lower limit, or null</returns>
         private ReadSpecifier GetLowerLimitVariable(VariableDefinition variableDefinition)
         {
-            ReadSpecifier item = null;
-
             if (variableDefinition == null || string.IsNullOrEmpty(variableDefinition.LowerLimit))
             {
                 _Logger.Info("JobPrintParameters::GetLowerLimitVariable:Failed to get LowerLimit variable, VariableDefinition is null", LogType.FileAndEvtLog);
-                return item;
+                return null;
             }
             return new ReadSpecifier(variableDefinition.LowerLimit);
         }
@@ -883,12 +880,10 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         /// <returns>Read item of the upper limit, or null</returns>
         private ReadSpecifier GetUpperLimitVariable(VariableDefinition variableDefinition)
         {
-            ReadSpecifier item = null;
-
             if (variableDefinition == null || string.IsNullOrEmpty(variableDefinition.UpperLimit))
             {
                 _Logger.Info("JobPrintParameters::GetLowerLimitVariable:Failed to get unit variable, VariableDefinition is null", LogType.FileAndEvtLog);
-                return item;
+                return null;
             }
             return new ReadSpecifier(variableDefinition.UpperLimit);
         }
@@ -929,7 +924,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             // variables whose item value equals the code.
             if (varDef.TypeOf == "FixedUnitVariable")
             {
-                unitText = ((uDPI.Configuration.ConfigurationElement)varDef).Value;
+                unitText = varDef.Value;
             }
             else
             {
@@ -953,7 +948,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 
                         if (value == unitCode)
                         {
-                            unitText = ((uDPI.Configuration.ConfigurationElement)enumItemDefinition).Label;
+                            unitText = enumItemDefinition.Label;
                             break;
                         }
                     }

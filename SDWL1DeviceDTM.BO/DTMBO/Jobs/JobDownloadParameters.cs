@@ -144,14 +144,14 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 
                 // Without a device configuration there is no download section to read, so the job
                 // completes with false.
-                if (_Device == null || ((IDeviceBase)_Device).FDADeviceConfiguration == null)
+                if (_Device == null || _Device.FDADeviceConfiguration == null)
                 {
                     (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
                 //Get the device download list sections
-                var downloadSection = (_Device as IDeviceBase)?.FDADeviceConfiguration?.GetSection(_DownloadSection);
+                var downloadSection = _Device?.FDADeviceConfiguration?.GetSection(_DownloadSection);
 
                 // A missing section or missing children means nothing can be listed for download;
                 // the job switches maintenance mode back off when it switched it on and completes

@@ -61,12 +61,12 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         /// <summary>
         /// Member for maintenance on off value
         /// </summary>
-        public int _MainMode;
+        public int _MaintenanceMode;
 
         /// <summary>
         /// Member for write protection value
         /// </summary>
-        public int _WriteValue;
+        public int _WriteProtection;
 
         /// <summary>
         /// Member for downloadable parameters
@@ -368,14 +368,14 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                     return;
                 }
 
-                if (!Int32.TryParse(resultItem.GetValue().ToString(), out _MainMode))
+                if (!Int32.TryParse(resultItem.GetValue().ToString(), out _MaintenanceMode))
                 {
                     _Logger.Error("JobDownloadParameters :: ReadMaintenance : resultItem is null");
                     (_AsyncResult as AsyncOperation<object>).Complete(false);
                     return;
                 }
 
-                if (!Int32.TryParse(resultItemWrite.GetValue().ToString(), out _WriteValue))
+                if (!Int32.TryParse(resultItemWrite.GetValue().ToString(), out _WriteProtection))
                 {
                     _Logger.Error("JobDownloadParameters :: ReadMaintenance : resultItemWrite is null");
                     (_AsyncResult as AsyncOperation<object>).Complete(false);
@@ -394,7 +394,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 
                 // A write protection value of 1 ends the job as completed with false and shows a
                 // modal message; nothing is written to the device.
-                if (_WriteValue == 1)
+                if (_WriteProtection == 1)
                 {
                     (_AsyncResult as AsyncOperation<object>).Complete(false);
                     MessageBox.Show(writeProtectedMessage, "SDWL-1 Device DTM", MessageBoxButtons.OK);
@@ -402,7 +402,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 }
                 // Maintenance mode off (0) is switched on first, and the download starts from that
                 // write's callback; any other value counts as already on.
-                if (_MainMode == 0)
+                if (_MaintenanceMode == 0)
                 {
                     WriteMaintenanceValue(1);
                 }

@@ -263,22 +263,22 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                                                    }
 
                                                                    _ProgressCallBack.Invoke(progressInfo);
-                                                               }, abortCallback =>
+                                                               }, abortMessage =>
                                                                {
                                                                    if (_AbortCallBack == null)
                                                                    {
                                                                        return;
                                                                    }
 
-                                                                   _AbortCallBack.Invoke(new AbortMessage(abortCallback.Details));
-                                                               }, errorCallback =>
+                                                                   _AbortCallBack.Invoke(new AbortMessage(abortMessage.Details));
+                                                               }, errorMessage =>
                                                                {
                                                                    if (_ErrorCallback == null)
                                                                    {
                                                                        return;
                                                                    }
 
-                                                                   _ErrorCallback.Invoke(errorCallback);
+                                                                   _ErrorCallback.Invoke(errorMessage);
                                                                }, resultCallback =>
                                                                {
                                                                    try

@@ -91,18 +91,18 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                            _ProgressCallBack(NewProgress);
                                        }
                                    },
-                                   (DPIInterfacesDTM.AbortMessage abortCallback) =>
+                                   (DPIInterfacesDTM.AbortMessage abortMessage) =>
                                    {
                                        if (_AbortCallBack != null)
                                        {
-                                           _AbortCallBack(new DTMDataContracts.AbortMessage(abortCallback.Details));
+                                           _AbortCallBack(new DTMDataContracts.AbortMessage(abortMessage.Details));
                                        }
                                    },
-                                   (errorCallback) =>
+                                   (errorMessage) =>
                                    {
                                        if (_ErrorCallback != null)
                                        {
-                                           _ErrorCallback(errorCallback);
+                                           _ErrorCallback(errorMessage);
                                        }
                                    },
                                    (resultCallback) =>

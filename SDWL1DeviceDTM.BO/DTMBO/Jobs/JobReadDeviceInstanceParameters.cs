@@ -29,9 +29,9 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
             /// </summary>
             public const String Failed = "Failed";
             /// <summary>
-            /// Maintanance value of status
+            /// Maintenance value of status
             /// </summary>
-            public const String Maintanance = "Maintenance";
+            public const String Maintenance = "Maintenance";
             /// <summary>
             /// Advisory value of status
             /// </summary>
@@ -262,7 +262,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                 case DeviceStatusType.Failed:
                     result = "3";
                     break;
-                case DeviceStatusType.Maintanance:
+                case DeviceStatusType.Maintenance:
                     result = "1";
                     break;
                 case DeviceStatusType.Advisory:

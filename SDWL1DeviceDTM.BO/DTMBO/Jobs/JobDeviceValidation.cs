@@ -98,11 +98,11 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                     }
 
                     //Vendor Code
-                    var itemPath = readResponse.Find(x => x.Name.Equals("vendor_id"));
-                    if (itemPath != null && itemPath.GetValue() != null)
+                    var readResult = readResponse.Find(x => x.Name.Equals("vendor_id"));
+                    if (readResult != null && readResult.GetValue() != null)
                     {
                         int code = 0;
-                        if (int.TryParse(itemPath.GetValue().ToString(), out code))
+                        if (int.TryParse(readResult.GetValue().ToString(), out code))
                         {
                             deviceIdentity.VendorCode = code;
                         }
@@ -111,7 +111,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                             // A parse failure completes the result with false and ends the check.
                             _ErrorCallback.Invoke("Invalid vendor_id specific device is connected.");
                             (_AsyncResult as AsyncOperation<Object>).Complete(false);
-                            _Log.Error("JobDeviceValidation :: Execute : Failed to convert the vendor code value {0}" + itemPath.GetValue().ToString(), LogType.FILE); 
+                            _Log.Error("JobDeviceValidation :: Execute : Failed to convert the vendor code value {0}" + readResult.GetValue().ToString(), LogType.FILE); 
                             return;
                         }
                     }
@@ -124,11 +124,11 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                        
                     }
                     //Device Type Code
-                    itemPath = readResponse.Find(x => x.Name.Equals("model_id"));
-                    if (itemPath != null && itemPath.GetValue() != null)
+                    readResult = readResponse.Find(x => x.Name.Equals("model_id"));
+                    if (readResult != null && readResult.GetValue() != null)
                     {
                         int code = 1;
-                        if (int.TryParse(itemPath.GetValue().ToString(), out code))
+                        if (int.TryParse(readResult.GetValue().ToString(), out code))
                         {
                             deviceIdentity.DeviceTypeCode = code;
                         }
@@ -136,7 +136,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                         {
                             _ErrorCallback.Invoke("Device with invalid device type code is connected.");
                             (_AsyncResult as AsyncOperation<Object>).Complete(false);
-                            _Log.Error("JobDeviceValidation ::  Execute : Failed to convert the Device Type Code value {0}" + itemPath.GetValue().ToString(), LogType.FILE); 
+                            _Log.Error("JobDeviceValidation ::  Execute : Failed to convert the Device Type Code value {0}" + readResult.GetValue().ToString(), LogType.FILE); 
                             return;
                            
                         }

@@ -155,9 +155,9 @@ namespace SDWL1DeviceDTM.BO.DTMBO {
             sdwl1Rk.SetValue("", "FDT DTM");
             sdwl1Rk.Close();
 
-            RegistryKey sdwl1DeviceDtmBo = rk.CreateSubKey("{036D1491-387B-11D4-86E1-00E0987270B9}", RegistryKeyPermissionCheck.ReadWriteSubTree);
-            sdwl1DeviceDtmBo.SetValue("", "FDT DTM Device");
-            sdwl1DeviceDtmBo.Close();
+            RegistryKey sdwl1DeviceRk = rk.CreateSubKey("{036D1491-387B-11D4-86E1-00E0987270B9}", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            sdwl1DeviceRk.SetValue("", "FDT DTM Device");
+            sdwl1DeviceRk.Close();
 
             string ISA100 = uDPI.Util.EnumUtility.GetEnumDescription(uDTM.Common.BusProtocols.BusProtocol_ISA100_11a_6LoWPAN);
             // A category subkey named by the protocol description registers ISA100 support, and

@@ -4,7 +4,7 @@ using uDPI.Log;
 using uDPI.Util;
 using uDTM.Common;
 using uDTM.Common.JobManager;
-using DPIInterfacesDTM = uDPI.DataTypes;
+using DPIDataTypes = uDPI.DataTypes;
 using DTMDataContracts = uDTM.Common.DataContracts;
 
 namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
@@ -77,7 +77,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
 
                 //Framework Call for upload the parameters
                 _DeviceAsyncResult = _Device.BeginUpload(Guid.NewGuid(),
-                                   (DPIInterfacesDTM.ProgressInfo progress) =>
+                                   (DPIDataTypes.ProgressInfo progress) =>
                                    {
                                        // The device library's progress type is copied into the
                                        // caller's contract type, keeping the percentage,
@@ -91,7 +91,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
                                            _ProgressCallBack(NewProgress);
                                        }
                                    },
-                                   (DPIInterfacesDTM.AbortMessage abortMessage) =>
+                                   (DPIDataTypes.AbortMessage abortMessage) =>
                                    {
                                        if (_AbortCallBack != null)
                                        {

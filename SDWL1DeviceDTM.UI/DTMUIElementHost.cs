@@ -18,8 +18,8 @@ namespace SDWL1DeviceDTM.UI
                     // This builds a delegate by name for the base class's non-public handler,
                     // which cannot be referenced directly; CreateDelegate throws if no method of
                     // that name exists.
-                    SizeChangedEventHandler deleattees = (SizeChangedEventHandler)Delegate.CreateDelegate(typeof(SizeChangedEventHandler), this, "childFrameworkElement_SizeChanged");
-                    frameworkElement.SizeChanged -= deleattees;                    
+                    SizeChangedEventHandler sizeChangedHandler = (SizeChangedEventHandler)Delegate.CreateDelegate(typeof(SizeChangedEventHandler), this, "childFrameworkElement_SizeChanged");
+                    frameworkElement.SizeChanged -= sizeChangedHandler;                    
                 }
             }
             

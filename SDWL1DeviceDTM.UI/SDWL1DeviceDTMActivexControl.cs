@@ -71,7 +71,7 @@ namespace SDWL1DeviceDTM.UI
         /// <summary>
         /// OperationMode
         /// </summary>
-        private OperationMode _OpreationMode;
+        private OperationMode _OperationMode;
 
         /// <summary>
         /// Function call
@@ -149,8 +149,8 @@ namespace SDWL1DeviceDTM.UI
             }
 
             //get instance of IFdtActiveX.
-            IFdtActiveX _Activex = _FdtContainer as IFdtActiveX;
-            if (_Activex == null)
+            IFdtActiveX activeX = _FdtContainer as IFdtActiveX;
+            if (activeX == null)
             {
                 _Log.Error("SDWL1DeviceDTMActivexControl::OnActivexClose : IFdtActiveX is NULL. Not able to close the ActiveX control.", LogType.FileOnly);
                 return;
@@ -158,7 +158,7 @@ namespace SDWL1DeviceDTM.UI
 
             // The frame may refuse to close; then the control stays open and only the refusal is
             // logged.
-            if (!_Activex.CloseActiveXControlRequest(_InvokeID))
+            if (!activeX.CloseActiveXControlRequest(_InvokeID))
             {
                 _Log.Error(string.Format("SDWL1DeviceDTMActivexControl::OnActivexClose: Frame container rejecting CloseActiveXControlRequest for the invoke ID: {0}", _InvokeID), LogType.FileOnly);
                 return;
@@ -379,7 +379,7 @@ namespace SDWL1DeviceDTM.UI
             // Enum.Parse turns the number text into OperationMode, e.g. 2 becomes "2". A numeric
             // string parses even when no member has that value, so an unknown mode passes through
             // without an error.
-            _OpreationMode = (OperationMode)Enum.Parse(typeof(OperationMode), nMode.ToString());
+            _OperationMode = (OperationMode)Enum.Parse(typeof(OperationMode), nMode.ToString());
 
             //Get DTMInfo
             string strDtmInfo = _DtmUIConnector.GetDtmInfo();
@@ -395,7 +395,7 @@ namespace SDWL1DeviceDTM.UI
             _DtmInfo = Serializer<DtmInfo>.Deserialize(strDtmInfo);
 
             // The model gets the mode before the load starts, so the view is built for that mode.
-            _UIDeviceModel.OperationMode = _OpreationMode;
+            _UIDeviceModel.OperationMode = _OperationMode;
 
             // OnDeviceViewLoaded gets the view object from the model and places it in the panel.
             // The completion callback does nothing; the result is read through EndLoadDeviceUI

@@ -191,11 +191,9 @@ namespace SDWL1DeviceDTM.UI
                 _ElementHost = null;
             }
 
-            // The cast to IDisposable throws InvalidCastException if the view doesn't implement
-            // it.
             if (null != _View)
             {
-                ((IDisposable)_View).Dispose();
+                _View.Dispose();
                 _View = null;
             }
 
@@ -264,8 +262,6 @@ namespace SDWL1DeviceDTM.UI
         private void InitializeComponent()
         {
             this.Size = new Size(750, 600);
-
-            panel = new Panel();
 
             this.SuspendLayout();
             // 

@@ -24,10 +24,10 @@ namespace SDWL1DeviceDTM.UI
                 // An argument that does not parse as a bool is ignored and the model is not
                 // notified.
                 case EventTypes.OnlineStateChange:
-                    bool _OnlineState = false;
-                    if (bool.TryParse(eventArg, out _OnlineState))
+                    bool onlineState = false;
+                    if (bool.TryParse(eventArg, out onlineState))
                     {
-                        _UIDeviceModel.OnlineStateChanged(_OnlineState);
+                        _UIDeviceModel.OnlineStateChanged(onlineState);
                     }
                     break;
                 case EventTypes.LanguageChanged:

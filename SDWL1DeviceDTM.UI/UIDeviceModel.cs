@@ -174,7 +174,7 @@ namespace SDWL1DeviceDTM.UI
                 // Background priority lets pending rendering and input run first.
                 _ProgressBar.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate
                 {
-                    if (IntializeDevice(dtmInfo))
+                    if (InitializeDevice(dtmInfo))
                     {
                         // The "About" menu gets its own view; any other menu name loads the full
                         // device view.
@@ -270,16 +270,16 @@ namespace SDWL1DeviceDTM.UI
         private AssemblyPackageInformation GetPackageAssemblyInfo()
         {
             // Fixed package name, version and key token; _DtmInfo must already be set, which
-            // IntializeDevice does just before calling this.
+            // InitializeDevice does just before calling this.
             return new AssemblyPackageInformation("DeviceSDWL1Device.Package", "1.0.3.0", "1ea0aff21333019e", _DtmInfo.Path);
         }
 
         /// <summary>
-        /// Method to Intialize the device
+        /// Method to Initialize the device
         /// </summary>
         /// <param name="dtmInfo">DtmInfo reference <see cref="DtmInfo"/></param>
         /// <returns>bool</returns>
-        private bool IntializeDevice(DtmInfo dtmInfo)
+        private bool InitializeDevice(DtmInfo dtmInfo)
         {           
             if (dtmInfo == null)
             {
@@ -302,7 +302,7 @@ namespace SDWL1DeviceDTM.UI
             bool status = _Device.Initialize();
             if (!status)
             {
-                _Log.Error("UIDeviceModel :: IntializeDevice: Build Device Failed.", LogType.FileOnly);
+                _Log.Error("UIDeviceModel :: InitializeDevice: Build Device Failed.", LogType.FileOnly);
             }
 
             return status;

@@ -27,7 +27,7 @@ namespace SDWL1DeviceDTM.Tests
     {
         /// <summary>
         /// The DTM started by the frame (online on the device file when given), its DtmInfo, and the UI's
-        /// frame services and client device on it, as UIDeviceModel.IntializeDevice builds them.
+        /// frame services and client device on it, as UIDeviceModel.InitializeDevice builds them.
         /// </summary>
         internal sealed class UiSession : IDisposable
         {

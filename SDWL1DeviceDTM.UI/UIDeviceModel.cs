@@ -314,14 +314,14 @@ namespace SDWL1DeviceDTM.UI
         public void Dispose()
         {
 
-            Disposable(true);
+            Dispose(true);
 
         }
 
-        private void Disposable(bool IsDisposable)
+        private void Dispose(bool isDisposable)
         {
 
-            if (IsDisposable)
+            if (isDisposable)
             {
                 // The view is disposed before the device it was built on.
                 if (_View != null)

@@ -71,17 +71,17 @@ namespace SDWL1DeviceDTM.UI
         /// <summary>
         /// Updates the UI according to dtm operatio mode when the device dtm UI started.
         /// </summary>
-        /// <param name="result">string output</param>
-        public void OnlineStateChanged(bool result)
+        /// <param name="onlineState">true when the DTM is online</param>
+        public void OnlineStateChanged(bool onlineState)
         {
             if (_View != null)
             {
-                _View.OnOnlineStateChanged(result);
+                _View.OnOnlineStateChanged(onlineState);
             }
 
             if (_Device != null)
             {
-                _Device.OnOnlineStateChange(result);
+                _Device.OnOnlineStateChange(onlineState);
             }
         }
 
@@ -123,9 +123,9 @@ namespace SDWL1DeviceDTM.UI
         /// Informs the FDT application interface that the device was disconnected without the DTM
         ///  performing a disconnect, for example when the physical plug was removed accidentally.
         /// </summary>
-        /// <param name="result">System.Boolean</param>
+        /// <param name="isOnlyConnection">System.Boolean</param>
         /// <returns>returns true or fales</returns>
-        public bool OnDeviceDisconnect(bool result)
+        public bool OnDeviceDisconnect(bool isOnlyConnection)
         {
             return true;
         }

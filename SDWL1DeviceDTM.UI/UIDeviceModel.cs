@@ -206,7 +206,7 @@ namespace SDWL1DeviceDTM.UI
                         loadViewCallback(null);
                     }
                 }));
-                return result; ;
+                return result;
             };
 
             // The load result is handed back through a delegate passed as the async state, so the

@@ -369,7 +369,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (fdtUserMessageRoot != null && fdtUserMessageRoot.FDTUserMessage != null)
             {
-                messageResult = (ResultMessage)fdtUserMessageRoot.FDTUserMessage.ResultMessage;
+                messageResult = fdtUserMessageRoot.FDTUserMessage.ResultMessage;
             }
 
             // This cast keeps the underlying numeric value, so it is correct only while
@@ -409,7 +409,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (result == null)
             {
-                result = (MessageBoxResult)MessageBoxResult.Neutral;
+                result = MessageBoxResult.Neutral;
             }
 
             return (MessageBoxResult)result;
@@ -460,7 +460,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (result == null)
             {
-                result = (MessageBoxResult)MessageBoxResult.Neutral;
+                result = MessageBoxResult.Neutral;
             }
 
             return (MessageBoxResult)result;
@@ -483,7 +483,7 @@ namespace SDWL1DeviceDTM.UI
             _ProgressMessage = message;
 
             // The bar starts at zero percent with the given message.
-            this._UDtmUIConnector.DisplayProgressBar((short)0, message, true);
+            this._UDtmUIConnector.DisplayProgressBar(0, message, true);
             // The id is assigned here and returned; UpdateProgress and EndShowProgress accept only
             // this value.
             return _ProgressId= Guid.NewGuid();

@@ -669,7 +669,6 @@ namespace SDWL1DeviceDTM.UI
             }
 
             string readResultOut = string.Empty;
-            string replyData = string.Empty;
 
             // The host fills readResultOut; if it stays empty, deserialization fails and the error
             // branch runs.
@@ -712,7 +711,6 @@ namespace SDWL1DeviceDTM.UI
             }
 
             string resultWriteOut = string.Empty;
-            string replyData = string.Empty;
 
             if (_UDtmUIConnector == null)
             {

@@ -128,7 +128,7 @@ namespace SDWL1DeviceDTM.UI
                 vendorName.Text = _Device.ResourceProvider.GetString("res_vendorName");
                 version.Text = _Device.ResourceProvider.GetString("res_version");
                 date.Text = _Device.ResourceProvider.GetString("res_date");
-                classificarions.Text = _Device.ResourceProvider.GetString("res_classification");
+                classifications.Text = _Device.ResourceProvider.GetString("res_classification");
                 description.Text = _Device.ResourceProvider.GetString("res_description");
             }
             if (_DtmInfo == null)
@@ -146,7 +146,7 @@ namespace SDWL1DeviceDTM.UI
             DeviceDate.Text = _DtmInfo.Date.ToShortDateString();
             // The classification value is a localized resource string rather than a field of
             // _DtmInfo, so it is empty when no resource provider exists.
-            DeviceClassificarions.Text = _Device != null && _Device.ResourceProvider != null ? _Device.ResourceProvider.GetString("res_classificationtype") : string.Empty;
+            DeviceClassifications.Text = _Device != null && _Device.ResourceProvider != null ? _Device.ResourceProvider.GetString("res_classificationtype") : string.Empty;
             DeviceDescription.Text = _DtmInfo.Descriptor;
 
             string imagename = string.Empty;

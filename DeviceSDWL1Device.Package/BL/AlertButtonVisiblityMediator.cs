@@ -31,7 +31,7 @@ namespace DeviceSDWL1Device.BL
         {
             if (_WidgetController == null)
             {
-                _Log.Error("AlertButtonVisiblityMediator :: OnPostReadAction : _WidgetController is null", LogType.FileAndConsole);
+                _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : _WidgetController is null", LogType.FileAndConsole);
                 return;
             }
 
@@ -121,7 +121,7 @@ namespace DeviceSDWL1Device.BL
                     diag_2nd_alarm == null || diag_2nd_alarm.GetValue() == null ||
                     diag_1st_alarm == null || diag_1st_alarm.GetValue() == null)
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : value is null", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : value is null", LogType.FileAndConsole);
                     return;
                 }
 
@@ -136,7 +136,7 @@ namespace DeviceSDWL1Device.BL
                     diag_2nd_alarm.IsStatusBad() ||
                     diag_1st_alarm.IsStatusBad())
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : status is bad", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : status is bad", LogType.FileAndConsole);
                     return;
                 }
 
@@ -147,50 +147,50 @@ namespace DeviceSDWL1Device.BL
                 // flag such as 1 or "1" fails and aborts the update.
                 if (!Boolean.TryParse(failure_status.GetValue().ToString(), out failureValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert failureValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert failureValue", LogType.FileAndConsole);
                     return;
                 }
 
                 bool functioncheckValue;
                 if (!Boolean.TryParse(function_check_status.GetValue().ToString(), out functioncheckValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert functioncheckValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert functioncheckValue", LogType.FileAndConsole);
                     return;
                 }
                 bool outofspecValue;
                 if (!Boolean.TryParse(out_of_spec_status.GetValue().ToString(), out outofspecValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert outofspecValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert outofspecValue", LogType.FileAndConsole);
                     return;
                 }
                 bool maintRequiredValue;
                 if (!Boolean.TryParse(maintenance_required_status.GetValue().ToString(), out maintRequiredValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert maintRequiredValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert maintRequiredValue", LogType.FileAndConsole);
                     return;
                 }
                 bool detailInfoValue;
                 if (!Boolean.TryParse(diag_detail_information_available.GetValue().ToString(), out detailInfoValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert detailInfoValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert detailInfoValue", LogType.FileAndConsole);
                     return;
                 }
                 bool pressureValue;
                 if (!Boolean.TryParse(diag_pressure_failure.GetValue().ToString(), out pressureValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert pressureValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert pressureValue", LogType.FileAndConsole);
                     return;
                 }
                 bool diagAlarm2Value;
                 if (!Boolean.TryParse(diag_2nd_alarm.GetValue().ToString(), out diagAlarm2Value))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert diagAlarm1Value", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert diagAlarm1Value", LogType.FileAndConsole);
                     return;
                 }
                 bool diagAlarm1Value;
                 if (!Boolean.TryParse(diag_1st_alarm.GetValue().ToString(), out diagAlarm1Value))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert pressureValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert pressureValue", LogType.FileAndConsole);
                     return;
                 }
 
@@ -232,7 +232,7 @@ namespace DeviceSDWL1Device.BL
                     environmental_conditions_out_of_device_specification == null || environmental_conditions_out_of_device_specification.GetValue() == null
                     )
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : value is null", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : value is null", LogType.FileAndConsole);
                     return;
                 }
 
@@ -252,93 +252,93 @@ namespace DeviceSDWL1Device.BL
                     environmental_conditions_out_of_device_specification.IsStatusBad()
                     )
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : status is bad", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : status is bad", LogType.FileAndConsole);
                     return;
                 }
 
                 bool faultValue;
                 if (!Boolean.TryParse(faults_in_electronics.GetValue().ToString(), out faultValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert faultValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert faultValue", LogType.FileAndConsole);
                     return;
                 }
 
                 bool faultinsensorValue;
                 if (!Boolean.TryParse(faults_in_sensor_or_actuator_element.GetValue().ToString(), out faultinsensorValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert faultinsensorValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert faultinsensorValue", LogType.FileAndConsole);
                     return;
                 }
                 bool calibrationValue;
                 if (!Boolean.TryParse(installation_calibration_problem.GetValue().ToString(), out calibrationValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert calibrationValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert calibrationValue", LogType.FileAndConsole);
                     return;
                 }
                 bool outofserviceValue;
                 if (!Boolean.TryParse(out_of_service.GetValue().ToString(), out outofserviceValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert outofserviceValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert outofserviceValue", LogType.FileAndConsole);
                     return;
                 }
                 bool incompleteUpdateValue;
                 if (!Boolean.TryParse(software_update_incomplete.GetValue().ToString(), out incompleteUpdateValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert incompleteUpdateValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert incompleteUpdateValue", LogType.FileAndConsole);
                     return;
                 }
                 bool simulationActiveValue;
                 if (!Boolean.TryParse(simulation_is_active.GetValue().ToString(), out simulationActiveValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert simulationActiveValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert simulationActiveValue", LogType.FileAndConsole);
                     return;
                 }
                 bool faultPredictionValue;
                 if (!Boolean.TryParse(fault_prediction_maintenance_required.GetValue().ToString(), out faultPredictionValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert faultPredictionValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert faultPredictionValue", LogType.FileAndConsole);
                     return;
                 }
                 bool powerisCriticalValue;
                 if (!Boolean.TryParse(power_is_critical_low_maintenance_need_short_term.GetValue().ToString(), out powerisCriticalValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert powerisCriticalValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert powerisCriticalValue", LogType.FileAndConsole);
                     return;
                 }
                 bool lowMaintValue;
                 if (!Boolean.TryParse(power_is_low_maintenance_need_mid_term.GetValue().ToString(), out lowMaintValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert lowMaintValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert lowMaintValue", LogType.FileAndConsole);
                     return;
                 }
                 bool alarm1Boolean;
                 if (!Boolean.TryParse(alarm1Value.GetValue().ToString(), out alarm1Boolean))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert alarm1Value", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert alarm1Value", LogType.FileAndConsole);
                     return;
                 }
                 bool alarm2Boolean;
                 if (!Boolean.TryParse(alarm2Value.GetValue().ToString(), out alarm2Boolean))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert alarm2Value", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert alarm2Value", LogType.FileAndConsole);
                     return;
                 }
                 bool pressureFailureValue;
                 if (!Boolean.TryParse(pressure_failure.GetValue().ToString(), out pressureFailureValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert pressureFailureValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert pressureFailureValue", LogType.FileAndConsole);
                     return;
                 }
                 bool sensorLimitsValue;
                 if (!Boolean.TryParse(outside_sensor_limits.GetValue().ToString(), out sensorLimitsValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert sensorLimitsValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert sensorLimitsValue", LogType.FileAndConsole);
                     return;
                 }
                 bool envConditionsValue;
                 if (!Boolean.TryParse(environmental_conditions_out_of_device_specification.GetValue().ToString(), out envConditionsValue))
                 {
-                    _Log.Error("AdvancedFlowParametersMediator :: OnPostReadAction : Fail to Convert envConditionsValue", LogType.FileAndConsole);
+                    _Log.Error("AlertButtonVisiblityMediator :: OnWidgetActivate : Fail to Convert envConditionsValue", LogType.FileAndConsole);
                     return;
                 }
 

@@ -40,14 +40,14 @@ namespace DeviceSDWL1Device.BL
 			string formattedValue = String.Empty;
 			if (value == null)
 			{
-				_Log.Error("CustomHexaFormatter::Format: Failed to format. value is Null", LogType.FileOnly);
+				_Log.Error("CustomHexa4XFormatter::Format: Failed to format. value is Null", LogType.FileOnly);
 				return formattedValue;
 			}
 			formattedValue = String.Format("{0:X4}", value);
 			// This returns the same text as the final return, whatever StringFormat is set to.
 			if (String.IsNullOrEmpty(_StringFormat))
 			{
-				_Log.Debug("CustomHexaFormatter::Format: Failed to format. FormatString isEmpty, Returning a String without Formatting", LogType.FileOnly);
+				_Log.Debug("CustomHexa4XFormatter::Format: Failed to format. FormatString isEmpty, Returning a String without Formatting", LogType.FileOnly);
 				return formattedValue;
 			}
 			return formattedValue;

@@ -40,7 +40,7 @@ namespace DeviceSDWL1Device.BL
 			string formattedValue = String.Empty;
 			if (value == null)
 			{
-				_Log.Error("CustomHexaFormatter::Format: Failed to format. value is Null", LogType.FileOnly);
+				_Log.Error("CustomNetworkAddress1Formatter::Format: Failed to format. value is Null", LogType.FileOnly);
 				return formattedValue;
 			}
 			// {0:X8} works only for integral values; other types make String.Format throw. For
@@ -50,7 +50,7 @@ namespace DeviceSDWL1Device.BL
 			// return the same hex text.
 			if (String.IsNullOrEmpty(_StringFormat))
 			{
-				_Log.Debug("CustomHexaFormatter::Format: Failed to format. FormatString isEmpty, Returning a String without Formatting", LogType.FileOnly);
+				_Log.Debug("CustomNetworkAddress1Formatter::Format: Failed to format. FormatString isEmpty, Returning a String without Formatting", LogType.FileOnly);
 				return formattedValue;
 			}
 			return formattedValue;

@@ -85,7 +85,7 @@ namespace DeviceSDWL1Device.BL
                 }
                 else if (productType.GetValue() == null)
                 {
-                    _Log.Error($"DetectorInfoMediators :: UpdateDeviceImage : productType value is null", LogType.ApplicationError);
+                    _Log.Error($"DeviceImageMediator :: UpdateDeviceImage : productType value is null", LogType.ApplicationError);
                     return;
                 }
                 int productTypeValue = 0;

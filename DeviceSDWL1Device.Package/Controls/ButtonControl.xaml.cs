@@ -148,7 +148,7 @@ namespace DeviceSDWL1Device.Controls
             {
                 if (!double.TryParse(marginArray[0], out Left))
                 {
-                    Logger.Debug(string.Format("TabItemControl::SetMargin: Failed to set Margin. Left margin data {0} is invalid", marginArray[0]), LogType.FileAndService);
+                    Logger.Debug(string.Format("ButtonControl::SetMargin: Failed to set Margin. Left margin data {0} is invalid", marginArray[0]), LogType.FileAndService);
                     return;
                 }
                 this.Margin = new Thickness(Left);

@@ -200,14 +200,14 @@ namespace DeviceSDWL1Device.Controls
             // not assume a view model exists.
             if (null == _Device)
             {
-                _Log.Error("DeviceView::Initialize: Failed to initialize the view. Device Pinter is null");
+                _Log.Error("DeviceUIView::Initialize: Failed to initialize the view. Device Pinter is null");
                 return bRetVal;
             }
             else
             {
                 if (null == _Device.UIConfiguration)
                 {
-                    _Log.Error("DeviceView::Initialize: Failed to initialize the view. UI Configuration Pinter is null");
+                    _Log.Error("DeviceUIView::Initialize: Failed to initialize the view. UI Configuration Pinter is null");
                     return bRetVal;
                 }
             }
@@ -219,7 +219,7 @@ namespace DeviceSDWL1Device.Controls
             {
                 _Log.Error
                     (string.Format(
-                    "DeviceView::Initialize: Failed to initialize the view. "
+                    "DeviceUIView::Initialize: Failed to initialize the view. "
                     + "MenuGroupDefinition is not found for the menu {0}",
                     menuName));
                 return bRetVal;
@@ -350,7 +350,7 @@ namespace DeviceSDWL1Device.Controls
                             // null widget.
                             if (null == widget)
                             {
-                                _Log.Error("DeviceView::OnOnlineStateChanged: Failed to typecast widget as IWidget. Widget is Null");
+                                _Log.Error("DeviceUIView::OnOnlineStateChanged: Failed to typecast widget as IWidget. Widget is Null");
                                 continue;
                             }
                             widget.SetEnableState(state);
@@ -387,7 +387,7 @@ namespace DeviceSDWL1Device.Controls
                     stream.Close();
                 }
                 else
-                    _Log.Error("DeviceView:: InitializeControlDictionary : Failed to load Theme file.");
+                    _Log.Error("DeviceUIView:: InitializeControlDictionary : Failed to load Theme file.");
             }
         }
 
@@ -488,7 +488,7 @@ namespace DeviceSDWL1Device.Controls
             }
             catch (Exception exception)
             {
-                _Log.Fatal("DeviceView :: NavigatorBar_MenuSelected : Exception while navigating " + (exception.InnerException ?? exception).Message);
+                _Log.Fatal("DeviceUIView :: OnNavigatorBarMenuSelected : Exception while navigating " + (exception.InnerException ?? exception).Message);
             }
         }
 

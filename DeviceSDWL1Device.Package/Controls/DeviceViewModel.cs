@@ -212,7 +212,7 @@ namespace DeviceSDWL1Device.Controls
 
             if (widgetLauncher == null)
             {
-                _Log.Error("DeviceView::LoadHeaderSection: widgetLauncher is NULL.");
+                _Log.Error("DeviceViewModel::LoadHeaderSection: widgetLauncher is NULL.");
                 return;
             }
             widgetLauncher.Device = _Device;
@@ -255,7 +255,7 @@ namespace DeviceSDWL1Device.Controls
             SelectedLauncher = tabWidget;
             if (SelectedLauncher != null && (SelectedLauncher as TabControlWidget).ActiveWidget != null)
             {
-                _Log.Error("DeviceView::LaunchWidget: call inside SelectedLauncher");
+                _Log.Error("DeviceViewModel::LaunchWidget: call inside SelectedLauncher");
                 Widget dtmWidget = (SelectedLauncher as TabControlWidget).ActiveWidget as Widget;
                 // Tab states are recomputed only when the active widget is the maintenance main
                 // menu.
@@ -265,7 +265,7 @@ namespace DeviceSDWL1Device.Controls
                 }
                 else
                 {
-                    _Log.Error("DeviceView::LaunchWidget:dtmWidget is null ");
+                    _Log.Error("DeviceViewModel::LaunchWidget:dtmWidget is null ");
                 }
             }
             SetActionAreaStatus();
@@ -615,7 +615,7 @@ namespace DeviceSDWL1Device.Controls
         {
             if (SelectedLauncher == null || (SelectedLauncher as TabControlWidget).Widgets == null)
             {
-                _Log.Info("DeviceView :: WriteAllWidgetItems : View Model object is null.");
+                _Log.Info("DeviceViewModel :: WriteAllWidgetItems : View Model object is null.");
                 return;
             }
 
@@ -644,7 +644,7 @@ namespace DeviceSDWL1Device.Controls
         {
             if (SelectedLauncher == null)
             {
-                _Log.Error("DeviceView :: WriteActiveWidgetItems : ViewModel Or ViewModel.SelectedLauncher is Null.");
+                _Log.Error("DeviceViewModel :: WriteActiveWidgetItems : ViewModel Or ViewModel.SelectedLauncher is Null.");
                 return;
             }
             List<IWidget> singleWidget = new List<IWidget>();
@@ -697,7 +697,7 @@ namespace DeviceSDWL1Device.Controls
             {
                 if (dtmWidget == null || dtmWidget.Controller == null)
                 {
-                    _Log.Error("DeviceView::WriteWidget: dtmWidget Or dtmWidget.Controller is Null.");
+                    _Log.Error("DeviceViewModel::WriteWidget: dtmWidget Or dtmWidget.Controller is Null.");
                     return;
                 }
 

@@ -70,7 +70,7 @@ namespace DeviceSDWL1Device.Controls
         {
             if (Device == null || Device.Package == null)
             {
-                _Log.Error(string.Format("ImageStateControl::GetImageSource:Failed to load Image Source {0}. Device is Null", fileName));
+                _Log.Error(string.Format("ImagesState::SetImageSource:Failed to load Image Source {0}. Device is Null", fileName));
                 return;
             }
             using (Stream ImageStream = Device.Package.GetFileStream(fileName))
@@ -82,7 +82,7 @@ namespace DeviceSDWL1Device.Controls
                 }
                 else
                 {
-                    _Log.Error(string.Format("ImageStateControl::GetImageSource:Failed to load Image Source. Unable to get stream object for the resource {0}", fileName));
+                    _Log.Error(string.Format("ImagesState::SetImageSource:Failed to load Image Source. Unable to get stream object for the resource {0}", fileName));
                 }
             }
         }

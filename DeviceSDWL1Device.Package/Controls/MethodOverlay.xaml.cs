@@ -119,7 +119,7 @@ namespace DeviceSDWL1Device.Controls
         {
             if (_Device == null || _Device.ResourceProvider == null || _Device.UIConfiguration == null || _Device.ControlFactory == null)
             {
-                Logger.Error(String.Format("MethodOverlayWidget :: LaunchMethodWidget : Failed to launch method widget for {0}. Device or Configuration is Null", widgetName), LogType.FILE);
+                Logger.Error(String.Format("MethodOverlay :: LaunchMethodWidget : Failed to launch method widget for {0}. Device or Configuration is Null", widgetName), LogType.FILE);
                 return;
             }
 
@@ -128,7 +128,7 @@ namespace DeviceSDWL1Device.Controls
 
             if (widgetDefinition == null)
             {
-                Logger.Error("MethodOverlayWidget :: LaunchMethodWidget : Failed to create MethodWidgetDefinition.", LogType.FILE);
+                Logger.Error("MethodOverlay :: LaunchMethodWidget : Failed to create MethodWidgetDefinition.", LogType.FILE);
                 return;
             }
 
@@ -139,7 +139,7 @@ namespace DeviceSDWL1Device.Controls
 
             if (widget == null)
             {
-                Logger.Error("MethodOverlayWidget :: LaunchMethodWidget : Failed to create method widget.", LogType.FILE);
+                Logger.Error("MethodOverlay :: LaunchMethodWidget : Failed to create method widget.", LogType.FILE);
                 return;
             }
 

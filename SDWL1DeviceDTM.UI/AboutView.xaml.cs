@@ -191,7 +191,7 @@ namespace SDWL1DeviceDTM.UI
                     {
                         // The prefix names a different class and method from this one, so search
                         // the log for this text and not for AboutView.
-                        _Log.Error(String.Format("MethodOverlay::SetIcon:Failed to load Image Source. Unable to get stream object for the resource {0}", imagename), LogType.FileAndServer);
+                        _Log.Error(String.Format("AboutView::ApplyLabel:Failed to load Image Source. Unable to get stream object for the resource {0}", imagename), LogType.FileAndServer);
                     }
                 }
             }

@@ -125,7 +125,7 @@ namespace SDWL1DeviceDTM.UI
 
                 if (dtmInfoXml == null)
                 {
-                    _Log.Error("GenericFrameUi:DtmInfo is null", LogType.FileOnly);
+                    _Log.Error("SDWL1DeviceDTMFrameUi:DtmInfo is null", LogType.FileOnly);
                     return;
                 }
 
@@ -135,7 +135,7 @@ namespace SDWL1DeviceDTM.UI
 
                 if (_DtmInfo == null)
                 {
-                    _Log.Error("GenericFrameUi:DtmInfo is null.Failed to get DTM State", LogType.FileOnly);
+                    _Log.Error("SDWL1DeviceDTMFrameUi:DtmInfo is null.Failed to get DTM State", LogType.FileOnly);
                     return;
                 }
             }
@@ -272,7 +272,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (string.IsNullOrEmpty(fdtUserMessageXML))
             {
-                _Log.Error("GenericFrameUi::ShowMessaageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
+                _Log.Error("SDWL1DeviceDTMFrameUi::ShowMessageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
                 return MessageBoxResult.Neutral;
             }
 
@@ -313,7 +313,7 @@ namespace SDWL1DeviceDTM.UI
             string fdtUserMessageXML = Serializer<FDTUserMessage>.Serialize(fdtUserMessage);
             if (string.IsNullOrEmpty(fdtUserMessageXML))
             {
-                _Log.Error("SDWL1DeviceDTMFrameUi::ShowMessaageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
+                _Log.Error("SDWL1DeviceDTMFrameUi::ShowMessageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
                 return MessageBoxResult.Neutral;
             }
 
@@ -357,7 +357,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (string.IsNullOrEmpty(fdtUserMessageXml))
             {
-                _Log.Error("GenericFrameUi::ShowMessaageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
+                _Log.Error("SDWL1DeviceDTMFrameUi::ShowMessageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
                 return MessageBoxResult.Neutral;
             }
 
@@ -400,7 +400,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (string.IsNullOrEmpty(fdtUserMessageXml))
             {
-                _Log.Error("SDWL1DeviceDTMFrameUi::ShowMessaageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
+                _Log.Error("SDWL1DeviceDTMFrameUi::ShowMessageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
                 return MessageBoxResult.Neutral;
             }
 
@@ -449,7 +449,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (string.IsNullOrEmpty(fdtUserMessageXml))
             {
-                _Log.Error("SDWL1DeviceDTMFrameUi::ShowMessaageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
+                _Log.Error("SDWL1DeviceDTMFrameUi::ShowMessageBox:Unable to show an user dialog, failed to serialize the fdtUserMessage", LogType.FileOnly);
                 // On serialization failure the caller's default is returned, unlike the other
                 // overloads, which return Neutral.
                 return defaultResult;
@@ -511,7 +511,7 @@ namespace SDWL1DeviceDTM.UI
 
             if (_ProgressId != progressInfo.TransactionId)
             {
-                this._Log.Error("GenericFrameUi::UpdateProgress:Failed to update progress, TransactionId is mismatched", LogType.FileOnly);
+                this._Log.Error("SDWL1DeviceDTMFrameUi::UpdateProgress:Failed to update progress, TransactionId is mismatched", LogType.FileOnly);
                 return;
             }
 
@@ -535,7 +535,7 @@ namespace SDWL1DeviceDTM.UI
         {
             if (progressInfo == null)
             {
-                _Log.Error("SDWL1DeviceDTMFrameUi::UpdateProgress:Failed to endShow progress, invalid input arguments", LogType.FileOnly);
+                _Log.Error("SDWL1DeviceDTMFrameUi::EndShowProgress:Failed to endShow progress, invalid input arguments", LogType.FileOnly);
                 return;
             }
 
@@ -543,7 +543,7 @@ namespace SDWL1DeviceDTM.UI
             // running.
             if (_ProgressId != progressInfo.TransactionId)
             {
-                _Log.Error("SDWL1DeviceDTMFrameUi::UpdateProgress:Failed to update progress, TransactionId is mismatched", LogType.FileOnly);
+                _Log.Error("SDWL1DeviceDTMFrameUi::EndShowProgress:Failed to update progress, TransactionId is mismatched", LogType.FileOnly);
                 return;
             }
 

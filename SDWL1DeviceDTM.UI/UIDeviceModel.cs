@@ -96,13 +96,13 @@ namespace SDWL1DeviceDTM.UI
             {
                 // _Log is set only in InitializeLogger; calling this before that throws here
                 // instead of logging.
-                _Log.Error("UIDeviceMode::LanguageChanged: Failed to update the language, Device instance is null", LogType.FileOnly);
+                _Log.Error("UIDeviceModel::LanguageChanged: Failed to update the language, Device instance is null", LogType.FileOnly);
                 return false;
             }
 
             if (_Device.DeviceDefinition.SupportedLanguages == null || _Device.DeviceDefinition.SupportedLanguages.Lanuguages == null)
             {
-                _Log.Error("UIDeviceMode::LanguageChanged: Failed to update the language, Supported language is not defined for loaded device dtm", LogType.FileOnly);
+                _Log.Error("UIDeviceModel::LanguageChanged: Failed to update the language, Supported language is not defined for loaded device dtm", LogType.FileOnly);
                 return false;
             }
 
@@ -111,7 +111,7 @@ namespace SDWL1DeviceDTM.UI
             Language language = _Device.DeviceDefinition.SupportedLanguages.Lanuguages.Find(L => L.Code.Equals(languageId.ToString()));
             if (language == null || language.Culture == null)
             {
-                _Log.Error(string.Format("UIDeviceMode::LanguageChanged: Failed to update the language, Unable to get the Culture code for language Id {0}", languageId), LogType.FileOnly);
+                _Log.Error(string.Format("UIDeviceModel::LanguageChanged: Failed to update the language, Unable to get the Culture code for language Id {0}", languageId), LogType.FileOnly);
                 return false;
             }
 
@@ -202,7 +202,7 @@ namespace SDWL1DeviceDTM.UI
                     }
                     else
                     {
-                        _Log.Error("UIDeviceMode::BeginLoadDeviceUI: Failed to initialize the view,IntializeDevice failed.", LogType.FileOnly);
+                        _Log.Error("UIDeviceModel::BeginLoadDeviceUI: Failed to initialize the view,InitializeDevice failed.", LogType.FileOnly);
                         loadViewCallback(null);
                     }
                 }));

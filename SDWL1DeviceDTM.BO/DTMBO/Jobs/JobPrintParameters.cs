@@ -882,7 +882,7 @@ namespace SDWL1DeviceDTM.BO.DTMBO.Jobs
         {
             if (variableDefinition == null || string.IsNullOrEmpty(variableDefinition.UpperLimit))
             {
-                _Logger.Info("JobPrintParameters::GetLowerLimitVariable:Failed to get unit variable, VariableDefinition is null", LogType.FileAndEvtLog);
+                _Logger.Info("JobPrintParameters::GetUpperLimitVariable:Failed to get unit variable, VariableDefinition is null", LogType.FileAndEvtLog);
                 return null;
             }
             return new ReadSpecifier(variableDefinition.UpperLimit);

@@ -556,7 +556,7 @@ namespace uDTM.ISA100
                 }
                 if (0 != isa100ConnectPortResponse.ConnectPortResponse.Status.ServiceFeedbackCode)
                 {
-                    _Log.Error("UISA100DeviceDtmImpln::HandleConnectResponse: Failed to get the FDT connect port response, Bad Service FeedBack Code");
+                    _Log.Error("UISA100DeviceDtmImpln::HandleConnectPortResponse: Failed to get the FDT connect port response, Bad Service FeedBack Code");
                     return;
                 }
                 // The manager has to start before communication is enabled, so that responses
@@ -569,7 +569,7 @@ namespace uDTM.ISA100
                 isConnectedOnline = _DeviceModel.EndEnableCommunication(asyncResult);
                 if (false == isConnectedOnline)
                 {
-                    _Log.Error("UDeviceDtmImpl::OnConnectResponse: _DeviceModel.BeginEnableCommunication is failed.");
+                    _Log.Error("UISA100DeviceDtmImpln::HandleConnectPortResponse: _DeviceModel.BeginEnableCommunication is failed.");
                     OnOnlineStateChanged(isConnectedOnline);
                     return;
                 }

@@ -108,7 +108,7 @@ namespace DeviceSDWL1Device.BL
                 }
                 // The two checks are independent. Type 1 or any unknown type hides all three
                 // controls, type 2 shows two of them and type 3 shows one.
-                if (productTypeValue == DetectorInfoConstants.Two)
+                if (productTypeValue == DetectorInfoConstants.ProductTypeEC)
                 {
                     voltageControl.Visible = true;
                     sensorTempControl.Visible = true;      
@@ -118,7 +118,7 @@ namespace DeviceSDWL1Device.BL
                     voltageControl.Visible = false;
                     sensorTempControl.Visible = false;
                 }
-                if (productTypeValue == DetectorInfoConstants.Three)
+                if (productTypeValue == DetectorInfoConstants.ProductTypeOX)
                 {
                     atmPressureControl.Visible = true;   
                 }

@@ -85,7 +85,7 @@ namespace DeviceSDWL1Device.BL
                 }
                 // The starting value 2 is replaced by TryParse either way, and a value that does
                 // not parse returns without changing visibility.
-                int productType = DetectorInfoConstants.Two;
+                int productType = DetectorInfoConstants.ProductTypeEC;
                 if (!int.TryParse(itemProductType.GetValue().ToString(), out productType))
                 {
                     _Log.Error(string.Format("OfflineVisibilityMediator :: OfflineParameterOnAndOffVisibility : Failed to convert itemSetPoint value {0} ", itemProductType.GetValue()));
@@ -101,7 +101,7 @@ namespace DeviceSDWL1Device.BL
                 }
                 // Type 2 shows zero follow and type 3 shows pressure correction; any other type,
                 // such as 1, hides both.
-                if (productType == DetectorInfoConstants.Two)
+                if (productType == DetectorInfoConstants.ProductTypeEC)
                 {
                     zeroFollowerControl.Visible = true;
                 }
@@ -109,7 +109,7 @@ namespace DeviceSDWL1Device.BL
                 {
                     zeroFollowerControl.Visible = false;
                 }
-                if (productType == DetectorInfoConstants.Three)
+                if (productType == DetectorInfoConstants.ProductTypeOX)
                 {
                     pressureCorrectionControl.Visible = true;
                 }

@@ -145,7 +145,7 @@ namespace DeviceSDWL1Device.BL
                 }
                 // Visibility is set apart from enable state, so a hidden control can still be
                 // enabled while maintenance is on.
-                if (productType == DetectorInfoConstants.Two)
+                if (productType == DetectorInfoConstants.ProductTypeEC)
                 {
                     zeroFollowerControl.Visible = true;
                 }
@@ -155,7 +155,7 @@ namespace DeviceSDWL1Device.BL
                 }
                 // Product type 3 shows pressure correction; with any other type it stays hidden,
                 // enabled or not.
-                if (productType == DetectorInfoConstants.Three)
+                if (productType == DetectorInfoConstants.ProductTypeOX)
                 {
                     pressureCorrectionControl.Visible = true;
                 }

@@ -1,7 +1,7 @@
 namespace DeviceSDWL1Device.BL.Mediators
 {
     /// <summary>
-    /// Product type codes used by the mediators: 2 shows zero follow and 3 shows pressure
+    /// Product type codes used by the mediators: EC (2) shows zero follow and OX (3) shows pressure
     /// correction; Zero is the value that SetDefaultValue clears.
     /// </summary>
     internal struct DetectorInfoConstants
@@ -12,14 +12,14 @@ namespace DeviceSDWL1Device.BL.Mediators
         public const int Zero = 0;
 
         /// <summary>
-        /// Common value 2
+        /// Product type EC
         /// </summary>
-        public const int Two = 2;
+        public const int ProductTypeEC = 2;
 
         /// <summary>
-        /// Common value 3
+        /// Product type OX
         /// </summary>
-        public const int Three = 3;
+        public const int ProductTypeOX = 3;
     }
 
     internal struct MainMenuConstants

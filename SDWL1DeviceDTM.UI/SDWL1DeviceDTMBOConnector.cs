@@ -18,7 +18,7 @@ namespace SDWL1DeviceDTM.UI
         /// </summary>
         public bool NotifyDtmEvent(EventTypes eventType, string eventArg)
         {
-            bool languageChanged = false;
+            bool result = false;
             switch (eventType)
             {
                 // An argument that does not parse as a bool is ignored and the model is not
@@ -36,16 +36,14 @@ namespace SDWL1DeviceDTM.UI
                     int culture = 1033;
                     if (int.TryParse(eventArg, out culture))
                     {
-                        languageChanged = _UIDeviceModel.LanguageChanged(culture);
+                        result = _UIDeviceModel.LanguageChanged(culture);
                     }
                     break;
                 case EventTypes.DeviceDisconnected:
                     bool isOnlyConnection = false;
                     if (bool.TryParse(eventArg, out isOnlyConnection))
                     {
-                        // A disconnect result is reported through the same flag as a language
-                        // change.
-                        languageChanged = _UIDeviceModel.OnDeviceDisconnect(isOnlyConnection); 
+                        result = _UIDeviceModel.OnDeviceDisconnect(isOnlyConnection); 
                     }
                     break;
                 case EventTypes.UploadFinished:
@@ -59,7 +57,7 @@ namespace SDWL1DeviceDTM.UI
                     break;
             }
 
-            return languageChanged;
+            return result;
         }
     }
 }
